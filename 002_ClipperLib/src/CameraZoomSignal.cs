@@ -1,0 +1,6 @@
+using Zenject;
+
+/// <summary>
+/// Carries a float value.
+/// </summary>
+public class CameraZoomSignal : Signal<CameraZoomSignal, float> { }

@@ -1,0 +1,6 @@
+using Zenject;
+
+/// <summary>
+/// Fired with a bool.
+/// </summary>
+public class FirebaseInitializeSignal : Signal<FirebaseInitializeSignal, bool> { }

@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+
+[Serializable]
+public class LocalizationModel
+{
+    [JsonProperty("timestamp")] 
+    public long Timestamp;
+    [JsonProperty("localization", NullValueHandling = NullValueHandling.Ignore)]
+    public Dictionary<string, Dictionary<string, string>> Localization = new Dictionary<string, Dictionary<string, string>>();
+
+    public Dictionary<string, string> GetLocalization(string key)
+    {
+        Dictionary<string, string> item = null;
+        if (Localization != null)
+        {
+            Localization.TryGetValue(key, out item);
+        }
+
+        return item;
+    }
+    
+    public string GetValue(string key, string value)
+    {
+        string item = value;
+        
+        Dictionary<string, string> items = GetLocalization(key);
+        if (items != null)
+        {
+            items.TryGetValue(value, out item);
+        }
+
+        return item;
+    }
+
+    public static string FileName = "Localization.save";
+}

@@ -1,0 +1,6 @@
+using Zenject;
+
+/// <summary>
+/// Carries a string.
+/// </summary>
+public class OnUIImageEnableSignal : Signal<OnUIImageEnableSignal, string> { }

@@ -1,0 +1,6 @@
+using Zenject;
+
+/// <summary>
+/// Carries the list mode.
+/// </summary>
+public class OnUIImageListStartDragSignal : Signal<OnUIImageListStartDragSignal, GameEnums.ImageListMode> { }

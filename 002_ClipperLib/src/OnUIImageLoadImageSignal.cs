@@ -1,0 +1,7 @@
+using Zenject;
+using UnityEngine;
+
+/// <summary>
+/// Carries a texture.
+/// </summary>
+public class OnUIImageLoadImageSignal : Signal<OnUIImageLoadImageSignal, Texture> { }

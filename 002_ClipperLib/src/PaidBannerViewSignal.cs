@@ -1,0 +1,6 @@
+using Zenject;
+
+/// <summary>
+/// Carries a bool.
+/// </summary>
+public class PaidBannerViewSignal : Signal<PaidBannerViewSignal, bool> { }
