@@ -195,15 +195,15 @@ public class AssetImage : MonoBehaviour, IInitializable
                                     break;
                                 default:
                                     // Opening a picture with saved progress in plain mode only
-                                    // shows the sharing menu, as Complete if every region is
+                                    // shows the sharing menu, as CompleteImage if every region is
                                     // filled.
                                     if(!CheckGlobalProgress())
                                     {
-                                        _showSharingMenuSignal.Fire(UISharingMenu.Status.Idle);
+                                        _showSharingMenuSignal.Fire(UISharingMenu.Status.AlreadyStarted);
                                     }
                                     else
                                     {
-                                        _showSharingMenuSignal.Fire(UISharingMenu.Status.Complete);
+                                        _showSharingMenuSignal.Fire(UISharingMenu.Status.CompleteImage);
                                     }
                                     break;
                             }
@@ -556,8 +556,8 @@ public class AssetImage : MonoBehaviour, IInitializable
             {
                 _unlockMusicSignal.Fire(() =>
                 {
-                    AudioManager.Instance.PlayOneShot(GameEnums.Sounds.Complete);
-                    _showSharingMenuSignal.Fire(UISharingMenu.Status.Unlock);
+                    AudioManager.Instance.PlayOneShot(GameEnums.Sounds.CompleteColoring);
+                    _showSharingMenuSignal.Fire(UISharingMenu.Status.FinishColoring);
                     _playConfettiSignal.Fire();
                 });
 
@@ -571,8 +571,8 @@ public class AssetImage : MonoBehaviour, IInitializable
         AnalyticsManager.LogColoringComplete(RuntimeGameConfig.ImageItemKey,
             _runtimeGameConfig.ProgressImages.Images[RuntimeGameConfig.ImageItemKey].Time);
 
-        AudioManager.Instance.PlayOneShot(GameEnums.Sounds.Complete);
-        _showSharingMenuSignal.Fire(UISharingMenu.Status.Unlock);
+        AudioManager.Instance.PlayOneShot(GameEnums.Sounds.CompleteColoring);
+        _showSharingMenuSignal.Fire(UISharingMenu.Status.FinishColoring);
         _playConfettiSignal.Fire();
         _runtimeGameConfig.SaveUserData(true);
     }

@@ -18,10 +18,10 @@ public class GameEnums  {
     { UI, Meshes, Default };
 
     /// <summary>
-    /// Value 1 is skipped, so Viewer is 2, ProjectList 3 and ImageList 4.
+    /// Value 1 is skipped, so Viewer is 2, ProjectList 3 and ImageList 4; the rest follow from 5.
     /// </summary>
     public enum Scenes : byte
-    { Initialize, Viewer = 2, ProjectList, ImageList };
+    { Initialize, Viewer = 2, ProjectList, ImageList, Home, Menu, ImagesMenu, Compose, UI };
 
 
     public enum Symboltems : byte
@@ -35,10 +35,10 @@ public class GameEnums  {
 
 
     /// <summary>
-    /// ThumbsUp jumps to 20 after Switcher at 9, so Applause is 21.
+    /// ThumbsUp jumps to 20 after Switcher at 9, so Applause is 21 and UiButton 22.
     /// </summary>
     public enum Sounds : byte
-    { Button = 1, SelectItem, SelectBuster, ColoringRight, ColoringWrong, OpenImage, CompleteColoring, PremiumSuccess, Switcher, ThumbsUp = 20, Applause };
+    { Button = 1, SelectItem, SelectBuster, ColoringRight, ColoringWrong, OpenImage, CompleteColoring, PremiumSuccess, Switcher, ThumbsUp = 20, Applause, UiButton, ClickSound, CloseSound, PressButton, UI_Click2, ButtonOpen, MagicItemSelection, Symbol, Exiting, Interface_Tap_Soft_Med_In_With_Soft_Swell };
 
 
     public enum RemoteConfig : byte
@@ -62,7 +62,8 @@ public class GameEnums  {
     public enum LocalizationKey : byte
     { WorkHistory = 1, Gallery, Categories, Collections, PremiumAccessTitle, PremiumAccessText, NoThanks, SubscriptionTitle, SubscriptionText, StartOver, Continue, GoToTheGallery = 13, Ok, NextImage, SharingText, SharingSubject, SharingSharing, SharingImageDone, SharingImageFinish, SharingImageSave, SharingImageStarted, SeeAll, FreeTrialTitle, FreeTrialDescription, Locked, TryForFreeTitle, TryForFreeDescripiton, Title, Description, OpenNewSound, SecretsSoundTitle, SecretsSoundUnlockText, OpenAllSounds, TutorialZoomIn, TutorialZoomOut, TutorialSymbolSelect, TutorialSymbolAction, TutorialMagicwardSelect, TutorialMagicwardAction, TutorialAllinSelect, TutorialAllinAction, Settings, SettingsVibration, SettingsVibrationRight, SettingsVibrationWrong, SettingsSounds, SettingsContactUs, SettingsTutorial, SettingsShare, SettingsPrivacyPolicy, SettingsRestorePurchases, SettingsOurGames, RewardAd, BuySubscription, Loading, subscription_successful, subscription_error, free_trial_button, free_7_days, subscription_error_description, subscription_successful_button, subscription_error_button, contact_us_subject, contact_us_text, yes_button, no_button, restart_confirm, close_tutorial, tutorial_step, subscription_text_oneline, settings_one_hand, settings_help_center, close_help_center, rate_us_title, rate_us_message, rate_us_ok_button, rate_us_remind_button, rate_us_decline_button, all_in_confirm, reward_video_not_found, get_premium_image_for_free_text, get_premium_image_for_free_button, error_message_title, error_message_cantload, new_images, check_internet_title, check_internet_text, settings_musics,
     relaxsubscription,
-    springsubscription
+    springsubscription,
+    BuyFromStoreButtonLabel, FileLoadErrorPopupTitle, FileLoadErrorPopupMessage, IMAGELIST_DOWNLOAD_IMAGE_ERROR_TITLE, IMAGELIST_DOWNLOAD_IMAGE_ERROR_CONTENT, MAIN_MYWORKS, MAIN_NEW_PREVIEW, NoInternet, NoInternet_Message, NommanetNoConnectionTitle, NommanetNoConnectionInfo, POPUP_TITLE_MAGIC_ITEM_NO_INTERNET, POPUP_MAGIC_ITEM_NO_INTERNET, POPUP_TITLE_NO_INTERNET, POPUP_NO_INTERNET, ShareImageTitle, ShareImageContent, SharingCancel, SharingSucceed, SharingCompleteImage, SharingResult, Zendesk_FAQId, share_text, store_link
     };
 
     public enum Events : byte
@@ -74,8 +75,14 @@ public class GameEnums  {
     };
 
     public enum UserPrefsKeys : byte
-    {  UserId = 1, LocalizationKey, FirstStart, DisableRateUs, ZendeskMessagesCount, ZendeskPrevMessagesCount
+    {  UserId = 1, LocalizationKey, FirstStart, DisableRateUs, ZendeskMessagesCount, ZendeskPrevMessagesCount, ZendeskUserId, RateShow, ShowInterstitial, AskedFreeTrial
     };
+
+    /// <summary>
+    /// Each value is the number of back presses that BackButtonManager.AddAction waits for.
+    /// </summary>
+    public enum BackButtonPriority : byte
+    { UISettingsMenu = 1 };
 
     /// <summary>
     /// Values run 0 to 19 in pairs, with phone or iphone even and tablet or ipad odd. Inserting a

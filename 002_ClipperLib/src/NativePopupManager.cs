@@ -36,7 +36,7 @@ public class NativePopupManager
             okCallback = () => { };
 
         var popup = new MNPopup(title, text);
-        popup.AddAction(_localizationManager.GetValue(GameEnums.LocalizationKey.ok), () => { okCallback.Invoke(); });
+        popup.AddAction(_localizationManager.GetValue(GameEnums.LocalizationKey.Ok), () => { okCallback.Invoke(); });
         // A dismiss listener is attached only when a callback is given; otherwise dismissing the
         // dialog runs nothing.
         if (dismissCallback != null)
@@ -47,11 +47,11 @@ public class NativePopupManager
     public void ShowRate()
     {
         var popup = new MNRateUsPopup(
-            _localizationManager.GetValue(GameEnums.LocalizationKey.rate_warning),
-            _localizationManager.GetValue(GameEnums.LocalizationKey.rate_message),
-            _localizationManager.GetValue(GameEnums.LocalizationKey.rate_now),
-            _localizationManager.GetValue(GameEnums.LocalizationKey.rate_remind),
-            _localizationManager.GetValue(GameEnums.LocalizationKey.rate_no)
+            _localizationManager.GetValue(GameEnums.LocalizationKey.rate_us_title),
+            _localizationManager.GetValue(GameEnums.LocalizationKey.rate_us_message),
+            _localizationManager.GetValue(GameEnums.LocalizationKey.rate_us_ok_button),
+            _localizationManager.GetValue(GameEnums.LocalizationKey.rate_us_remind_button),
+            _localizationManager.GetValue(GameEnums.LocalizationKey.rate_us_decline_button)
         );
 
         // The store URL is the market scheme with the configured package id appended.

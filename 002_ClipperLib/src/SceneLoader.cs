@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Ui.Menus;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

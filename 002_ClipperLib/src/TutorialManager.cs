@@ -127,11 +127,11 @@ public class TutorialManager : IInitializable, System.IDisposable
                 // Grants one item so the next select step has something to select.
                 if (_actions[0] == GameEnums.TutorialAction.MagicWardSelect)
                 {
-                    _addMagicItemSignal.Fire(GameEnums.Symboltems.AutoRecovery, 1);
+                    _addMagicItemSignal.Fire(GameEnums.Symboltems.MagicWard, 1);
                 }
                 else if (_actions[0] == GameEnums.TutorialAction.AllInSelect)
                 {
-                    _addMagicItemSignal.Fire(GameEnums.Symboltems.Rerolling, 1);
+                    _addMagicItemSignal.Fire(GameEnums.Symboltems.AllIn, 1);
                 }
             }
             else

@@ -32,8 +32,8 @@ public abstract class UIBannerManager : MonoBehaviour, IInitializable, System.ID
     /// </summary>
     protected object _backObject = new object();
 
-    protected UnityEvent OnShowEvent = new UnityEvent();
-    protected UnityEvent OnCloseEvent = new UnityEvent();
+    protected UnityEvent _onOpenedBanner = new UnityEvent();
+    protected UnityEvent _onClosedBanner = new UnityEvent();
 
     public abstract void OpenBanner();
     public abstract void CloseBanner();
@@ -63,7 +63,7 @@ public abstract class UIBannerManager : MonoBehaviour, IInitializable, System.ID
             });
         }
 
-        OnShowEvent.AddListener(() =>
+        _onOpenedBanner.AddListener(() =>
         {
             _manualClose = false;
 
@@ -71,7 +71,7 @@ public abstract class UIBannerManager : MonoBehaviour, IInitializable, System.ID
             _backButtonManager.AddAction(OnCloseClick, _backObject);
         });
 
-        OnCloseEvent.AddListener(() =>
+        _onClosedBanner.AddListener(() =>
         {
             // Skipped after OnCloseClick, which marks a close the back-button handler already
             // started.
@@ -104,7 +104,7 @@ public abstract class UIBannerManager : MonoBehaviour, IInitializable, System.ID
         gameObject.SetActive(!status);
         if (status)
         {
-            OnCloseEvent.Invoke();
+            _onClosedBanner.Invoke();
             gameObject.SetActive(false);
         }
     }

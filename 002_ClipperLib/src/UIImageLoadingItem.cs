@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Zenject;
-using GameEnums;
+using static GameEnums;
 using System.Collections.Generic;
 
 /// <summary>

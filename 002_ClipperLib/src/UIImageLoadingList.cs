@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using Zenject;
-using GameEnums;
+using static GameEnums;
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
 using System.Linq;
-using Stat.Models;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
-using GameEnums;
+using static GameEnums;
 
 /// <summary>
 /// Fills the menu lists, hides the splash once all of them finish, and offers the free trial once.

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using GameEnums;
+using static GameEnums;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;

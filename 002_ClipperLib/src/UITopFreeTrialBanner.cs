@@ -40,8 +40,8 @@ public class UITopFreeTrialBanner : UIFreeTrialBanner {
         if (gameObject.activeSelf) {
             _gridRectTransform = _buttonLayoutGroup.GetComponent<RectTransform>();
             _startScale = _buttonLayoutGroup.padding.left;
-            onShown.AddListener(OnOpenBanner);
-            onClosing.AddListener(OnCloseBanner);
+            _onOpenedBanner.AddListener(OnOpenBanner);
+            _onClosedBanner.AddListener(OnCloseBanner);
         } else {
             _coroutineManager.StartCoroutine(DisableGridBanner());
         }

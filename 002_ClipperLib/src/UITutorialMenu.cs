@@ -1,7 +1,6 @@
 using UnityEngine;
 using Zenject;
 using UnityEngine.UI;
-using DG.Tweening;
 using UnityEngine.UI.Extensions;
 
 public class UITutorialMenu : MonoBehaviour, IInitializable

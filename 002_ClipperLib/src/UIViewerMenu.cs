@@ -59,12 +59,12 @@ public class UIViewerMenu : MonoBehaviour, IInitializable, System.IDisposable
             if (AssetImage.CheckGlobalProgress())
             {
                 AudioManager.Instance.PlayOneShot(GameEnums.Sounds.Exiting);
-                _showSharingMenuSignal.Fire(UISharingMenu.Status.Sharing);
+                _showSharingMenuSignal.Fire(UISharingMenu.Status.ShareImage);
             }
             else
             {
                 AudioManager.Instance.PlayOneShot(GameEnums.Sounds.Exiting);
-                _showSharingMenuSignal.Fire(UISharingMenu.Status.SharingWithProgress);
+                _showSharingMenuSignal.Fire(UISharingMenu.Status.ShareImage);
             }
         });
         _musicButton.onClick.AddListener(() =>

@@ -71,7 +71,7 @@ public class UserDataModel
     public int TutorialComplete = 0;
 
     /// <summary>
-    /// A fresh player starts with three Repeat and three Tip items; loaded JSON replaces these only
+    /// A fresh player starts with three MagicWard and three AllIn items; loaded JSON replaces these only
     /// for keys present in the file.
     /// </summary>
     public UserDataModel()
@@ -82,8 +82,8 @@ public class UserDataModel
         CompletedImages = new Dictionary<string, DateTime>();
         MagicItems = new Dictionary<GameEnums.Symboltems, uint>()
         {
-            { GameEnums.Symboltems.Repeat, 3 },
-            { GameEnums.Symboltems.Tip, 3 },
+            { GameEnums.Symboltems.MagicWard, 3 },
+            { GameEnums.Symboltems.AllIn, 3 },
         };
     }
 

@@ -282,7 +282,7 @@ public class ViewerManager : IInitializable, System.IDisposable, ITickable
         else
         {
             // A wrong tap gives an error sound and heavy vibration.
-            AudioManager.Instance.PlayOneShot(GameEnums.Sounds.WrongSymbol);
+            AudioManager.Instance.PlayOneShot(GameEnums.Sounds.ColoringWrong);
             _vibroManager.PlayVibroHeavy();
         }
 
@@ -353,7 +353,7 @@ public class ViewerManager : IInitializable, System.IDisposable, ITickable
         {
             case GameEnums.Symboltems.Symbol:
                 {
-                    AudioManager.Instance.PlayOneShot(GameEnums.Sounds.CorrectSymbol);
+                    AudioManager.Instance.PlayOneShot(GameEnums.Sounds.ColoringRight);
                     _vibroManager.PlayVibroLight();
 
                     // A zero position means no world point was supplied, so it falls back to the
@@ -374,7 +374,7 @@ public class ViewerManager : IInitializable, System.IDisposable, ITickable
 
             case GameEnums.Symboltems.MagicWard:
                 {
-                    AudioManager.Instance.PlayOneShot(GameEnums.Sounds.CorrectSymbol);
+                    AudioManager.Instance.PlayOneShot(GameEnums.Sounds.ColoringRight);
                     _vibroManager.PlayVibroLight();
 
                     // Fills every unused region that shares the tapped region's key.
@@ -397,7 +397,7 @@ public class ViewerManager : IInitializable, System.IDisposable, ITickable
 
             case GameEnums.Symboltems.AllIn:
                 {
-                    AudioManager.Instance.PlayOneShot(GameEnums.Sounds.CorrectSymbol);
+                    AudioManager.Instance.PlayOneShot(GameEnums.Sounds.ColoringRight);
                     _vibroManager.PlayVibroLight();
 
                     // Fills every unused region in the image, whatever its key.

@@ -33,14 +33,14 @@ public class ZendeskManager : MonoBehaviour, IInitializable, System.IDisposable
     /// </summary>
     private int _prevMessagesCount
     {
-        get { return  _userPrefsManager.GetInt(GameEnums.UserPrefsKeys.PrevMessagesCount, 0); }
-        set { _userPrefsManager.SetInt(GameEnums.UserPrefsKeys.PrevMessagesCount, value); }
+        get { return  _userPrefsManager.GetInt(GameEnums.UserPrefsKeys.ZendeskPrevMessagesCount, 0); }
+        set { _userPrefsManager.SetInt(GameEnums.UserPrefsKeys.ZendeskPrevMessagesCount, value); }
     }
 
     private int _messagesCount
     {
-        get { return  _userPrefsManager.GetInt(GameEnums.UserPrefsKeys.MessagesCount, 0); }
-        set { _userPrefsManager.SetInt(GameEnums.UserPrefsKeys.MessagesCount, value); }
+        get { return  _userPrefsManager.GetInt(GameEnums.UserPrefsKeys.ZendeskMessagesCount, 0); }
+        set { _userPrefsManager.SetInt(GameEnums.UserPrefsKeys.ZendeskMessagesCount, value); }
     }
 
     private static ZendeskManager _instance = null;

@@ -1,0 +1,4 @@
+using Zenject;
+
+public class OnRewardedVideoLoadedSignal : Signal<OnRewardedVideoLoadedSignal> { }
+public class OnRewardedVideoShowSignal : Signal<OnRewardedVideoShowSignal> { }

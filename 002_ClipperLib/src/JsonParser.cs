@@ -1,0 +1,37 @@
+using System;
+using Newtonsoft.Json;
+
+/// <summary>
+/// Reads game models from JSON with Newtonsoft; RuntimeGameConfig falls back to it when a save file
+/// is JSON rather than binary.
+/// </summary>
+public class JsonParser
+{
+    private static readonly JsonParser _instance = new JsonParser();
+
+    public static JsonParser Instance
+    {
+        get { return _instance; }
+    }
+
+    /// <summary>
+    /// With catchErrors a text that is not valid JSON is logged and gives default(T) instead of
+    /// throwing, so a loading coroutine still completes.
+    /// </summary>
+    public T ParseObject<T>(string json, bool catchErrors)
+    {
+        try
+        {
+            return string.IsNullOrEmpty(json) ? default(T) : JsonConvert.DeserializeObject<T>(json);
+        }
+        catch (Exception e)
+        {
+            if (!catchErrors)
+            {
+                throw;
+            }
+            DebugManager.LogError(e);
+            return default(T);
+        }
+    }
+}
