@@ -16,7 +16,7 @@ public class SuperBlurBase : MonoBehaviour
         /// <summary>
         /// The id under which the UI material takes the blurred background texture.
         /// </summary>
-        public static readonly int _BackgroundTexture = "_SuperBlurTexture".GetHashCode();
+        public static readonly int _BackgroundTexture = Shader.PropertyToID("_SuperBlurTexture");
     }
 
     public RenderMode renderMode = RenderMode.Screen;

@@ -147,7 +147,11 @@ namespace UnityEngine
                 {
                     if (r != null && GetComponent(r) == null)
                     {
-                        AddComponentInternal(r, wire);
+                        var concrete = FieldRules.ConcreteFor(r);
+                        if (concrete != null)
+                        {
+                            AddComponentInternal(concrete, wire);
+                        }
                     }
                 }
             }

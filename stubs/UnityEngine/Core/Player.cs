@@ -3,7 +3,8 @@
 // OnDisable, OnDestroy, OnApplicationPause(false) after Awake, OnApplicationQuit), runs coroutines
 // and steps frames of a fixed 1/60 s. Also the stand-in for Unity's Time.
 //
-// Host/test API: Step() runs one frame; Run(maxFrames) steps until Quit(); DeferAwake() opens a
+// Host/test API: Step() runs one frame; Run(maxFrames, realTime) steps until Quit() (paced to the
+// wall clock unless realTime is false); DeferAwake() opens a
 // scope (nesting) in which new components get no Awake/OnEnable until the outermost scope ends;
 // Quit() (called by Application.Quit) sends OnApplicationQuit; Reset() destroys everything and
 // clears engine state (other areas clear theirs by subscribing to `Resetting`).
@@ -654,12 +655,25 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Steps frames until Quit() was called (then tears everything down) or maxFrames ran; returns the frames run.</summary>
-        public static int Run(int maxFrames = int.MaxValue)
+        /// <summary>
+        /// Steps frames until Quit() was called (then tears everything down) or maxFrames ran; returns the
+        /// frames run. With realTime (as a player runs) no frame starts before its 1/60 s slot of wall-clock
+        /// time, so real work (web requests, files) takes as many frames as it would in the game.
+        /// </summary>
+        public static int Run(int maxFrames = int.MaxValue, bool realTime = true)
         {
             int frames = 0;
+            var clock = System.Diagnostics.Stopwatch.StartNew();
             while (!IsQuitRequested && frames < maxFrames)
             {
+                if (realTime)
+                {
+                    var wait = TimeSpan.FromSeconds(frames * (double)FrameTime) - clock.Elapsed;
+                    if (wait > TimeSpan.Zero)
+                    {
+                        System.Threading.Thread.Sleep(wait);
+                    }
+                }
                 Step();
                 frames++;
             }
