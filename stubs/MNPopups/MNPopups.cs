@@ -94,6 +94,6 @@ public static class MNIOSNative
     // actions: the button captions joined with "|".
     public static void showMessage(string title, string message, string actions)
     {
-        UnityEngine.Debug.Log("[MNIOSNative] \"" + title + "\": \"" + message + "\" buttons [" + string.Join(", ", (actions ?? "").Split('|')) + "]");
+        UnityEngine.Debug.Log("[MNIOSNative] \"" + title + "\": \"" + message + "\" actions \"" + actions + "\"");
     }
 }

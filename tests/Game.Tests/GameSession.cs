@@ -160,7 +160,7 @@ public sealed class GameSession : IDisposable
     {
         get
         {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            var dir = new DirectoryInfo(Environment.GetEnvironmentVariable("GAME_REPO") ?? AppContext.BaseDirectory);
             while (dir != null && !File.Exists(Path.Combine(dir.FullName, "Game.sln")))
             {
                 dir = dir.Parent;
