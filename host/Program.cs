@@ -38,7 +38,9 @@ public static class Program
 
     private static GameEnums.Scenes SceneOf(string name)
     {
-        return Config.Scenes.First(s => s.Value == name).Key;
+        // Several keys name one scene (ImageList and ImagesMenu are both "ImagesMenu"): the key spelled
+        // like the scene wins, so the ImagesMenu scene is built as such.
+        return Config.Scenes.Where(s => s.Value == name).OrderBy(s => s.Key.ToString() == name ? 0 : 1).First().Key;
     }
 
     private static void BuildScene(string name)
@@ -86,10 +88,13 @@ public static class Program
             switch (scene)
             {
                 case GameEnums.Scenes.Initialize:
+                    // Back while loading quits; the menu quits through its own back action (two presses),
+                    // so this one-press quitter sits here, where no panel holds the back key.
+                    Root<UIPressBackToQuit>();
                     break;
                 case GameEnums.Scenes.ImagesMenu:
-                    bound.Add(Root<UIImageList>());
-                    Root<UIImagesMenu>();
+                    bound.Add(SceneList(Root<UIImageList>(), null, true));
+                    bound.Add(Root<UIImagesMenu>());
                     bound.Add(Root<UISharingMenu>());
                     break;
                 case GameEnums.Scenes.Compose:
@@ -100,23 +105,94 @@ public static class Program
                     {
                         bound.Add(new GameObject(type.Name).AddComponent(type));
                     }
+                    // A scene file nests the music menu's badge text and unlock-all button in panels of their
+                    // own (the menu hides those parents), the track rows under the list's content, and the
+                    // row template's play and pause buttons in its controller group.
+                    var music = bound.OfType<UIMusicMenu>().Single();
+                    Nest((Component)GetField(music, "_unlockedCountText"), "UnlockedBadge");
+                    Nest((Component)GetField(music, "_openAllButton"), "OpenAllPanel");
+                    SetField(music, "_buttonTweeners", new UICanvasAlphaTween[0]);
+                    // The unlock reveal rests on its hidden page (1) until a track unlocks.
+                    ((UnityEngine.UI.Extensions.ScrollSnapBase)GetField(music, "_scrollSnapUnlocked")).StartingScreen = 1;
+                    var trackList = (UnityEngine.UI.ScrollRect)GetField(music, "_scrollRect");
+                    trackList.content = (RectTransform)new GameObject("Content", typeof(RectTransform)).transform;
+                    trackList.content.SetParent(trackList.transform, false);
+                    var track = (Component)GetField(music, "_baseItem");
+                    var controls = (RectTransform)new GameObject("ControllerButtons", typeof(RectTransform)).transform;
+                    controls.SetParent(track.transform, false);
+                    ((Component)GetField(track, "_playButton")).transform.SetParent(controls, false);
+                    ((Component)GetField(track, "_pauseButton")).transform.SetParent(controls, false);
+                    SetField(track, "_controllerButtons", controls);
                     // A scene file sets which booster each button stands for.
                     var magic = Root<UIMagicItem>();
                     SetField(magic, "_magicItem", GameEnums.Symboltems.MagicWard);
                     var allIn = Root<UIMagicAllInItem>();
                     SetField(allIn, "_magicItem", GameEnums.Symboltems.AllIn);
+                    // The booster buttons sit in a panel whose layout they rebuild when they resize.
+                    var magicPanel = new GameObject("UIMagicItems").transform;
+                    magic.transform.SetParent(magicPanel);
+                    allIn.transform.SetParent(magicPanel);
+                    // A scene file holds the finish animations (confetti) that ResultManager picks from.
+                    var results = Root<ResultManager>();
+                    var confetti = new GameObject("Confetti").AddComponent<ResultAnimator>();
+                    confetti.transform.SetParent(results.transform);
+                    confetti._sound = GameEnums.Sounds.Applause;
+                    SetField(results, "_animators", new[] { confetti });
+                    // ... and the tutorial menu's hint pages: one before the first step and one after each.
+                    var hints = (UnityEngine.UI.Extensions.ScrollSnapBase)GetField(GameObject.Find("UITutorialMenu").GetComponent<UITutorialMenu>(), "_scrollSnap");
+                    var hintPages = new GameObject("Pages", typeof(RectTransform)).transform;
+                    hintPages.SetParent(hints.transform, false);
+                    hints.GetComponent<UnityEngine.UI.ScrollRect>().content = (RectTransform)hintPages;
+                    for (int i = 0; i <= Config.TutorialActions.Count; i++)
+                    {
+                        new GameObject("Hint" + i, typeof(RectTransform)).transform.SetParent(hintPages, false);
+                    }
                     break;
                 default:
-                    Root<UIMainMenu>();
-                    Root<UIPressBackToQuit>();
-                    bound.Add(Root<UITopFreeTrialBanner>());
-                    bound.Add(Root<UIOurGamesList>());
+                    var mainMenu = Root<UIMainMenu>();
+                    bound.Add(mainMenu);
+                    // A scene file sets which list each menu strip is; one item template per item type
+                    // is saved active (it becomes the shared template), the other inactive.
+                    bound.Add(SceneList((Component)GetField(mainMenu, "_imageList"), GameEnums.ImageListMode.WorkHistory, true));
+                    bound.Add(SceneList((Component)GetField(mainMenu, "_newImageList"), GameEnums.ImageListMode.NewImages, false));
+                    bound.Add(SceneList((Component)GetField(mainMenu, "_categoryList"), GameEnums.ImageListMode.Categories, true));
+                    SceneList((Component)GetField(mainMenu, "_collectionList"), GameEnums.ImageListMode.Collections, false);
+                    // The menu's free-trial strip stays on screen when closed (the menu offers it only while
+                    // it is shown; it hides itself for subscribers).
+                    var topBanner = Root<UITopFreeTrialBanner>();
+                    SetField(topBanner, "_disableIfClose", false);
+                    // ... and sets which item its free-trial button buys.
+                    SetField(topBanner, "_freeKey", GameEnums.PaymentKeys.Free7Days);
+                    // Its snap rests on the closed page (1) until the offer opens.
+                    ((UnityEngine.UI.Extensions.ScrollSnapBase)GetField(topBanner, "_scrollSnap")).StartingScreen = 1;
+                    bound.Add(topBanner);
+                    // The settings panel sits in the menu; the scene binds it so its Initialize/Dispose run.
+                    bound.Add((Component)GetField(mainMenu, "_settingsMenu"));
+                    bound.Add(SceneList(Root<UIOurGamesList>(), GameEnums.ImageListMode.OurGames, true));
                     bound.Add(Root<UISharingMenu>());
                     break;
             }
 
+            // A scene file gives the sharing menu its tweener lists (serialized, so never null in Unity),
+            // starts its pages closed (the menu, the restart confirmation and the done page: 1 each), and
+            // holds the restart confirmation in a row of its own, which the menu shows and hides.
+            foreach (var sharing in bound.OfType<UISharingMenu>())
+            {
+                SetField(sharing, "_canvasTweeners", new UICanvasAlphaTween[0]);
+                SetField(sharing, "_premiumColorTweeners", new List<UIImageColorTween>());
+                foreach (var snap in new[] { "_scrollSnap", "_restartConfirmScrollSnap", "_okScrollSnap" })
+                {
+                    ((UnityEngine.UI.Extensions.ScrollSnapBase)typeof(UISharingMenu).GetField(snap, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(sharing)).StartingScreen = 1;
+                }
+                var restartRow = new GameObject("RestartRow");
+                restartRow.transform.SetParent(sharing.transform, false);
+                ((Component)typeof(UISharingMenu).GetField("_restartConfirmScrollSnap", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(sharing)).transform.SetParent(restartRow.transform, false);
+            }
+
             var binding = contextObject.AddComponent<ZenjectBinding>();
             binding.Components = bound.ToArray();
+            // The scene binds its components' interfaces too, so their IInitializable/IDisposable run.
+            binding.BindType = ZenjectBinding.BindTypes.AllInterfacesAndSelf;
             context.Run();
         }
     }
@@ -124,6 +200,78 @@ public static class Program
     private static T Root<T>() where T : Component
     {
         return new GameObject(typeof(T).Name).AddComponent<T>();
+    }
+
+    // A list as a scene holds it: on a canvas (its items measure the canvas scaler's rect), its scroll
+    // view, occlusion and infinite scroll sharing one content that the items go in, its list type on the list
+    // and on its item template, and the template's tweens pointed at their own rects (the stand-in's
+    // wiring stops short of that depth in the menu).
+    private static Component SceneList(Component list, GameEnums.ImageListMode? mode, bool activeTemplate)
+    {
+        if (list.GetComponentInParent<UnityEngine.UI.CanvasScaler>() == null)
+        {
+            var canvas = new GameObject("Canvas", typeof(Canvas), typeof(UnityEngine.UI.CanvasScaler));
+            var root = list.transform.root;
+            root.SetParent(canvas.transform, false);
+        }
+        var content = new GameObject("Content").transform;
+        var scrollView = (UnityEngine.UI.ScrollRect)GetField(list, "_scrollView");
+        content.SetParent(scrollView.transform, false);
+        foreach (var field in new[] { "_scrollView", "_scrollViewOcclusion", "_scrollViewInfinite" })
+        {
+            ((Component)GetField(list, field)).GetComponent<UnityEngine.UI.ScrollRect>().content = (RectTransform)content;
+        }
+        var template = (Component)GetField(list, "_baseItem");
+        if (mode.HasValue)
+        {
+            SetField(list, "_listType", mode.Value);
+            SetField(template, "_listType", mode.Value);
+        }
+        foreach (var tween in template.GetComponentsInChildren<IUITweener>(true).OfType<Component>())
+        {
+            if ((tween is UIRectTransformTween<Vector2> || tween is UIRectTransformTween<Vector3>) && GetField(tween, "_obj") == null)
+            {
+                SetField(tween, "_obj", tween.transform);
+            }
+        }
+        // A serialized array is never null in Unity: a list with no centring helpers holds an empty one.
+        if (list is UIImageList && GetField(list, "_scrollRectEnsureVisible") == null)
+        {
+            SetField(list, "_scrollRectEnsureVisible", new ScrollRectEnsureVisible[0]);
+        }
+        // A thumbnail's picture carries the tweens that the viewer splash takes over when it opens.
+        if (template is UIImageItem)
+        {
+            var image = ((Component)GetField(template, "_image")).gameObject;
+            foreach (var tween in new Component[] { image.AddComponent<UIRectTransformTweenPositition>(), image.AddComponent<UIRectTransformTweenScale>() })
+            {
+                if (GetField(tween, "_obj") is Component wired)
+                {
+                    UnityEngine.Object.DestroyImmediate(wired.gameObject);
+                }
+                SetField(tween, "_obj", image.transform);
+                SetField(tween, "_startOnAwake", false);
+            }
+        }
+        template.gameObject.SetActive(activeTemplate);
+        return list;
+    }
+
+    private static void Nest(Component component, string panel)
+    {
+        var parent = new GameObject(panel, typeof(RectTransform)).transform;
+        parent.SetParent(component.transform.parent, false);
+        component.transform.SetParent(parent, false);
+    }
+
+    private static object GetField(object target, string field)
+    {
+        var type = target.GetType();
+        while (type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public) == null)
+        {
+            type = type.BaseType;
+        }
+        return type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(target);
     }
 
     private static void SetField(object target, string field, object value)

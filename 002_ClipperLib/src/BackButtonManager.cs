@@ -60,7 +60,9 @@ public class BackButtonManager : ITickable
 
     public void OnClick(object obj)
     {
-        if (_actions.Count > 0 && _actions.Peek().Obj == obj)
+        // A press sequence in progress has taken its action off the stack, so later presses of the
+        // same owner's button are matched against it.
+        if (_currentAction != null ? _currentAction.Obj == obj : _actions.Count > 0 && _actions.Peek().Obj == obj)
         {
             CkeckClick();
         }
@@ -91,7 +93,13 @@ public class BackButtonManager : ITickable
             _currentCountClicks++;
             if (_currentCoroutine == null)
             {
-                _currentCoroutine = _coroutineManager.StartCoroutine(CheckClickCoroutine());
+                // A one-press action runs to the end inside StartCoroutine; its handle is kept only
+                // while the action still waits for presses.
+                var coroutine = _coroutineManager.StartCoroutine(CheckClickCoroutine());
+                if (_currentAction != null)
+                {
+                    _currentCoroutine = coroutine;
+                }
             }
             else if (_currentCountClicks >= _currentAction.Count)
             {

@@ -209,6 +209,9 @@ public class CameraManager : MonoBehaviour
             _pinchZoom.ZoomCoef = timer;
             yield return null;
         }
+        // A zoom already at its target (e.g. the preview from the full view) would end inside
+        // StartCoroutine, before OnZooming stores its handle; waiting a frame lets the handle clear.
+        yield return null;
         _currentZoomingCoroutine = null;
     }
 

@@ -38,7 +38,8 @@ public class UILocalizationPivot : UILocalizationAbstract
 
 		if(_scale)
 		{
-			_rect.localScale = _localizationManager.GetRectScale(_rect.localScale);
+			var scale = _localizationManager.GetRectScale(_rect.localScale);
+			_rect.localScale = new Vector3(scale.x, scale.y, _rect.localScale.z);
 		}
 
 		if(_pivot)

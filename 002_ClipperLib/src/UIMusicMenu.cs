@@ -187,6 +187,8 @@ public class UIMusicMenu : MonoBehaviour, IInitializable, IDisposable {
 
 
     private void OnOkClickUnlocked() {
+        // Dismissing the reveal leaves the menu closed, so the next Open opens the list.
+        _hasClose = false;
         _scrollSnapUnlocked.ChangePage(1);
         // Throws if no callback is pending, so this must only run after UnlockMusicSignal set one.
         _unlockCallback();

@@ -63,7 +63,7 @@ public class UITopFreeTrialBanner : UIFreeTrialBanner {
             if (gameObject.activeSelf) {
                 OnCloseBanner();
             }
-            DisableGridBanner();
+            _coroutineManager.StartCoroutine(DisableGridBanner());
             gameObject.SetActive(false);
         }
 

@@ -1,7 +1,10 @@
-// Stand-in for the Facebook Unity SDK (Facebook.Unity): Init marks the SDK initialized and calls back
-// at once; app activation, events and purchases are logged.
+// Stand-in for the Facebook Unity SDK (Facebook.Unity): Init completes on the next frame, as the SDK
+// answers later through its own GameObject, and only the first call does; app activation, events and
+// purchases are logged.
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 
 namespace Facebook.Unity
 {
@@ -11,13 +14,39 @@ namespace Facebook.Unity
 
     public static class FB
     {
+        private static bool _initCalled;
+
         public static bool IsInitialized { get; private set; }
+
+        [ModuleInitializer]
+        internal static void ClearOnReset()
+        {
+            UnityEngine.Player.Resetting += () => _initCalled = IsInitialized = false;
+        }
 
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
         {
-            IsInitialized = true;
+            if (_initCalled)
+            {
+                UnityEngine.Debug.Log("[Facebook] Init already called");
+                return;
+            }
+            _initCalled = true;
             UnityEngine.Debug.Log("[Facebook] Init");
+            var sdk = new UnityEngine.GameObject("UnityFacebookSDKPlugin");
+            UnityEngine.Object.DontDestroyOnLoad(sdk);
+            sdk.AddComponent<SdkObject>().StartCoroutine(CompleteInit(onInitComplete));
+        }
+
+        private static IEnumerator CompleteInit(InitDelegate onInitComplete)
+        {
+            yield return null;
+            IsInitialized = true;
             onInitComplete?.Invoke();
+        }
+
+        private sealed class SdkObject : UnityEngine.MonoBehaviour
+        {
         }
 
         public static void ActivateApp()

@@ -323,7 +323,8 @@ namespace UnityEngine
 
         public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
 
-        [JsonIgnore] public Vector3 size { get => extents * 2f; set => extents = value * 0.5f; }
+        // Read from JSON too, so a description may give "size" instead of "extents".
+        public Vector3 size { get => extents * 2f; set => extents = value * 0.5f; }
         [JsonIgnore] public Vector3 min { get => center - extents; set => SetMinMax(value, max); }
         [JsonIgnore] public Vector3 max { get => center + extents; set => SetMinMax(min, value); }
 

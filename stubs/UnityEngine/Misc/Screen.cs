@@ -36,7 +36,7 @@ namespace UnityEngine
     {
         public static string deviceModel => "Linux Stand-in Device";
         public static string operatingSystem => System.Runtime.InteropServices.RuntimeInformation.OSDescription;
-        public static bool supportsVibration => false;
+        public static bool supportsVibration { get; set; }
     }
 
     public static class Handheld

@@ -20,9 +20,11 @@ namespace UnityEngine.Networking
         public string NetworkError;
     }
 
+    // A few connections per server at a time, as a phone's HTTP stack keeps; the server stand-in
+    // (python3 -m http.server) has a listen queue of only five.
     internal static class WebFetch
     {
-        private static readonly HttpClient _client = new HttpClient(new SocketsHttpHandler { UseProxy = false })
+        private static readonly HttpClient _client = new HttpClient(new SocketsHttpHandler { UseProxy = false, MaxConnectionsPerServer = 4 })
         {
             Timeout = Timeout.InfiniteTimeSpan
         };

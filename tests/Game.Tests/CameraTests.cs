@@ -1,0 +1,94 @@
+using UnityEngine;
+using Xunit;
+
+public class CameraTests
+{
+    private static Camera Camera => Camera.main;
+    private static float Zoom => InPicture.Resolve<ViewerCameraManager>().ZoomCoef;
+
+    private static void Drag(GameSession game, Vector2 from, Vector2 to)
+    {
+        Input.SetMouseButtonDown(0, from);
+        game.Frames(1);
+        Input.SetMousePosition(to);
+        game.Frames(1);
+        Input.SetMouseButtonUp(0, to);
+        game.Frames(1);
+    }
+
+    [Fact]
+    public void WheelButtonsDragAndPinchMoveTheCameraAndTheSymbolsZoomFollows()
+    {
+        using var game = InPicture.Open("1003");
+        var symbol = GameSession.Find<UISymbolItem>();
+        Assert.Equal(1f, Zoom, 3);
+        Input.SetMousePosition(new Vector2(540, 960));
+        Input.SetScroll(10);
+        game.Frames(1);
+        Assert.Equal(47.2f, Camera.orthographicSize, 2);
+        Assert.Equal(Zoom, GameSession.Get<float>(symbol, "_currentZoom"), 3);
+
+        var panel = GameSession.Find<UIZoomingPanel>();
+        InPicture.Press(panel, "_zoomInButton");
+        game.StepUntil(() => Zoom <= 0.5f, 3, "the zoom-in step");
+        InPicture.Press(panel, "_zoomInButton");
+        game.StepUntil(() => Zoom <= 0.25f, 3, "the next zoom-in step");
+        InPicture.Press(panel, "_zoomOutButton");
+        game.StepUntil(() => Zoom >= 0.5f, 3, "the zoom-out step");
+        game.Frames(5);
+        Assert.Equal(0.5f, Zoom, 3);
+        Assert.Equal(0.5f, GameSession.Get<float>(symbol, "_currentZoom"), 3);
+
+        // 100 px at orthographic size 25.6 on a 1920 px high screen move the camera by 2.67 units.
+        Drag(game, new Vector2(540, 960), new Vector2(440, 860));
+        Assert.Equal(new Vector3(2.67f, 2.67f, -10f).ToString(), Camera.transform.position.ToString());
+
+        Input.touchSupported = true;
+        Input.SetTouches(new Touch { fingerId = 0, position = new Vector2(500, 900), phase = TouchPhase.Began }, new Touch { fingerId = 1, position = new Vector2(600, 1000), phase = TouchPhase.Began });
+        game.Frames(1);
+        Input.SetTouches(new Touch { fingerId = 0, position = new Vector2(490, 890), phase = TouchPhase.Moved }, new Touch { fingerId = 1, position = new Vector2(610, 1010), phase = TouchPhase.Moved });
+        game.Frames(1);
+        Input.SetTouches();
+        game.Frames(1);
+        Input.touchSupported = false;
+        Assert.InRange(Zoom, 0.3f, 0.49f);
+    }
+
+    [Fact]
+    public void ZoomAndPanStayWithinTheConfiguredLimits()
+    {
+        using var game = InPicture.Open("1003");
+        var limits = InPicture.Resolve<ViewerCameraManager>().CameraMinMaxOrthoZoom;
+        Assert.Equal(new Vector2(0.1f, 3f) * InPicture.Resolve<CameraManager>().GetScaleCoef(), limits);
+        Input.SetMousePosition(new Vector2(540, 960));
+        Input.SetScroll(1000);
+        game.Frames(1);
+        Assert.Equal(limits.x, Camera.orthographicSize);
+        Input.SetScroll(-1000);
+        game.Frames(1);
+        Assert.Equal(limits.y, Camera.orthographicSize);
+        InPicture.Press(GameSession.Find<UIZoomingPanel>(), "_zoomOutButton");
+        game.Frames(5);
+        Assert.Equal(limits.y, Camera.orthographicSize);
+
+        Drag(game, new Vector2(1070, 10), new Vector2(10, 1900));
+        Assert.Equal(new Vector3(25f, -5f, -10f).ToString(), Camera.transform.position.ToString());
+    }
+
+    [Fact]
+    public void TheBoosterDialogZoomsOutToThePreviewAndCancelReturnsToTheWorkingView()
+    {
+        using var game = InPicture.Open("1003");
+        InPicture.Press(GameSession.Find<UIZoomingPanel>(), "_zoomInButton");
+        game.StepUntil(() => Zoom <= 0.5f, 3, "the zoom-in step");
+        Drag(game, new Vector2(540, 960), new Vector2(440, 860));
+        var working = Camera.transform.position;
+
+        InPicture.Press(InPicture.AllIn, "_button");
+        var preview = InPicture.Resolve<CameraManager>().GetPreviewPosition;
+        game.StepUntil(() => Zoom >= 1f && Camera.transform.position.y == preview.y, 5, "the preview");
+        Assert.Equal(0f, Camera.transform.position.x);
+        InPicture.Press(InPicture.AllIn, "_cancelButton");
+        game.StepUntil(() => Zoom <= 0.5f && Camera.transform.position == working, 5, "the working view");
+    }
+}

@@ -1,0 +1,94 @@
+using System.Collections;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class ContinueTests
+{
+    private static UISharingMenu Sharing => InPicture.Resolve<UISharingMenu>();
+
+    /// <summary>A picture started with the wand on region 0 (in 1003 it fills 0 and 3), left through the back button.</summary>
+    private static GameSession Started(string key = "1003")
+    {
+        var game = InPicture.Open(key);
+        InPicture.UseWand(game, 0);
+        InPicture.Press(GameSession.Find<UIViewerMenu>(), "_backButton");
+        game.WaitForScene(GameEnums.Scenes.Menu);
+        return game;
+    }
+
+    private static void Reopen(GameSession game, string key = "1003")
+    {
+        InPicture.Resolve<SceneLoader>().LoadViewer(key, false);
+        InPicture.WaitForPicture(game);
+        game.StepUntil(() => GameSession.Get<bool>(Sharing, "_hasClose"), 5, "the sharing menu");
+        Assert.Equal(UISharingMenu.Status.AlreadyStarted, GameSession.Get<UISharingMenu.Status>(Sharing, "_currentStatus"));
+    }
+
+    [Fact]
+    public void ContinueFromTheListRestoresTheMaskAndTheSymbolsProgress()
+    {
+        using var game = Started();
+        var history = GameSession.Get<UIWorkHistoryList>(GameSession.Find<UIMainMenu>(), "_imageList");
+        IDictionary items = null;
+        // The player taps the picture once its thumbnail shows.
+        game.StepUntil(() => (items = GameSession.Get<IDictionary>(history, "_items")).Count == 1
+            && GameSession.Get<UnityEngine.UI.RawImage>(items["1003"], "_image").texture != null, 10, "my works");
+        InPicture.Press(items["1003"], "_button");
+        game.Frames(2);
+        Assert.Equal(UISharingMenu.Status.AlreadyStarted, GameSession.Get<UISharingMenu.Status>(Sharing, "_currentStatus"));
+        InPicture.Press(Sharing, "_continueButton");
+        InPicture.WaitForPicture(game);
+        game.StepUntil(() => InPicture.Current != null, 5, "a symbol");
+
+        Assert.Equal("100100", InPicture.Used);
+        Assert.True(InPicture.Asset.GetSymbols().Single(s => s.Key == "1").IsComplete);
+        Assert.Equal("2", InPicture.Current);
+        Assert.Equal(GameEnums.ImageColoringMode.Coloring, RuntimeGameConfig.ImageColoringMode);
+    }
+
+    [Fact]
+    public void RestartClearsThePictureAndTheNextFillReplacesTheSavedMask()
+    {
+        using var game = Started();
+        Reopen(game);
+        Assert.Equal("100100", InPicture.Used);
+        InPicture.Press(Sharing, "_restartButton");
+        game.StepUntil(() => InPicture.Current != null, 5, "a symbol");
+        Assert.Equal("000000", InPicture.Used);
+        var saved = InPicture.Resolve<RuntimeGameConfig>().ProgressImages.Images["1003"];
+        Assert.Equal(new[] { 0, 3 }, saved.Mask.Keys.OrderBy(k => k));
+
+        Assert.Equal("1", InPicture.Current);
+        InPicture.Tap(game, 3);
+        Assert.Equal("000100", InPicture.Used);
+        Assert.Equal(new[] { 3 }, InPicture.Resolve<RuntimeGameConfig>().ProgressImages.Images["1003"].Mask.Keys);
+    }
+
+    [Fact]
+    public void RestartingAPremiumPictureWithoutASubscriptionOpensThePremiumBanner()
+    {
+        // 1004 is premium: progress on it is left from a subscription that has since ended.
+        using var game = Started("1004");
+        Reopen(game, "1004");
+        var banner = InPicture.Resolve<UIPremiumImageBanner>();
+        Assert.False(banner.gameObject.activeSelf);
+        InPicture.Press(Sharing, "_restartButton");
+        game.Frames(2);
+        Assert.True(banner.gameObject.activeSelf);
+        Assert.Equal("1000", InPicture.Used);
+    }
+
+    [Fact]
+    public void ReplayPlaysTheSavedFillsThenReturnsToTheSavedState()
+    {
+        using var game = Started();
+        Reopen(game);
+        GameSession.Get<UISharingMenu.SharingButton>(Sharing, "_videoShareButton").Button.onClick.Invoke();
+        game.StepUntil(() => InPicture.Used == "000000", 5, "the replay's start");
+        game.StepUntil(() => InPicture.Used == "100000", 5, "the first saved fill");
+        game.StepUntil(() => game.Logged("type=video/mp4"), 10, "the replay's end and its video shared");
+        Assert.Equal("100100", InPicture.Used);
+        Assert.False(InPicture.Asset.GetImages()[0].gameObject.activeSelf);
+    }
+}

@@ -1,0 +1,195 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Zenject;
+
+public class LanguageTests
+{
+    [Fact]
+    public void MenuTextsFollowTheSystemLanguage()
+    {
+        var persistent = FirstStart();
+        using (var game = AtMenu(persistent, SystemLanguage.English))
+        {
+            Assert.Contains("Garden", CategoryNames());
+        }
+        using (var game = AtMenu(persistent, SystemLanguage.Arabic))
+        {
+            Assert.Contains("الحديقة", CategoryNames());
+            Assert.DoesNotContain("Garden", CategoryNames());
+        }
+    }
+
+    [Fact]
+    public void BackKeyClosesTheOpenPanelThenTwoQuickBackButtonPressesQuit()
+    {
+        using var game = AtMenu(FirstStart(), SystemLanguage.English);
+        var menu = GameSession.Find<UIMainMenu>();
+        var settings = GameSession.Get<UISettingsMenu>(menu, "_settingsMenu");
+        Press(menu, "_settingsButton");
+        game.Frames(2);
+        Escape(game);
+        Assert.False(settings.HasClose);
+        Assert.False(Player.IsQuitRequested);
+
+        Escape(game);
+        var start = Time.time;
+        game.StepUntil(() => Time.time > start + 1.1f, 5, "the press timeout");
+        Assert.False(Player.IsQuitRequested);
+        Press(menu, "_backButton");
+        game.Frames(2);
+        Assert.False(Player.IsQuitRequested);
+        Press(menu, "_backButton");
+        Assert.True(Player.IsQuitRequested);
+    }
+
+    [Fact]
+    public void TwoQuickBackKeyPressesOnTheMenuQuit()
+    {
+        using var game = AtMenu(FirstStart(), SystemLanguage.English);
+        Escape(game);
+        Assert.False(Player.IsQuitRequested);
+        Escape(game);
+        Assert.True(Player.IsQuitRequested);
+    }
+
+    [Fact]
+    public void BackKeyInThePicturesListGoesBackToTheMenu()
+    {
+        using var game = AtMenu(FirstStart(), SystemLanguage.English);
+        Press(GameSession.Get<UINewImagesList>(GameSession.Find<UIMainMenu>(), "_newImageList"), "_seeAllButton");
+        game.WaitForScene(GameEnums.Scenes.ImagesMenu);
+        Escape(game);
+        game.WaitForScene(GameEnums.Scenes.Menu);
+    }
+
+    [Fact]
+    public void PopupsShowTheirTextsInTheLanguage()
+    {
+        using var game = AtMenu(FirstStart(), SystemLanguage.Arabic);
+        var list = GameSession.Get<UINewImagesList>(GameSession.Find<UIMainMenu>(), "_newImageList");
+        var premium = GameSession.Get<Dictionary<string, UIImageItem>>(list, "_items").Values
+            .First(i => GameSession.Get<KeyValuePair<string, ImageModel>>(i, "_imageItem").Value.Premium);
+        Application.internetReachability = NetworkReachability.NotReachable;
+        Press(premium, "_button");
+        Assert.True(game.Logged("[MNPopup] \"لا يوجد اتصال\": \"اتصل بالإنترنت لفتح هذه الصورة.\" buttons [حسنًا]"));
+
+        Container().Resolve<NativePopupManager>().ShowRate();
+        Assert.True(game.Logged("[MNRateUsPopup] \"هل تستمتع باللعبة؟\": \"يرجى تقييمنا.\" buttons [قيّم الآن, لاحقًا, لا، شكرًا]"));
+    }
+
+    [Fact]
+    public void AnUnknownLanguageUsesTheDefaultLocaleAndAMissingTextFallsBack()
+    {
+        using var game = AtMenu(FirstStart(), SystemLanguage.French);
+        var localization = Container().Resolve<LocalizationManager>();
+        Assert.Equal("en", localization.GetLocale());
+        Assert.Contains("Garden", CategoryNames());
+
+        Application.systemLanguage = SystemLanguage.Arabic;
+        RuntimeGameConfig.Instance.Localization.GetLocalization("ar").Remove("Ok");
+        Assert.Equal("OK", localization.GetValue(GameEnums.LocalizationKey.Ok));
+        Assert.Equal("no_such_text", localization.GetValue("no_such_text"));
+    }
+
+    [Theory]
+    [InlineData(SystemLanguage.Arabic, true)]
+    [InlineData(SystemLanguage.English, false)]
+    public void RightToLeftMirrorsLayoutAndAlignmentAndKeepsTheScaleDepth(SystemLanguage language, bool mirrored)
+    {
+        using var game = AtMenu(FirstStart(), language);
+        var label = new GameObject("Label", typeof(RectTransform));
+        var rect = (RectTransform)label.transform;
+        rect.anchorMin = new Vector2(0.2f, 0f);
+        rect.anchorMax = new Vector2(0.3f, 1f);
+        rect.pivot = new Vector2(0f, 0.5f);
+        rect.anchoredPosition = new Vector2(40f, 5f);
+        rect.localScale = new Vector3(1f, 1f, 2f);
+        var text = label.AddComponent<Text>();
+        text.alignment = TextAnchor.MiddleLeft;
+        label.AddComponent<UILocalizationPivot>();
+        label.AddComponent<UILocalizationFont>();
+        game.Frames(2);
+
+        var x = mirrored ? -1f : 1f;
+        Assert.Equal(mirrored ? (0.8f, 0.7f, 1f) : (0.2f, 0.3f, 0f), (rect.anchorMin.x, rect.anchorMax.x, rect.pivot.x), new Near());
+        Assert.Equal(new Vector3(x, 1f, 2f), rect.localScale);
+        Assert.Equal(new Vector2(40f * x, 5f), rect.anchoredPosition);
+        Assert.Equal(mirrored ? TextAnchor.MiddleRight : TextAnchor.MiddleLeft, text.alignment);
+        Assert.Null(label.GetComponent<UILocalizationPivot>());
+    }
+
+    [Fact]
+    public void OnlyTheTopBackActionRunsAndEachNeedsItsPresses()
+    {
+        using var game = AtMenu(FirstStart(), SystemLanguage.English);
+        var back = Container().Resolve<BackButtonManager>();
+        var runs = new List<string>();
+        object lower = new object(), upper = new object();
+        back.AddAction(() => runs.Add("lower"), lower, 2);
+        back.AddAction(() => runs.Add("upper"), upper);
+        Escape(game);
+        Assert.Equal(new[] { "upper" }, runs);
+
+        Escape(game);
+        var start = Time.time;
+        game.StepUntil(() => Time.time > start + 1.1f, 5, "the press timeout");
+        Assert.Equal(new[] { "upper" }, runs);
+        back.OnClick(lower);
+        back.OnClick(lower);
+        game.Frames(1);
+        Assert.Equal(new[] { "upper", "lower" }, runs);
+
+        back.RemoveAction(GameSession.Get<object>(GameSession.Find<UIMainMenu>(), "_backObject"));
+        Assert.True(back.HasAction(GameSession.Get<object>(GameSession.Find<UIMainMenu>(), "_backObject")));
+    }
+
+    [Fact]
+    public void BackWhileLoadingQuits()
+    {
+        using var game = new GameSession();
+        Escape(game);
+        Assert.True(Player.IsQuitRequested);
+    }
+
+    private sealed class Near : IEqualityComparer<(float, float, float)>
+    {
+        public bool Equals((float, float, float) a, (float, float, float) b) =>
+            Mathf.Abs(a.Item1 - b.Item1) < 1e-4f && Mathf.Abs(a.Item2 - b.Item2) < 1e-4f && Mathf.Abs(a.Item3 - b.Item3) < 1e-4f;
+
+        public int GetHashCode((float, float, float) v) => 0;
+    }
+
+    private static string FirstStart()
+    {
+        using var game = new GameSession();
+        game.WaitForScene(GameEnums.Scenes.Compose);
+        return game.Persistent;
+    }
+
+    private static GameSession AtMenu(string persistent, SystemLanguage language)
+    {
+        var game = new GameSession(persistent, boot: false);
+        Application.systemLanguage = language;
+        // A player who was already offered the free trial, so its banner does not take the back key.
+        PlayerPrefs.SetInt("AskedFreeTrial", 1);
+        Program.Boot(game.Server);
+        game.WaitForScene(GameEnums.Scenes.Menu);
+        return game;
+    }
+
+    private static List<string> CategoryNames() =>
+        Object.FindObjectsOfType<UICollectionItem>().Select(i => GameSession.Get<Text>(i, "_nameText").text).ToList();
+
+    private static void Escape(GameSession game)
+    {
+        Input.SetKeyDown(KeyCode.Escape);
+        game.Frames(2);
+    }
+
+    private static void Press(object owner, string field) => GameSession.Get<Button>(owner, field).onClick.Invoke();
+
+    private static DiContainer Container() => GameSession.Find<SceneContext>().Container;
+}

@@ -1,0 +1,238 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+public class MenuTests
+{
+    private static string _afterTutorial;
+
+    // A player past the first start (the tutorial); each test starts again from a copy of that folder,
+    // so the game opens the menu. `before` may change the copy first.
+    private static GameSession Menu(Action<string> before = null)
+    {
+        if (_afterTutorial == null)
+        {
+            using var first = new GameSession();
+            first.WaitForScene(GameEnums.Scenes.Compose);
+            first.Frames(10);
+            _afterTutorial = first.Persistent;
+        }
+        var copy = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+        foreach (var file in Directory.GetFiles(_afterTutorial, "*", SearchOption.AllDirectories))
+        {
+            var target = Path.Combine(copy, Path.GetRelativePath(_afterTutorial, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.Copy(file, target);
+        }
+        before?.Invoke(copy);
+        var game = new GameSession(copy);
+        game.WaitForScene(GameEnums.Scenes.Menu);
+        return game;
+    }
+
+    private static T Field<T>(object owner, string field) => GameSession.Get<T>(owner, field);
+
+    private static void Press(object owner, string field) => Field<Button>(owner, field).onClick.Invoke();
+
+    // The list's items in the order they sit in its scroll view.
+    private static List<MonoBehaviour> Items(Component list)
+    {
+        var content = Field<ScrollRect>(list, "_scrollView").content;
+        return Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i).GetComponent<MonoBehaviour>()).ToList();
+    }
+
+    private static string Key(MonoBehaviour item) => (string)((dynamic)Field<object>(item, "_imageItem")).Key;
+
+    private static string[] Keys(Component list) => Items(list).Select(Key).ToArray();
+
+    private static Texture2D Thumbnail(MonoBehaviour item) => (Texture2D)Field<RawImage>(item, "_image").texture;
+
+    private static MonoBehaviour ItemOf(Component list, string key) => Items(list).First(i => Key(i) == key);
+
+    private static UIImageList ImageList() => GameSession.Find<UIImageList>();
+
+    [Fact]
+    public void TheMenuShowsTheCataloguesAndOpensTheirListsAndPictures()
+    {
+        using var game = Menu();
+        var menu = GameSession.Find<UIMainMenu>();
+        var newImages = Field<UINewImagesList>(menu, "_newImageList");
+        var categories = Field<UICategoryList>(menu, "_categoryList");
+        var collections = Field<UICollectionList>(menu, "_collectionList");
+        game.StepUntil(() => Items(newImages).Count >= 2 && Items(newImages).Take(2).All(i => Thumbnail(i) != null)
+            && Items(categories).Concat(Items(collections)).All(i => Thumbnail(i) != null), 10, "the menu's pictures");
+
+        Assert.False(Field<UIWorkHistoryList>(menu, "_imageList").gameObject.activeSelf);
+        game.StepUntil(() => PlayerPrefs.GetInt("AskedFreeTrial", 0) == 1, 5, "the free-trial offer");
+        Assert.Equal(new[] { "1011", "1010" }, Keys(newImages).Take(2));
+        Assert.True(Field<GameObject>(ItemOf(newImages, "1011"), "_premiumImage").activeSelf);
+        Assert.False(Field<GameObject>(ItemOf(newImages, "1010"), "_premiumImage").activeSelf);
+        Assert.Equal(new[] { "Garden", "Sea", "Shapes" }, Items(categories).Select(i => Field<Text>(i, "_nameText").text));
+        Assert.Equal(new[] { "Bright morning", "Quiet evening" }, Items(collections).Select(i => Field<Text>(i, "_nameText").text));
+
+        Press(newImages, "_seeAllButton");
+        game.WaitForScene(GameEnums.Scenes.ImagesMenu);
+        var imagesMenu = GameSession.Find<UIImagesMenu>();
+        Assert.Equal("New pictures", Field<Text>(imagesMenu, "_titleText").text);
+        game.StepUntil(() => Items(ImageList()).Count >= 2, 5, "new pictures");
+        Assert.Equal(new[] { "1011", "1010" }, Keys(ImageList()).Take(2));
+
+        Press(imagesMenu, "_backButton");
+        game.WaitForScene(GameEnums.Scenes.Menu);
+        categories = Field<UICategoryList>(GameSession.Find<UIMainMenu>(), "_categoryList");
+        game.StepUntil(() => Items(categories).Count == 3, 5, "categories");
+        Press(Items(categories)[1], "_button");
+        game.WaitForScene(GameEnums.Scenes.ImagesMenu);
+        imagesMenu = GameSession.Find<UIImagesMenu>();
+        Assert.Equal("Sea", Field<Text>(imagesMenu, "_titleText").text);
+        game.StepUntil(() => Field<RawImage>(imagesMenu, "_iconImage").texture != null && Items(ImageList()).Count >= 2
+            && Thumbnail(Items(ImageList())[1]) != null, 10, "the category's icon and pictures");
+        Assert.Equal(new[] { "1008", "1007" }, Keys(ImageList()).Take(2));
+
+        Press(ItemOf(ImageList(), "1007"), "_button");
+        game.WaitForScene(GameEnums.Scenes.Compose);
+        Assert.Equal("1007", RuntimeGameConfig.ImageItemKey);
+    }
+
+    [Fact]
+    public void APremiumPictureOffersTheSubscriptionAndStaysLockedWhenTheStoreDoesNotPay()
+    {
+        using var game = Menu();
+        var newImages = Field<UINewImagesList>(GameSession.Find<UIMainMenu>(), "_newImageList");
+        game.StepUntil(() => Items(newImages).Count > 0 && Thumbnail(Items(newImages)[0]) != null, 10, "the first thumbnail");
+        Press(ItemOf(newImages, "1011"), "_button");
+        game.StepUntil(() => GameSession.Find<UIPremiumImageBanner>() is var b && b != null && Field<bool>(b, "_currentStatus"), 5, "the premium banner");
+        var banner = GameSession.Find<UIPremiumImageBanner>();
+        Assert.Same(Thumbnail(ItemOf(newImages, "1011")), Field<RawImage>(banner, "_rawImage").texture);
+
+        Press(banner, "_subscriptionButton");
+        game.StepUntil(() => GameSession.Find<UIPaidBanner>() is var p && p != null && Field<bool>(p, "_currentStatus"), 5, "the paywall");
+        game.Frames(30);
+        Assert.Equal("Menu", SceneManager.GetActiveScene().name);
+        Assert.Null(RuntimeGameConfig.ImageItemKey);
+    }
+
+    [Fact]
+    public void MyWorksListsStartedPicturesNewestFirstAndOffersToContinueThem()
+    {
+        using var game = Menu();
+        var menu = GameSession.Find<UIMainMenu>();
+        var progress = RuntimeGameConfig.Instance.ProgressImages.Images;
+        progress["1003"] = new UserDataModel.ProgressImagesModel.SavedImageModel { Timestamp = 100 };
+        progress["1007"] = new UserDataModel.ProgressImagesModel.SavedImageModel { Timestamp = 300 };
+        progress["1005"] = new UserDataModel.ProgressImagesModel.SavedImageModel { Timestamp = 200 };
+
+        // The menu reads the works when it opens again.
+        Press(Field<UINewImagesList>(menu, "_newImageList"), "_seeAllButton");
+        game.WaitForScene(GameEnums.Scenes.ImagesMenu);
+        Press(GameSession.Find<UIImagesMenu>(), "_backButton");
+        game.WaitForScene(GameEnums.Scenes.Menu);
+        var works = Field<UIWorkHistoryList>(GameSession.Find<UIMainMenu>(), "_imageList");
+        Assert.True(works.gameObject.activeSelf);
+        game.StepUntil(() => Items(works).Count == 3, 5, "three works");
+        Assert.Equal(new[] { "1007", "1005", "1003" }, Keys(works));
+
+        Press(ItemOf(works, "1005"), "_button");
+        var sharing = SceneManager.GetActiveScene().GetRootGameObjects().Select(r => r.GetComponentInChildren<UISharingMenu>(true)).First(m => m != null);
+        game.StepUntil(() => Field<UISharingMenu.Status>(sharing, "_currentStatus") == UISharingMenu.Status.AlreadyStarted, 5, "the sharing menu");
+        Assert.Equal("1005", RuntimeGameConfig.ImageItemKey);
+        var continueButton = Field<Button>(sharing, "_continueButton").gameObject.activeSelf ? "_continueButton" : "_continueMiniButton";
+        Press(sharing, continueButton);
+        game.WaitForScene(GameEnums.Scenes.Compose);
+        Assert.Equal("1005", RuntimeGameConfig.ImageItemKey);
+        Assert.Equal(GameEnums.ImageColoringMode.Continue, RuntimeGameConfig.ImageColoringMode);
+    }
+
+    [Fact]
+    public void ListsShowTheNewestKeysAndDropUnknownAndFuturePictures()
+    {
+        // A tall screen: every item of a list is in view, so the list pages through all of them.
+        Action<Scene, LoadSceneMode> tall = (scene, mode) =>
+        {
+            foreach (var view in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Extensions.UI_ScrollRectOcclusion>())
+            {
+                ((RectTransform)view.transform).sizeDelta = new Vector2(100, 10000);
+            }
+        };
+        SceneManager.sceneLoaded += tall;
+        try
+        {
+            using var game = Menu();
+            var config = RuntimeGameConfig.Instance;
+            for (var key = 1012; key <= 1024; key++)
+            {
+                config.Images.Images[key.ToString()] = new ImageModel { Image = "preview_1000.bytes", Android = "picture_a.bundle", Timestamp = 1700000000 };
+            }
+            var future = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds + 86400;
+            config.Images.Images["1001"].Timestamp = future;
+            config.Images.Images["1002"].Timestamp = future;
+            config.ProgressImages.Images["1002"] = new UserDataModel.ProgressImagesModel.SavedImageModel { Timestamp = 1 };
+            config.Categories.GetItem("garden").Items.Add("999");
+
+            Press(Field<UINewImagesList>(GameSession.Find<UIMainMenu>(), "_newImageList"), "_seeAllButton");
+            game.WaitForScene(GameEnums.Scenes.ImagesMenu);
+            Assert.Equal(Enumerable.Range(1005, 20).Reverse().Select(k => k.ToString()), Field<List<string>>(ImageList(), "_keys"));
+            Press(GameSession.Find<UIImagesMenu>(), "_backButton");
+            game.WaitForScene(GameEnums.Scenes.Menu);
+
+            var categories = Field<UICategoryList>(GameSession.Find<UIMainMenu>(), "_categoryList");
+            game.StepUntil(() => Items(categories).Count == 3, 5, "categories");
+            Press(Items(categories)[0], "_button");
+            game.WaitForScene(GameEnums.Scenes.ImagesMenu);
+            game.StepUntil(() => Items(ImageList()).Count == 3, 5, "the garden's pictures");
+            game.Frames(30);
+            Assert.Equal(new[] { "1004", "1003", "1002" }, Keys(ImageList()));
+        }
+        finally
+        {
+            SceneManager.sceneLoaded -= tall;
+        }
+    }
+
+    [Fact]
+    public void IconsAreReadFromTheCacheBeforeTheServerAndDownloadsAreCached()
+    {
+        var cached = Enumerable.Repeat((byte)7, 4 * 4 * 4).ToArray();
+        string persistent = null;
+        using var game = Menu(copy =>
+        {
+            persistent = copy;
+            Directory.CreateDirectory(Path.Combine(copy, "bundles", "categories"));
+            File.WriteAllBytes(Path.Combine(copy, "bundles", "categories", "category_sea.bytes"), cached);
+        });
+        var categories = Field<UICategoryList>(GameSession.Find<UIMainMenu>(), "_categoryList");
+        game.StepUntil(() => Items(categories).Count == 3 && Items(categories).All(i => Thumbnail(i) != null), 10, "category pictures");
+
+        Assert.Equal(cached, Thumbnail(Items(categories)[1]).GetRawTextureData());
+        var garden = Path.Combine(persistent, "bundles", "categories", "category_garden.bytes");
+        game.StepUntil(() => File.Exists(garden) && new FileInfo(garden).Length == cached.Length, 5, "the garden picture in the cache");
+        Assert.Equal(File.ReadAllBytes(garden), Thumbnail(Items(categories)[0]).GetRawTextureData());
+        Assert.NotEqual(cached, File.ReadAllBytes(garden));
+    }
+
+    [Fact]
+    public void BackReturnsThroughTheScenesOpenedSkippingTheColouringScene()
+    {
+        using var game = Menu();
+        var categories = Field<UICategoryList>(GameSession.Find<UIMainMenu>(), "_categoryList");
+        game.StepUntil(() => Items(categories).Count == 3, 5, "categories");
+        Press(Items(categories)[2], "_button");
+        game.WaitForScene(GameEnums.Scenes.ImagesMenu);
+        game.StepUntil(() => Items(ImageList()).Count >= 2, 5, "the shapes");
+        Press(ItemOf(ImageList(), "1010"), "_button");
+        game.WaitForScene(GameEnums.Scenes.Compose);
+        game.StepUntil(() => GameSession.Find<AssetImage>() != null, 10, "the picture");
+
+        Press(GameSession.Find<UIViewerMenu>(), "_backButton");
+        game.WaitForScene(GameEnums.Scenes.ImagesMenu);
+        Assert.Equal("Shapes", Field<Text>(GameSession.Find<UIImagesMenu>(), "_titleText").text);
+        Press(GameSession.Find<UIImagesMenu>(), "_backButton");
+        game.WaitForScene(GameEnums.Scenes.Menu);
+        Assert.NotNull(GameSession.Find<UIMainMenu>());
+    }
+}

@@ -1,0 +1,199 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
+using UnityEngine.UI.Extensions;
+using Xunit;
+
+/// <summary>The paywall, the purchase result, the free-trial offers and the ads, against the stand-in store.</summary>
+public class SubscriptionTests
+{
+    private static T Resolve<T>() => GameSession.Find<Zenject.SceneContext>().Container.Resolve<T>();
+    private static void Press(UnityEngine.Object owner, string button) => GameSession.Get<Button>(owner, button).onClick.Invoke();
+
+    /// <summary>A later start of a player who went through the first start; it waits for the Menu.</summary>
+    private static GameSession SecondStart(string persistent = null, string server = null)
+    {
+        if (persistent == null)
+        {
+            using (var first = new GameSession())
+            {
+                first.WaitForScene(GameEnums.Scenes.Compose);
+                persistent = first.Persistent;
+            }
+        }
+        var game = new GameSession(persistent, boot: false);
+        Program.Boot(server ?? game.Server);
+        game.WaitForScene(GameEnums.Scenes.Menu);
+        return game;
+    }
+
+    /// <summary>Opens a picture and, in its music menu, the unlock-all paywall.</summary>
+    private static UIPaidBanner OpenPaywall(GameSession game)
+    {
+        GameSession.Find<SceneLoader>().LoadViewer("1002", false);
+        game.WaitForScene(GameEnums.Scenes.Compose);
+        game.StepUntil(() => Resolve<IAPManager>().GetProductInfo(GameEnums.PaymentKeys.Paid1Month) != null, 10, "the store");
+        var music = GameSession.Find<UIMusicMenu>();
+        Press(GameSession.Find<UIViewerMenu>(), "_musicButton");
+        game.StepUntil(() => GameSession.Get<ScrollSnapBase>(music, "_scrollSnap").CurrentPage == 1, 5, "the track list");
+        Press(music, "_openAllButton");
+        var paywall = UIPaidBanner.Instance;
+        game.StepUntil(() => Opened(paywall), 5, "the paywall");
+        return paywall;
+    }
+
+    private static bool Opened(UIScrollSnapBanner banner) =>
+        banner.gameObject.activeInHierarchy && GameSession.Get<bool>(banner, "_currentStatus");
+
+    private static UIPaidBanner.Banner.BuyButton BuyButton(UIPaidBanner paywall, GameEnums.PaymentKeys key) =>
+        GameSession.Get<System.Collections.Generic.List<UIPaidBanner.Banner>>(paywall, "_banners")[0].Buttons.Single(b => b.Key == key);
+
+    [Fact]
+    public void TheUnpaidStoreShowsTheErrorPageAndUnlocksNothing()
+    {
+        using (var game = SecondStart())
+        {
+            var paywall = OpenPaywall(game);
+            var month = BuyButton(paywall, GameEnums.PaymentKeys.Paid1Month);
+            Assert.Equal("Fake title for com.example.colorbook.month", month.NameText.text);
+            Assert.Equal("$0.01", month.PriceText.text);
+            month.Button.onClick.Invoke();
+            var result = UISubscriptionResultBanner.Instance;
+            game.StepUntil(() => Opened(result) && GameSession.Get<GameObject>(result, "_errorPanel").activeSelf, 5, "the error page");
+            Assert.True(game.Logged("[IAP] Stand-in store: com.example.colorbook.month not paid"));
+            Assert.False(GameSession.Get<GameObject>(result, "_succcessfulPanel").activeSelf);
+            Assert.False(Resolve<IAPManager>().HasSubscription());
+            Assert.Empty(Resolve<RuntimeGameConfig>().Subscriptions);
+            Assert.All(UnityEngine.Object.FindObjectsOfType<UIMusicItem>(), i => Assert.Equal(UIMusicItem.Status.Locked, i.CurrentStatus));
+        }
+    }
+
+    [Fact]
+    public void APaidYearShowsTheSuccessPageRecordsTheSubscriptionAndUnlocksTheTracks()
+    {
+        using (var game = SecondStart())
+        {
+            var paywall = OpenPaywall(game);
+            StandInStore.PayNextPurchase();
+            BuyButton(paywall, GameEnums.PaymentKeys.Paid1Year).Button.onClick.Invoke();
+            var result = UISubscriptionResultBanner.Instance;
+            game.StepUntil(() => Opened(result) && GameSession.Get<GameObject>(result, "_succcessfulPanel").activeSelf, 5, "the success page");
+            var iap = Resolve<IAPManager>();
+            Assert.True(iap.HasSubscription());
+            var saved = Resolve<RuntimeGameConfig>().Subscriptions["paid_1_year"];
+            Assert.InRange(saved.Timestamp.AddSeconds(saved.Time), DateTime.UtcNow.AddYears(1).AddMinutes(-1), DateTime.UtcNow.AddYears(1));
+
+            Press(result, "_successfulButton");
+            game.StepUntil(() => !paywall.gameObject.activeSelf, 5, "the paywall to hide");
+            var music = GameSession.Find<UIMusicMenu>();
+            Assert.All(UnityEngine.Object.FindObjectsOfType<UIMusicItem>(), i => Assert.Equal(UIMusicItem.Status.Unlocked, i.CurrentStatus));
+            Assert.False(GameSession.Get<Button>(music, "_openAllButton").transform.parent.gameObject.activeSelf);
+
+            // Back in the menu: no free-trial offer and no ad banner for a subscriber.
+            var adsShown = game.Log.Count(l => l.StartsWith("[Appodeal] show("));
+            GameSession.Find<SceneLoader>().LoadScene(GameEnums.Scenes.Menu);
+            game.WaitForScene(GameEnums.Scenes.Menu);
+            Assert.Null(GameSession.Find<UITopFreeTrialBanner>());
+            Assert.Equal(adsShown, game.Log.Count(l => l.StartsWith("[Appodeal] show(")));
+        }
+    }
+
+    [Fact]
+    public void TheFreeTrialLastsSevenDaysAndOfflineTheSavedExpiryDecides()
+    {
+        string persistent;
+        using (var game = SecondStart())
+        {
+            persistent = game.Persistent;
+            game.StepUntil(() => Resolve<IAPManager>().GetProductInfo(GameEnums.PaymentKeys.Free7Days) != null, 10, "the store");
+            var top = GameSession.Find<UITopFreeTrialBanner>();
+            Press(top, "_openButton");
+            game.StepUntil(() => Opened(top), 5, "the free-trial offer to open");
+            StandInStore.PayNextPurchase();
+            Press(top, "_tryFreeTrialButton");
+            var result = UISubscriptionResultBanner.Instance;
+            game.StepUntil(() => Opened(result) && GameSession.Get<GameObject>(result, "_succcessfulPanel").activeSelf, 5, "the success page");
+            Assert.Equal(7 * 24 * 3600, Resolve<RuntimeGameConfig>().Subscriptions["free_7_days"].Time);
+            Press(result, "_successfulButton");
+            game.StepUntil(() => !top.gameObject.activeSelf, 5, "the offer to hide");
+        }
+
+        // Offline, a week later minus a day: still subscribed; no ads are set up and no offer shows.
+        Offline(persistent, TimeSpan.FromDays(-6), game =>
+        {
+            Assert.True(Resolve<IAPManager>().HasSubscription());
+            Assert.False(GameSession.Get<bool>(GameSession.Find<AdsManager>(), "_isInitialize"));
+            Assert.Null(GameSession.Find<UITopFreeTrialBanner>());
+        });
+
+        // Offline, eight days after the start: the trial has run out, the ads are set up again and the
+        // trial is not offered again.
+        Offline(persistent, TimeSpan.FromDays(-2), game =>
+        {
+            Assert.False(Resolve<IAPManager>().HasSubscription());
+            Assert.True(GameSession.Get<bool>(GameSession.Find<AdsManager>(), "_isInitialize"));
+            var top = UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects()
+                .Select(g => g.GetComponent<UITopFreeTrialBanner>()).Single(b => b != null);
+            Assert.False(top.gameObject.activeSelf);
+            Assert.False(GameSession.Get<GameObject>(top, "_rectInGroup").activeSelf);
+        });
+    }
+
+    /// <summary>Moves the saved subscription's start by `shift`, then starts the game offline.</summary>
+    private static void Offline(string persistent, TimeSpan shift, Action<GameSession> check)
+    {
+        using (var game = new GameSession(persistent, boot: false))
+        {
+            Program.Boot(game.Server);
+            game.WaitForScene(GameEnums.Scenes.Menu);
+            var config = Resolve<RuntimeGameConfig>();
+            config.Subscriptions["free_7_days"].Timestamp += shift;
+            config.SaveUserData();
+        }
+        using (var game = new GameSession(persistent, boot: false))
+        {
+            Application.internetReachability = NetworkReachability.NotReachable;
+            Program.Boot(game.Server);
+            game.WaitForScene(GameEnums.Scenes.Menu);
+            check(game);
+        }
+    }
+
+    private static UIImageItem Picture(GameSession game, string key)
+    {
+        UIImageItem item = null;
+        game.StepUntil(() => (item = UnityEngine.Object.FindObjectsOfType<UIImageItem>().FirstOrDefault(i =>
+            GameSession.Get<System.Collections.Generic.KeyValuePair<string, ImageModel>>(i, "_imageItem").Key == key)) != null, 10, "picture " + key);
+        return item;
+    }
+
+    [Fact]
+    public void WithoutAdsAPicturesOffersRouteToThePaywallAndPicturesOpenAtOnce()
+    {
+        using (var game = SecondStart())
+        {
+            Press(Picture(game, "1011"), "_button");
+            var premium = Resolve<UIPremiumImageBanner>();
+            game.StepUntil(() => Opened(premium), 5, "the premium offer");
+            Press(premium, "_rewardAdsButton");
+            Assert.True(Opened(premium));
+            Assert.Equal(GameEnums.Scenes.Menu.ToString(), UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+
+            Press(premium, "_subscriptionButton");
+            var paywall = UIPaidBanner.Instance;
+            game.StepUntil(() => Opened(paywall), 5, "the paywall");
+            GameSession.Get<System.Collections.Generic.List<UIPaidBanner.Banner>>(paywall, "_banners")[0].CloseButton.onClick.Invoke();
+            game.StepUntil(() => !paywall.gameObject.activeSelf, 5, "the paywall to close");
+            Assert.Equal(0, GameSession.Get<ScrollSnapBase>(premium, "_scrollSnap").CurrentPage);
+
+            // A free picture asks for an interstitial, which never loads, and opens straight away.
+            Press(Picture(game, "1010"), "_button");
+            game.WaitForScene(GameEnums.Scenes.Compose);
+            Assert.True(game.Logged("[Appodeal] isLoaded(3) -> false"));
+            // Once the picture is on screen it asks for the ad banner (none loads).
+            game.StepUntil(() => game.Logged("[Appodeal] show(4, Banner_phone)"), 10, "the ad banner");
+        }
+    }
+}
