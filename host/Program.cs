@@ -182,11 +182,11 @@ public static class Program
                 SetField(sharing, "_premiumColorTweeners", new List<UIImageColorTween>());
                 foreach (var snap in new[] { "_scrollSnap", "_restartConfirmScrollSnap", "_okScrollSnap" })
                 {
-                    ((UnityEngine.UI.Extensions.ScrollSnapBase)typeof(UISharingMenu).GetField(snap, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(sharing)).StartingScreen = 1;
+                    ((UnityEngine.UI.Extensions.ScrollSnapBase)GetField(sharing, snap)).StartingScreen = 1;
                 }
                 var restartRow = new GameObject("RestartRow");
                 restartRow.transform.SetParent(sharing.transform, false);
-                ((Component)typeof(UISharingMenu).GetField("_restartConfirmScrollSnap", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(sharing)).transform.SetParent(restartRow.transform, false);
+                ((Component)GetField(sharing, "_restartConfirmScrollSnap")).transform.SetParent(restartRow.transform, false);
             }
 
             var binding = contextObject.AddComponent<ZenjectBinding>();
@@ -264,23 +264,24 @@ public static class Program
         component.transform.SetParent(parent, false);
     }
 
-    private static object GetField(object target, string field)
+    private static System.Reflection.FieldInfo Field(object target, string field)
     {
         var type = target.GetType();
-        while (type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public) == null)
+        System.Reflection.FieldInfo info;
+        while ((info = type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)) == null)
         {
             type = type.BaseType;
         }
-        return type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(target);
+        return info;
+    }
+
+    private static object GetField(object target, string field)
+    {
+        return Field(target, field).GetValue(target);
     }
 
     private static void SetField(object target, string field, object value)
     {
-        var type = target.GetType();
-        while (type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public) == null)
-        {
-            type = type.BaseType;
-        }
-        type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(target, value);
+        Field(target, field).SetValue(target, value);
     }
 }
