@@ -526,12 +526,16 @@ public class RuntimeGameConfig : IInitializable, ILateDisposable
 
     private void WriteFile(string path, object obj)
     {
-        if (_savedItems.Contains(path))
+        // Saves run on worker tasks, so the set of files being written is shared under a lock.
+        lock (_savedItems)
         {
-            return;
+            if (_savedItems.Contains(path))
+            {
+                return;
+            }
+
+            _savedItems.Add(path);
         }
-            
-        _savedItems.Add(path);
 
         try
         {
@@ -557,7 +561,10 @@ public class RuntimeGameConfig : IInitializable, ILateDisposable
         }
         finally
         {
-            _savedItems.Remove(path);
+            lock (_savedItems)
+            {
+                _savedItems.Remove(path);
+            }
         }
     }
     

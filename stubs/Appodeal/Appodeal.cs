@@ -37,12 +37,8 @@ namespace AppodealAds.Unity.Api
 {
     public static class Appodeal
     {
-        public const int NONE = 0;
         public const int INTERSTITIAL = 3;
         public const int BANNER = 4;
-        public const int BANNER_BOTTOM = 8;
-        public const int BANNER_TOP = 16;
-        public const int BANNER_VIEW = 64;
         public const int REWARDED_VIDEO = 128;
 
         public enum LogLevel

@@ -27,8 +27,6 @@ namespace NatCorderU.Core
     {
         private static CameraRecorder _session;
 
-        public static bool IsRecording => _session != null;
-
         public static void StartRecording(Camera camera, Configuration configuration, Action<string> videoCallback)
         {
             if (_session != null)

@@ -81,5 +81,4 @@ public class OSSubscriptionState
 {
     public bool subscribed;
     public string userId;
-    public string pushToken;
 }

@@ -217,11 +217,6 @@ namespace UnityEngine.Purchasing
 
         public Product[] all => _products;
 
-        public Product WithID(string id)
-        {
-            return _products.FirstOrDefault(p => p.definition.id == id);
-        }
-
         public Product WithStoreSpecificID(string id)
         {
             return _products.FirstOrDefault(p => p.definition.storeSpecificId == id);

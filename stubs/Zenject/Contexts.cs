@@ -78,8 +78,6 @@ namespace Zenject
 
         public override DiContainer Container => _container;
 
-        public bool HasRun => _container != null;
-
         /// <summary>
         /// Builds the container: scene ZenjectBindings, ScriptableObject installers then MonoInstallers (in list
         /// order), NonLazy bindings, queued instances, then every not yet injected MonoBehaviour of the active

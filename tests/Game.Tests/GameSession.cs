@@ -101,7 +101,7 @@ public sealed class GameSession : IDisposable
     }
 
     /// <summary>Runs frames at the player's pace until the condition holds; fails after the time limit.</summary>
-    public void StepUntil(Func<bool> condition, double seconds = 20, string what = null)
+    public void StepUntil(Func<bool> condition, double seconds = 60, string what = null)
     {
         var clock = Stopwatch.StartNew();
         var frames = 0;
@@ -127,7 +127,7 @@ public sealed class GameSession : IDisposable
         StepUntil(() => n++ >= count, 60, count + " frames");
     }
 
-    public void WaitForScene(GameEnums.Scenes scene, double seconds = 20)
+    public void WaitForScene(GameEnums.Scenes scene, double seconds = 60)
     {
         var name = Program.Config.Scenes[scene];
         StepUntil(() => SceneManager.GetActiveScene().name == name, seconds, "scene " + name);

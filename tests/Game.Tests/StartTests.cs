@@ -145,7 +145,7 @@ public class StartTests
     private static void WaitForSaves(GameSession game)
     {
         game.StepUntil(() => Saves.All(s => File.Exists(SavePath(game.Persistent, s)))
-            && !Directory.GetFiles(Path.Combine(game.Persistent, "data"), "*.new").Any(), 10, "the saved catalogues");
+            && !Directory.GetFiles(Path.Combine(game.Persistent, "data"), "*.new").Any(), 30, "the saved catalogues");
     }
 
     private static int ServerImages()

@@ -122,11 +122,6 @@ namespace UnityEngine
         {
             _enabled = value;
         }
-
-        public bool isActiveAndEnabled
-        {
-            get { return _enabled && _gameObject != null && _gameObject.activeInHierarchy; }
-        }
     }
 
     public class MonoBehaviour : Behaviour

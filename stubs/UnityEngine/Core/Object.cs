@@ -37,13 +37,6 @@ namespace UnityEngine
             set { _name = value; }
         }
 
-        public HideFlags hideFlags { get; set; }
-
-        public int GetInstanceID()
-        {
-            return _instanceId;
-        }
-
         public override string ToString()
         {
             return (name ?? "") + " (" + GetType().FullName + ")";

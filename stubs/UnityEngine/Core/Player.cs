@@ -47,11 +47,6 @@ namespace UnityEngine
 
         public static bool IsQuitRequested { get; private set; }
 
-        public static bool IsQuitting
-        {
-            get { return IsQuitRequested; }
-        }
-
         public static bool InStep
         {
             get { return _inStep; }
@@ -766,22 +761,12 @@ namespace UnityEngine
             get { return Player.FrameTime; }
         }
 
-        public static float unscaledDeltaTime
-        {
-            get { return Player.FrameTime; }
-        }
-
         public static float time
         {
             get { return (float)Player.TimeNow; }
         }
 
         public static float unscaledTime
-        {
-            get { return (float)Player.UnscaledTimeNow; }
-        }
-
-        public static float realtimeSinceStartup
         {
             get { return (float)Player.UnscaledTimeNow; }
         }

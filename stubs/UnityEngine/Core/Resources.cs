@@ -197,11 +197,6 @@ namespace UnityEngine
             return new AssetBundleRequest(LoadAsset(name, type), null);
         }
 
-        public Object[] LoadAllAssets()
-        {
-            return _descriptions.Select(d => (Object)Build(d.Key)).ToArray();
-        }
-
         public void Unload(bool unloadAllLoadedObjects)
         {
             if (unloadAllLoadedObjects)

@@ -41,11 +41,6 @@ namespace UnityEngine.SceneManagement
             get { return _data != null && _data.Loaded; }
         }
 
-        public bool IsValid()
-        {
-            return _data != null;
-        }
-
         /// <summary>The scene's root objects, inactive ones too, in creation order.</summary>
         public GameObject[] GetRootGameObjects()
         {

@@ -167,22 +167,10 @@ namespace UnityEngine
             set { _localPosition = value; }
         }
 
-        public Quaternion localRotation
-        {
-            get { return _localRotation; }
-            set { _localRotation = value; }
-        }
-
         public Vector3 localScale
         {
             get { return _localScale; }
             set { _localScale = value; }
-        }
-
-        public Vector3 localEulerAngles
-        {
-            get { return QMath.ToEuler(_localRotation); }
-            set { _localRotation = QMath.Euler(value); }
         }
 
         public Vector3 position
@@ -250,11 +238,6 @@ namespace UnityEngine
         public Vector3 TransformDirection(Vector3 d)
         {
             return QMath.Rotate(rotation, d);
-        }
-
-        public Vector3 InverseTransformDirection(Vector3 d)
-        {
-            return QMath.Rotate(QMath.Inverse(rotation), d);
         }
 
         public void Translate(Vector3 translation, Space relativeTo = Space.Self)
@@ -363,15 +346,6 @@ namespace UnityEngine
                 }
                 return new Rect(-_pivot.x * w, -_pivot.y * h, w, h);
             }
-        }
-
-        public void GetWorldCorners(Vector3[] fourCornersArray)
-        {
-            var r = rect;
-            fourCornersArray[0] = TransformPoint(new Vector3(r.x, r.y, 0f));
-            fourCornersArray[1] = TransformPoint(new Vector3(r.x, r.y + r.height, 0f));
-            fourCornersArray[2] = TransformPoint(new Vector3(r.x + r.width, r.y + r.height, 0f));
-            fourCornersArray[3] = TransformPoint(new Vector3(r.x + r.width, r.y, 0f));
         }
 
         internal override void CopyFrom(Transform source)

@@ -46,12 +46,6 @@ namespace UnityEngine
 
         public Keyframe this[int index] => _keys[index];
 
-        public int AddKey(float time, float value)
-        {
-            keys = _keys.Append(new Keyframe(time, value)).ToArray();
-            return Array.FindIndex(_keys, k => k.time == time);
-        }
-
         public float Evaluate(float time)
         {
             var k = _keys;
@@ -73,17 +67,6 @@ namespace UnityEngine
                 }
             }
             return k[k.Length - 1].value;
-        }
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            float slope = timeEnd != timeStart ? (valueEnd - valueStart) / (timeEnd - timeStart) : 0f;
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
         }
     }
 }

@@ -59,19 +59,13 @@ namespace UnityEngine
             }
         }
 
-        public static string dataPath => AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
-        public static string temporaryCachePath => Path.GetTempPath();
-
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static bool isEditor => false;
-        public static bool isMobilePlatform => false;
         public static bool isPlaying => true;
         public static string identifier => "com.standin.colorbynumber";
         public static string version => "1.0.0";
         public static string productName => "Color by Number";
-        public static string companyName => "Stand-in";
         public static int targetFrameRate { get; set; } = -1;
 
         public static void Quit() => Player.Quit();

@@ -69,10 +69,7 @@ namespace UnityEngine
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
-        public bool mute { get; set; }
         public bool loop { get; set; }
-        public bool playOnAwake { get; set; } = true;
 
         // Playing from Play until Stop/Pause or, for a clip that does not loop, until its length has passed.
         public bool isPlaying => _playing && clip != null && (loop || Time.time - _startTime < clip.length);

@@ -17,10 +17,7 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
-        public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
         public RenderTexture targetTexture { get; set; }
 
         // The part of the screen (or target texture) drawn into, normalized.
@@ -43,16 +40,11 @@ namespace UnityEngine
             }
         }
 
-        public int pixelWidth => (int)pixelRect.width;
-        public int pixelHeight => (int)pixelRect.height;
-
         public float aspect
         {
             get => _aspect ?? (pixelRect.height > 0 ? pixelRect.width / pixelRect.height : 1f);
             set => _aspect = value;
         }
-
-        public void ResetAspect() => _aspect = null;
 
         // The enabled camera tagged "MainCamera", else the first enabled camera.
         public static Camera main
@@ -63,8 +55,6 @@ namespace UnityEngine
                 return cameras.FirstOrDefault(c => c.CompareTag("MainCamera")) ?? cameras.FirstOrDefault();
             }
         }
-
-        public static Camera[] allCameras => FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray();
 
         // Nothing is drawn.
         public void Render() { }
@@ -181,28 +171,11 @@ namespace UnityEngine
                 return -1;
             }
         }
-
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? _names[layer] ?? "" : "";
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (var n in layerNames)
-            {
-                int layer = NameToLayer(n);
-                if (layer >= 0)
-                {
-                    mask |= 1 << layer;
-                }
-            }
-            return mask;
-        }
     }
 
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
 
         // The collider's shape in local space.
         internal virtual Bounds LocalBounds => new Bounds();
@@ -275,7 +248,6 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
 
         internal override Bounds LocalBounds => sharedMesh != null ? sharedMesh.bounds : new Bounds();
 
@@ -337,7 +309,6 @@ namespace UnityEngine
     public static class Physics
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public const int AllLayers = -1;
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
@@ -386,8 +357,6 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public bool enabled { get; set; } = true;
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
 
         // The renderer's own material (the stand-in does not copy materials on access).
         public Material sharedMaterial { get; set; }
@@ -437,7 +406,6 @@ namespace UnityEngine
 
     public class SpriteRenderer : Renderer
     {
-        public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
     }
 
@@ -451,21 +419,15 @@ namespace UnityEngine
         public string currentState { get; private set; }
 
         public void SetTrigger(string name) => _triggers.Add(name);
-        public void ResetTrigger(string name) => _triggers.Remove(name);
-        public bool IsTriggerSet(string name) => _triggers.Contains(name);
         public void SetBool(string name, bool value) => _parameters[name] = value;
-        public bool GetBool(string name) => _parameters.TryGetValue(name, out var v) && v is bool b && b;
         public void SetFloat(string name, float value) => _parameters[name] = value;
         public float GetFloat(string name) => _parameters.TryGetValue(name, out var v) && v is float f ? f : 0f;
-        public void SetInteger(string name, int value) => _parameters[name] = value;
-        public int GetInteger(string name) => _parameters.TryGetValue(name, out var v) && v is int i ? i : 0;
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f) => currentState = stateName;
     }
 
     public class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; }
-        public bool isStopped => !isPlaying;
 
         public void Play(bool withChildren = true) => isPlaying = true;
         public void Stop(bool withChildren = true) => isPlaying = false;

@@ -20,9 +20,6 @@ namespace UnityEngine
         public static void LogError(object message, Object context) => Write("Error: ", message);
         public static void LogException(Exception exception) => Write("Error: ", exception);
         public static void LogException(Exception exception, Object context) => Write("Error: ", exception);
-        public static void LogFormat(string format, params object[] args) => Write("", string.Format(format, args));
-        public static void LogWarningFormat(string format, params object[] args) => Write("Warning: ", string.Format(format, args));
-        public static void LogErrorFormat(string format, params object[] args) => Write("Error: ", string.Format(format, args));
 
         public static void Assert(bool condition, object message = null)
         {

@@ -18,9 +18,7 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
     }
 
@@ -42,23 +40,18 @@ namespace UnityEngine
 
     public static class Input
     {
-        private static readonly HashSet<KeyCode> _held = new HashSet<KeyCode>();
         private static readonly bool[] _mouseHeld = new bool[3];
 
         public static Vector3 mousePosition { get; private set; }
         public static bool multiTouchEnabled { get; set; } = true;
         public static bool touchSupported { get; set; }
-        public static bool mousePresent { get; set; } = true;
 
         public static int touchCount => Expire().Touches.Length;
         public static Touch[] touches => (Touch[])Expire().Touches.Clone();
-        public static Vector2 mouseScrollDelta => new Vector2(0f, Expire().Scroll);
 
         public static Touch GetTouch(int index) => Expire().Touches[index];
 
-        public static bool GetKey(KeyCode key) => _held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => Expire().Down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => Expire().Up.Contains(key);
 
         public static bool GetMouseButton(int button) => button >= 0 && button < 3 && _mouseHeld[button];
         public static bool GetMouseButtonDown(int button) => button >= 0 && button < 3 && Expire().MouseDown[button];
@@ -72,7 +65,6 @@ namespace UnityEngine
         {
             public int Frame;
             public readonly HashSet<KeyCode> Down = new HashSet<KeyCode>();
-            public readonly HashSet<KeyCode> Up = new HashSet<KeyCode>();
             public readonly bool[] MouseDown = new bool[3];
             public readonly bool[] MouseUp = new bool[3];
             public Touch[] Touches = new Touch[0];
@@ -104,18 +96,10 @@ namespace UnityEngine
 
         // ---- Host/test side ----
 
-        // The key goes down in the next frame and stays held until SetKeyUp.
+        // The key goes down in the next frame.
         public static void SetKeyDown(KeyCode key)
         {
-            _held.Add(key);
             Next().Down.Add(key);
-        }
-
-        // The key is released in the next frame.
-        public static void SetKeyUp(KeyCode key)
-        {
-            _held.Remove(key);
-            Next().Up.Add(key);
         }
 
         public static void SetMousePosition(Vector2 position) => mousePosition = new Vector3(position.x, position.y, 0f);
@@ -151,7 +135,6 @@ namespace UnityEngine
         public static void Reset()
         {
             _state = new FrameState();
-            _held.Clear();
             for (int i = 0; i < 3; i++)
             {
                 _mouseHeld[i] = false;

@@ -85,12 +85,6 @@ namespace UnityEngine
             set => SetTextureScale("_MainTex", value);
         }
 
-        public Vector2 mainTextureOffset
-        {
-            get => GetTextureOffset("_MainTex");
-            set => SetTextureOffset("_MainTex", value);
-        }
-
         private T Get<T>(int id, T fallback) => _properties.TryGetValue(id, out var v) && v is T t ? t : fallback;
 
         public bool HasProperty(string name) => _properties.ContainsKey(Shader.PropertyToID(name));
@@ -147,7 +141,6 @@ namespace UnityEngine
         }
 
         public int[] triangles { get; set; } = new int[0];
-        public int vertexCount => _vertices.Length;
 
         internal Vector3[] RawVertices => _vertices;
 

@@ -85,12 +85,6 @@ namespace UnityEngine
             return s.Ints.ContainsKey(key) || s.Floats.ContainsKey(key) || s.Strings.ContainsKey(key);
         }
 
-        public static void DeleteKey(string key)
-        {
-            Remove(Current, key);
-            Save();
-        }
-
         public static void DeleteAll()
         {
             _store = new Store();

@@ -20,7 +20,6 @@ namespace UnityEngine
         public static bool autorotateToPortraitUpsideDown { get; set; } = true;
         public static bool autorotateToLandscapeLeft { get; set; } = true;
         public static bool autorotateToLandscapeRight { get; set; } = true;
-        public static int sleepTimeout { get; set; } = -2;
 
         // The whole screen unless a test sets a smaller area (null restores the default).
         public static Rect safeArea
@@ -28,8 +27,6 @@ namespace UnityEngine
             get => _safeArea ?? new Rect(0, 0, width, height);
             set => _safeArea = value;
         }
-
-        public static void ResetSafeArea() => _safeArea = null;
     }
 
     public static class SystemInfo

@@ -1,5 +1,5 @@
 // Stand-in for Unity's textures (UnityEngine): Texture, Texture2D (keeps real pixels in its raw format; no GPU),
-// RenderTexture (size only; nothing is ever rendered into it), TextureFormat, RenderTextureFormat, FilterMode,
+// RenderTexture (size only; nothing is ever rendered into it), TextureFormat, RenderTextureFormat,
 // TextureWrapMode, Graphics (Blit draws nothing) and UnityException.
 using System;
 using System.Collections.Generic;
@@ -27,13 +27,6 @@ namespace UnityEngine
         ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, ARGBFloat = 11, R8 = 16, RGB565 = 4
     }
 
-    public enum FilterMode
-    {
-        Point = 0,
-        Bilinear = 1,
-        Trilinear = 2
-    }
-
     public enum TextureWrapMode
     {
         Repeat = 0,
@@ -49,9 +42,7 @@ namespace UnityEngine
 
         public int width => _width;
         public int height => _height;
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
-        public int anisoLevel { get; set; } = 1;
     }
 
     public class Texture2D : Texture
@@ -220,17 +211,6 @@ namespace UnityEngine
             return result;
         }
 
-        public Color[] GetPixels(int miplevel = 0)
-        {
-            var p = GetPixels32(miplevel);
-            var result = new Color[p.Length];
-            for (int i = 0; i < p.Length; i++)
-            {
-                result[i] = p[i];
-            }
-            return result;
-        }
-
         public void SetPixels32(Color32[] colors, int miplevel = 0)
         {
             CheckReadable();
@@ -243,33 +223,6 @@ namespace UnityEngine
             for (int i = 0; i < colors.Length; i++)
             {
                 Write(offset + i * bpp, colors[i]);
-            }
-        }
-
-        public void SetPixels(Color[] colors, int miplevel = 0)
-        {
-            var p = new Color32[colors?.Length ?? 0];
-            for (int i = 0; i < p.Length; i++)
-            {
-                p[i] = colors[i];
-            }
-            SetPixels32(colors == null ? null : p, miplevel);
-        }
-
-        public Color GetPixel(int x, int y)
-        {
-            CheckReadable();
-            x = Math.Clamp(x, 0, _width - 1);
-            y = Math.Clamp(y, 0, _height - 1);
-            return Read((y * _width + x) * BytesPerPixel(format));
-        }
-
-        public void SetPixel(int x, int y, Color color)
-        {
-            CheckReadable();
-            if (x >= 0 && x < _width && y >= 0 && y < _height)
-            {
-                Write((y * _width + x) * BytesPerPixel(format), color);
             }
         }
 
@@ -355,7 +308,6 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         private static readonly List<RenderTexture> _pool = new List<RenderTexture>();
-        private bool _created;
 
         internal RenderTexture() : this(256, 256, 0) { }
 
@@ -374,9 +326,7 @@ namespace UnityEngine
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
 
-        public bool Create() => _created = true;
-        public void Release() => _created = false;
-        public bool IsCreated() => _created;
+        public bool Create() => true;
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default)
         {

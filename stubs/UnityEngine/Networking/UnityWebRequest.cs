@@ -88,8 +88,6 @@ namespace UnityEngine.Networking
         // Seconds; 0 means no limit.
         public int timeout { get; set; }
 
-        public long responseCode => _response?.Code ?? 0;
-
         public bool isDone
         {
             get
@@ -115,13 +113,8 @@ namespace UnityEngine.Networking
             : result == Result.ProtocolError ? $"HTTP/1.1 {_response.Code} {_response.Reason}"
             : null;
 
-        public void SetRequestHeader(string name, string value) => _requestHeaders[name] = value;
-
         public string GetResponseHeader(string name) =>
             isDone && _response.Headers.TryGetValue(name, out var value) ? value : null;
-
-        public Dictionary<string, string> GetResponseHeaders() =>
-            isDone && _response.NetworkError == null ? new Dictionary<string, string>(_response.Headers) : null;
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -132,8 +125,6 @@ namespace UnityEngine.Networking
             _task = WebFetch.Start(url, method, _requestHeaders, timeout, _cancel.Token);
             return new UnityWebRequestAsyncOperation(this);
         }
-
-        public void Abort() => _cancel.Cancel();
 
         public void Dispose()
         {

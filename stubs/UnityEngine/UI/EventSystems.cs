@@ -127,16 +127,11 @@ namespace UnityEngine.EventSystems
         {
         }
 
-        public int pointerId = -1;
         public Vector2 position;
         public Vector2 delta;
-        public Vector2 pressPosition;
-        public Vector2 scrollDelta;
         public int clickCount;
         public bool dragging;
         public InputButton button = InputButton.Left;
-        public GameObject pointerPress;
-        public GameObject pointerDrag;
     }
 
     public struct RaycastResult

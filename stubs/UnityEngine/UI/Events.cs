@@ -29,11 +29,6 @@ namespace UnityEngine.Events
             Calls.RemoveAll(c => c.Equals(call));
         }
 
-        public void RemoveAllListeners()
-        {
-            Calls.Clear();
-        }
-
         // A snapshot, so listeners may add or remove listeners while being called.
         protected Delegate[] Snapshot()
         {

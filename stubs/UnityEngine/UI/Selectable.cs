@@ -121,16 +121,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public bool wholeNumbers
-        {
-            get => _wholeNumbers;
-            set
-            {
-                _wholeNumbers = value;
-                Set(_value);
-            }
-        }
-
         public float value
         {
             get => _wholeNumbers ? Mathf.Round(_value) : _value;
