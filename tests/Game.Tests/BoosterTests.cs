@@ -11,24 +11,10 @@ using Zenject;
 /// <summary>Steps of a player in a picture opened from the menu (boosters, continue/restart, replay, camera).</summary>
 public static class InPicture
 {
-    private static readonly Lazy<string> _player = new Lazy<string>(() =>
-    {
-        using var game = new GameSession();
-        game.WaitForScene(GameEnums.Scenes.Compose);
-        return game.Persistent;
-    });
-
     /// <summary>A later start of a copy of a player past the first start, with the picture opened from the menu.</summary>
     public static GameSession Open(string key)
     {
-        var persistent = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-        foreach (var file in Directory.GetFiles(_player.Value, "*", SearchOption.AllDirectories))
-        {
-            var target = Path.Combine(persistent, Path.GetRelativePath(_player.Value, file));
-            Directory.CreateDirectory(Path.GetDirectoryName(target));
-            File.Copy(file, target);
-        }
-        var game = new GameSession(persistent);
+        var game = new GameSession(StartTests.ReturningPlayer());
         game.WaitForScene(GameEnums.Scenes.Menu);
         Resolve<SceneLoader>().LoadViewer(key, false);
         WaitForPicture(game);

@@ -36,26 +36,6 @@ internal static class Viewer
 
     public static void Press(Component owner, string field) => GameSession.Get<Button>(owner, field).onClick.Invoke();
 
-    private static readonly Lazy<string> _menuPlayer = new Lazy<string>(() =>
-    {
-        using var game = new GameSession();
-        game.WaitForScene(GameEnums.Scenes.Compose);
-        return game.Persistent;
-    });
-
-    /// <summary>A copy of a player past the first start, whose next start reaches the menu.</summary>
-    public static string MenuPlayer()
-    {
-        var persistent = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-        foreach (var file in Directory.GetFiles(_menuPlayer.Value, "*", SearchOption.AllDirectories))
-        {
-            var target = Path.Combine(persistent, Path.GetRelativePath(_menuPlayer.Value, file));
-            Directory.CreateDirectory(Path.GetDirectoryName(target));
-            File.Copy(file, target);
-        }
-        return persistent;
-    }
-
     public static int Sounds(GameSession game, string sound) => game.Log.Count(l => l == "AudioSource.PlayOneShot " + sound);
 }
 
@@ -63,7 +43,7 @@ public class ColouringTests
 {
     private static GameSession Open(string key, string persistent = null)
     {
-        var game = new GameSession(persistent ?? Viewer.MenuPlayer());
+        var game = new GameSession(persistent ?? StartTests.ReturningPlayer());
         game.WaitForScene(GameEnums.Scenes.Menu);
         OpenInScene(game, key);
         return game;

@@ -9,26 +9,11 @@ using Xunit;
 
 public class MenuTests
 {
-    private static string _afterTutorial;
-
     // A player past the first start (the tutorial); each test starts again from a copy of that folder,
     // so the game opens the menu. `before` may change the copy first.
     private static GameSession Menu(Action<string> before = null)
     {
-        if (_afterTutorial == null)
-        {
-            using var first = new GameSession();
-            first.WaitForScene(GameEnums.Scenes.Compose);
-            first.Frames(10);
-            _afterTutorial = first.Persistent;
-        }
-        var copy = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-        foreach (var file in Directory.GetFiles(_afterTutorial, "*", SearchOption.AllDirectories))
-        {
-            var target = Path.Combine(copy, Path.GetRelativePath(_afterTutorial, file));
-            Directory.CreateDirectory(Path.GetDirectoryName(target));
-            File.Copy(file, target);
-        }
+        var copy = StartTests.ReturningPlayer();
         before?.Invoke(copy);
         var game = new GameSession(copy);
         game.WaitForScene(GameEnums.Scenes.Menu);

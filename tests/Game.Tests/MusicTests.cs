@@ -12,15 +12,7 @@ public class MusicTests
     /// <summary>A later start of a player who went through the first start, with picture `key` open.</summary>
     private static GameSession OpenPicture(string key, string persistent = null, string server = null, Action<RuntimeGameConfig> before = null)
     {
-        if (persistent == null)
-        {
-            using (var first = new GameSession())
-            {
-                first.WaitForScene(GameEnums.Scenes.Compose);
-                persistent = first.Persistent;
-            }
-        }
-        var game = new GameSession(persistent, boot: false);
+        var game = new GameSession(persistent ?? StartTests.ReturningPlayer(), boot: false);
         Program.Boot(server ?? game.Server);
         game.WaitForScene(GameEnums.Scenes.Menu);
         before?.Invoke(GameSession.Find<Zenject.SceneContext>().Container.Resolve<RuntimeGameConfig>());

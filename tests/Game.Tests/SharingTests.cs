@@ -22,24 +22,10 @@ public class SharingTests
     private static string Title => GameSession.Get<Text>(Menu, "_titleText").text;
     private static UISharingMenu.Status Status => GameSession.Get<UISharingMenu.Status>(Menu, "_currentStatus");
 
-    private static readonly Lazy<string> _returning = new Lazy<string>(() =>
-    {
-        using var game = new GameSession();
-        game.WaitForScene(GameEnums.Scenes.Compose);
-        return game.Persistent;
-    });
-
     /// <summary>A returning player (past the first start) opens this picture from the menu.</summary>
     private static GameSession Open(string key, bool watermark = false)
     {
-        var persistent = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-        foreach (var file in Directory.GetFiles(_returning.Value, "*", SearchOption.AllDirectories))
-        {
-            var target = Path.Combine(persistent, Path.GetRelativePath(_returning.Value, file));
-            Directory.CreateDirectory(Path.GetDirectoryName(target));
-            File.Copy(file, target);
-        }
-        var game = new GameSession(persistent);
+        var game = new GameSession(StartTests.ReturningPlayer());
         if (watermark)
         {
             // The settings' watermark picture (a blank asset here): opaque white, 3x the capture's width.

@@ -15,15 +15,7 @@ public class SubscriptionTests
     /// <summary>A later start of a player who went through the first start; it waits for the Menu.</summary>
     private static GameSession SecondStart(string persistent = null, string server = null)
     {
-        if (persistent == null)
-        {
-            using (var first = new GameSession())
-            {
-                first.WaitForScene(GameEnums.Scenes.Compose);
-                persistent = first.Persistent;
-            }
-        }
-        var game = new GameSession(persistent, boot: false);
+        var game = new GameSession(persistent ?? StartTests.ReturningPlayer(), boot: false);
         Program.Boot(server ?? game.Server);
         game.WaitForScene(GameEnums.Scenes.Menu);
         return game;

@@ -167,7 +167,7 @@ public class TutorialTests
     [Fact]
     public void SettingsOpensTheTutorialAgain()
     {
-        using var game = new GameSession(Viewer.MenuPlayer());
+        using var game = new GameSession(StartTests.ReturningPlayer());
         game.WaitForScene(GameEnums.Scenes.Menu);
         var settings = GameSession.Get<UISettingsMenu>(GameSession.Find<UIMainMenu>(), "_settingsMenu");
         Viewer.Press(settings, "_tutorialButton");
