@@ -109,7 +109,7 @@ public sealed class GameSession : IDisposable
         {
             if (clock.Elapsed.TotalSeconds > seconds)
             {
-                Assert.Fail("Timed out waiting for " + (what ?? "a condition") + " in scene " + SceneManager.GetActiveScene().name + "\n" + string.Join("\n", Log.Where(l => l.StartsWith("Error")).Take(10)));
+                Assert.Fail("Timed out waiting for " + (what ?? "a condition") + " in scene " + SceneManager.GetActiveScene().name + "\n" + string.Join("\n", Log.Where(l => l.StartsWith("Error")).TakeLast(10)));
             }
             var wait = TimeSpan.FromSeconds(frames * (double)Player.FrameTime) - clock.Elapsed;
             if (wait > TimeSpan.Zero)

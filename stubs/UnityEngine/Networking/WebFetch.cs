@@ -21,10 +21,12 @@ namespace UnityEngine.Networking
     }
 
     // A few connections per server at a time, as a phone's HTTP stack keeps; the server stand-in
-    // (python3 -m http.server) has a listen queue of only five.
+    // (python3 -m http.server) has a listen queue of only five. It answers HTTP/1.0 and closes each
+    // connection after one response, so a connection is never reused (a reused one can be found
+    // closed under the next request: "the response ended prematurely").
     internal static class WebFetch
     {
-        private static readonly HttpClient _client = new HttpClient(new SocketsHttpHandler { UseProxy = false, MaxConnectionsPerServer = 4 })
+        private static readonly HttpClient _client = new HttpClient(new SocketsHttpHandler { UseProxy = false, MaxConnectionsPerServer = 4, PooledConnectionLifetime = TimeSpan.Zero })
         {
             Timeout = Timeout.InfiniteTimeSpan
         };
