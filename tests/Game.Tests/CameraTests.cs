@@ -4,7 +4,7 @@ using Xunit;
 public class CameraTests
 {
     private static Camera Camera => Camera.main;
-    private static float Zoom => InPicture.Resolve<ViewerCameraManager>().ZoomCoef;
+    private static float Zoom => GameSession.Resolve<ViewerCameraManager>().ZoomCoef;
 
     private static void Drag(GameSession game, Vector2 from, Vector2 to)
     {
@@ -29,11 +29,11 @@ public class CameraTests
         Assert.Equal(Zoom, GameSession.Get<float>(symbol, "_currentZoom"), 3);
 
         var panel = GameSession.Find<UIZoomingPanel>();
-        InPicture.Press(panel, "_zoomInButton");
+        GameSession.Press(panel, "_zoomInButton");
         game.StepUntil(() => Zoom <= 0.5f, 3, "the zoom-in step");
-        InPicture.Press(panel, "_zoomInButton");
+        GameSession.Press(panel, "_zoomInButton");
         game.StepUntil(() => Zoom <= 0.25f, 3, "the next zoom-in step");
-        InPicture.Press(panel, "_zoomOutButton");
+        GameSession.Press(panel, "_zoomOutButton");
         game.StepUntil(() => Zoom >= 0.5f, 3, "the zoom-out step");
         game.Frames(5);
         Assert.Equal(0.5f, Zoom, 3);
@@ -58,8 +58,8 @@ public class CameraTests
     public void ZoomAndPanStayWithinTheConfiguredLimits()
     {
         using var game = InPicture.Open("1003");
-        var limits = InPicture.Resolve<ViewerCameraManager>().CameraMinMaxOrthoZoom;
-        Assert.Equal(new Vector2(0.1f, 3f) * InPicture.Resolve<CameraManager>().GetScaleCoef(), limits);
+        var limits = GameSession.Resolve<ViewerCameraManager>().CameraMinMaxOrthoZoom;
+        Assert.Equal(new Vector2(0.1f, 3f) * GameSession.Resolve<CameraManager>().GetScaleCoef(), limits);
         Input.SetMousePosition(new Vector2(540, 960));
         Input.SetScroll(1000);
         game.Frames(1);
@@ -67,7 +67,7 @@ public class CameraTests
         Input.SetScroll(-1000);
         game.Frames(1);
         Assert.Equal(limits.y, Camera.orthographicSize);
-        InPicture.Press(GameSession.Find<UIZoomingPanel>(), "_zoomOutButton");
+        GameSession.Press(GameSession.Find<UIZoomingPanel>(), "_zoomOutButton");
         game.Frames(5);
         Assert.Equal(limits.y, Camera.orthographicSize);
 
@@ -79,16 +79,16 @@ public class CameraTests
     public void TheBoosterDialogZoomsOutToThePreviewAndCancelReturnsToTheWorkingView()
     {
         using var game = InPicture.Open("1003");
-        InPicture.Press(GameSession.Find<UIZoomingPanel>(), "_zoomInButton");
+        GameSession.Press(GameSession.Find<UIZoomingPanel>(), "_zoomInButton");
         game.StepUntil(() => Zoom <= 0.5f, 3, "the zoom-in step");
         Drag(game, new Vector2(540, 960), new Vector2(440, 860));
         var working = Camera.transform.position;
 
-        InPicture.Press(InPicture.AllIn, "_button");
-        var preview = InPicture.Resolve<CameraManager>().GetPreviewPosition;
+        GameSession.Press(Viewer.AllIn, "_button");
+        var preview = GameSession.Resolve<CameraManager>().GetPreviewPosition;
         game.StepUntil(() => Zoom >= 1f && Camera.transform.position.y == preview.y, 5, "the preview");
         Assert.Equal(0f, Camera.transform.position.x);
-        InPicture.Press(InPicture.AllIn, "_cancelButton");
+        GameSession.Press(Viewer.AllIn, "_cancelButton");
         game.StepUntil(() => Zoom <= 0.5f && Camera.transform.position == working, 5, "the working view");
     }
 }

@@ -4,16 +4,17 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using Zenject;
 
 /// <summary>Drives the colouring scene as a player does: symbol buttons, taps through Input and the camera.</summary>
 internal static class Viewer
 {
-    public static T Resolve<T>() => GameSession.Find<SceneContext>().Container.Resolve<T>();
     public static AssetImage Asset => GameSession.Find<AssetImage>();
     public static LayerImageItem Region(int index) => Asset.GetImages()[index];
-    public static string Current => GameSession.Get<LayerSymbolItem>(Resolve<ViewerManager>(), "_currentSymbol")?.Key;
+    public static string Current => GameSession.Get<LayerSymbolItem>(GameSession.Resolve<ViewerManager>(), "_currentSymbol")?.Key;
     public static string Used => string.Concat(Asset.GetImages().Select(i => i.IsUsed ? "1" : "0"));
+    public static UIMagicItem Wand => UnityEngine.Object.FindObjectsOfType<UIMagicItem>().First(m => !(m is UIMagicAllInItem));
+    public static UIMagicAllInItem AllIn => GameSession.Find<UIMagicAllInItem>();
+    public static string Count(UIMagicItem item) => GameSession.Get<Text>(item, "_countText").text;
 
     public static void Tap(GameSession game, Vector3 world, int framesBetween = 1)
     {
@@ -33,8 +34,6 @@ internal static class Viewer
         var item = UnityEngine.Object.FindObjectsOfType<UISymbolItem>().First(i => i.gameObject.activeInHierarchy && GameSession.Get<int>(i, "_index") == index);
         GameSession.Get<Button>(item, "_button").onClick.Invoke();
     }
-
-    public static void Press(Component owner, string field) => GameSession.Get<Button>(owner, field).onClick.Invoke();
 
     public static int Sounds(GameSession game, string sound) => game.Log.Count(l => l == "AudioSource.PlayOneShot " + sound);
 }
@@ -56,7 +55,7 @@ public class ColouringTests
         game.StepUntil(() => GameSession.Find<AssetImage>() != null && (Viewer.Current != null || GameSession.Get<bool>(Sharing, "_hasClose")), 10, "the picture");
     }
 
-    private static UISharingMenu Sharing => Viewer.Resolve<UISharingMenu>();
+    private static UISharingMenu Sharing => GameSession.Resolve<UISharingMenu>();
 
     [Fact]
     public void OpenFillLeaveComeBackAndFinish()
@@ -67,14 +66,14 @@ public class ColouringTests
         Assert.Equal("1", Viewer.Current);
         Viewer.TapRegion(game, 0);
         game.StepUntil(() => !Viewer.Region(0).gameObject.activeSelf, 5, "the region to fade");
-        Viewer.Press(GameSession.Find<UIViewerMenu>(), "_backButton");
+        GameSession.Press(GameSession.Find<UIViewerMenu>(), "_backButton");
         game.WaitForScene(GameEnums.Scenes.Menu);
         Assert.True(File.Exists(Path.Combine(game.Persistent, "screenshots", "user", "preview_1002.bytes")));
 
         OpenInScene(game, "1002");
         Assert.Equal("100", Viewer.Used);
         Assert.Equal(UISharingMenu.Status.AlreadyStarted, GameSession.Get<UISharingMenu.Status>(Sharing, "_currentStatus"));
-        Viewer.Press(Sharing, "_continueButton");
+        GameSession.Press(Sharing, "_continueButton");
         game.StepUntil(() => Viewer.Current == "1", 5, "continue");
         Viewer.TapRegion(game, 2);
         game.StepUntil(() => Viewer.Current == "2", 5, "the next symbol");
@@ -87,7 +86,7 @@ public class ColouringTests
 
         using var later = new GameSession(persistent);
         later.WaitForScene(GameEnums.Scenes.Menu);
-        var saved = Viewer.Resolve<RuntimeGameConfig>().ProgressImages.Images["1002"];
+        var saved = GameSession.Resolve<RuntimeGameConfig>().ProgressImages.Images["1002"];
         Assert.True(saved.Completed);
         Assert.Equal(new[] { 0, 1, 2 }, saved.Mask.Keys.OrderBy(k => k));
     }
@@ -99,7 +98,7 @@ public class ColouringTests
         // Symbol 2 has two of the four regions: one fill is half of it, and the choice stays.
         Viewer.PressSymbol(1);
         var symbols = Viewer.Asset.GetSymbols();
-        var config = Viewer.Resolve<GameConfig>();
+        var config = GameSession.Resolve<GameConfig>();
         Assert.Equal(config.SymbolEnabledColor, GameSession.Get<Material>(symbols[1], "_material").GetColor("_Color"));
         Assert.Equal(config.SymbolDisabledColor, GameSession.Get<Material>(symbols[0], "_material").GetColor("_Color"));
         Viewer.TapRegion(game, 1);
@@ -141,7 +140,7 @@ public class ColouringTests
     public void TheMaskIsSavedOncePerRegionFiveSecondsAfterTheFirstFill()
     {
         using var game = Open("1001");
-        var runtime = Viewer.Resolve<RuntimeGameConfig>();
+        var runtime = GameSession.Resolve<RuntimeGameConfig>();
         Viewer.TapRegion(game, 0);
         game.StepUntil(() => runtime.ProgressImages.Images != null && runtime.ProgressImages.Images.ContainsKey("1001"), 5, "the mask");
         var saved = runtime.ProgressImages.Images["1001"];
@@ -150,7 +149,7 @@ public class ColouringTests
         var stamp = saved.Timestamp;
         Assert.True(stamp > 0);
         // The same region again (as a replayed fill would) changes nothing and plans no second save.
-        Viewer.Resolve<ActionLayerImageSignal>().Fire(Viewer.Region(0), Vector3.zero);
+        GameSession.Resolve<ActionLayerImageSignal>().Fire(Viewer.Region(0), Vector3.zero);
         Assert.Equal(time, saved.Time);
         Assert.Equal(new[] { 0 }, saved.Mask.Keys);
         game.Frames(150);
@@ -163,7 +162,7 @@ public class ColouringTests
     public void EveryNthCompletionUnlocksATrack()
     {
         using var game = Open("1002");
-        var runtime = Viewer.Resolve<RuntimeGameConfig>();
+        var runtime = GameSession.Resolve<RuntimeGameConfig>();
         runtime.CompletedImages.Add("1003", DateTime.UtcNow);
         runtime.CompletedImages.Add("1005", DateTime.UtcNow);
         var unlocked = runtime.UnlockedMusics.Count;

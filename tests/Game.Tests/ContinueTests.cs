@@ -5,21 +5,21 @@ using Xunit;
 
 public class ContinueTests
 {
-    private static UISharingMenu Sharing => InPicture.Resolve<UISharingMenu>();
+    private static UISharingMenu Sharing => GameSession.Resolve<UISharingMenu>();
 
     /// <summary>A picture started with the wand on region 0 (in 1003 it fills 0 and 3), left through the back button.</summary>
     private static GameSession Started(string key = "1003")
     {
         var game = InPicture.Open(key);
         InPicture.UseWand(game, 0);
-        InPicture.Press(GameSession.Find<UIViewerMenu>(), "_backButton");
+        GameSession.Press(GameSession.Find<UIViewerMenu>(), "_backButton");
         game.WaitForScene(GameEnums.Scenes.Menu);
         return game;
     }
 
     private static void Reopen(GameSession game, string key = "1003")
     {
-        InPicture.Resolve<SceneLoader>().LoadViewer(key, false);
+        GameSession.Resolve<SceneLoader>().LoadViewer(key, false);
         InPicture.WaitForPicture(game);
         game.StepUntil(() => GameSession.Get<bool>(Sharing, "_hasClose"), 5, "the sharing menu");
         Assert.Equal(UISharingMenu.Status.AlreadyStarted, GameSession.Get<UISharingMenu.Status>(Sharing, "_currentStatus"));
@@ -34,16 +34,16 @@ public class ContinueTests
         // The player taps the picture once its thumbnail shows.
         game.StepUntil(() => (items = GameSession.Get<IDictionary>(history, "_items")).Count == 1
             && GameSession.Get<UnityEngine.UI.RawImage>(items["1003"], "_image").texture != null, 10, "my works");
-        InPicture.Press(items["1003"], "_button");
+        GameSession.Press(items["1003"], "_button");
         game.Frames(2);
         Assert.Equal(UISharingMenu.Status.AlreadyStarted, GameSession.Get<UISharingMenu.Status>(Sharing, "_currentStatus"));
-        InPicture.Press(Sharing, "_continueButton");
+        GameSession.Press(Sharing, "_continueButton");
         InPicture.WaitForPicture(game);
-        game.StepUntil(() => InPicture.Current != null, 5, "a symbol");
+        game.StepUntil(() => Viewer.Current != null, 5, "a symbol");
 
-        Assert.Equal("100100", InPicture.Used);
-        Assert.True(InPicture.Asset.GetSymbols().Single(s => s.Key == "1").IsComplete);
-        Assert.Equal("2", InPicture.Current);
+        Assert.Equal("100100", Viewer.Used);
+        Assert.True(Viewer.Asset.GetSymbols().Single(s => s.Key == "1").IsComplete);
+        Assert.Equal("2", Viewer.Current);
         Assert.Equal(GameEnums.ImageColoringMode.Coloring, RuntimeGameConfig.ImageColoringMode);
     }
 
@@ -52,17 +52,17 @@ public class ContinueTests
     {
         using var game = Started();
         Reopen(game);
-        Assert.Equal("100100", InPicture.Used);
-        InPicture.Press(Sharing, "_restartButton");
-        game.StepUntil(() => InPicture.Current != null, 5, "a symbol");
-        Assert.Equal("000000", InPicture.Used);
-        var saved = InPicture.Resolve<RuntimeGameConfig>().ProgressImages.Images["1003"];
+        Assert.Equal("100100", Viewer.Used);
+        GameSession.Press(Sharing, "_restartButton");
+        game.StepUntil(() => Viewer.Current != null, 5, "a symbol");
+        Assert.Equal("000000", Viewer.Used);
+        var saved = GameSession.Resolve<RuntimeGameConfig>().ProgressImages.Images["1003"];
         Assert.Equal(new[] { 0, 3 }, saved.Mask.Keys.OrderBy(k => k));
 
-        Assert.Equal("1", InPicture.Current);
+        Assert.Equal("1", Viewer.Current);
         InPicture.Tap(game, 3);
-        Assert.Equal("000100", InPicture.Used);
-        Assert.Equal(new[] { 3 }, InPicture.Resolve<RuntimeGameConfig>().ProgressImages.Images["1003"].Mask.Keys);
+        Assert.Equal("000100", Viewer.Used);
+        Assert.Equal(new[] { 3 }, GameSession.Resolve<RuntimeGameConfig>().ProgressImages.Images["1003"].Mask.Keys);
     }
 
     [Fact]
@@ -71,12 +71,12 @@ public class ContinueTests
         // 1004 is premium: progress on it is left from a subscription that has since ended.
         using var game = Started("1004");
         Reopen(game, "1004");
-        var banner = InPicture.Resolve<UIPremiumImageBanner>();
+        var banner = GameSession.Resolve<UIPremiumImageBanner>();
         Assert.False(banner.gameObject.activeSelf);
-        InPicture.Press(Sharing, "_restartButton");
+        GameSession.Press(Sharing, "_restartButton");
         game.Frames(2);
         Assert.True(banner.gameObject.activeSelf);
-        Assert.Equal("1000", InPicture.Used);
+        Assert.Equal("1000", Viewer.Used);
     }
 
     [Fact]
@@ -85,10 +85,10 @@ public class ContinueTests
         using var game = Started();
         Reopen(game);
         GameSession.Get<UISharingMenu.SharingButton>(Sharing, "_videoShareButton").Button.onClick.Invoke();
-        game.StepUntil(() => InPicture.Used == "000000", 5, "the replay's start");
-        game.StepUntil(() => InPicture.Used == "100000", 5, "the first saved fill");
+        game.StepUntil(() => Viewer.Used == "000000", 5, "the replay's start");
+        game.StepUntil(() => Viewer.Used == "100000", 5, "the first saved fill");
         game.StepUntil(() => game.Logged("type=video/mp4"), 10, "the replay's end and its video shared");
-        Assert.Equal("100100", InPicture.Used);
-        Assert.False(InPicture.Asset.GetImages()[0].gameObject.activeSelf);
+        Assert.Equal("100100", Viewer.Used);
+        Assert.False(Viewer.Asset.GetImages()[0].gameObject.activeSelf);
     }
 }

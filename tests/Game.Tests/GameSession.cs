@@ -139,6 +139,12 @@ public sealed class GameSession : IDisposable
         return UnityEngine.Object.FindObjectOfType<T>();
     }
 
+    /// <summary>Resolves from the active scene's container.</summary>
+    public static T Resolve<T>() => Find<Zenject.SceneContext>().Container.Resolve<T>();
+
+    /// <summary>Presses the button held in the owner's field.</summary>
+    public static void Press(object owner, string field) => Get<UnityEngine.UI.Button>(owner, field).onClick.Invoke();
+
     public static T Get<T>(object target, string field)
     {
         var type = target.GetType();

@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using Zenject;
 
 public class LanguageTests
 {
@@ -28,7 +27,7 @@ public class LanguageTests
         using var game = AtMenu(FirstStart(), SystemLanguage.English);
         var menu = GameSession.Find<UIMainMenu>();
         var settings = GameSession.Get<UISettingsMenu>(menu, "_settingsMenu");
-        Press(menu, "_settingsButton");
+        GameSession.Press(menu, "_settingsButton");
         game.Frames(2);
         Escape(game);
         Assert.False(settings.HasClose);
@@ -38,10 +37,10 @@ public class LanguageTests
         var start = Time.time;
         game.StepUntil(() => Time.time > start + 1.1f, 5, "the press timeout");
         Assert.False(Player.IsQuitRequested);
-        Press(menu, "_backButton");
+        GameSession.Press(menu, "_backButton");
         game.Frames(2);
         Assert.False(Player.IsQuitRequested);
-        Press(menu, "_backButton");
+        GameSession.Press(menu, "_backButton");
         Assert.True(Player.IsQuitRequested);
     }
 
@@ -59,7 +58,7 @@ public class LanguageTests
     public void BackKeyInThePicturesListGoesBackToTheMenu()
     {
         using var game = AtMenu(FirstStart(), SystemLanguage.English);
-        Press(GameSession.Get<UINewImagesList>(GameSession.Find<UIMainMenu>(), "_newImageList"), "_seeAllButton");
+        GameSession.Press(GameSession.Get<UINewImagesList>(GameSession.Find<UIMainMenu>(), "_newImageList"), "_seeAllButton");
         game.WaitForScene(GameEnums.Scenes.ImagesMenu);
         Escape(game);
         game.WaitForScene(GameEnums.Scenes.Menu);
@@ -73,10 +72,10 @@ public class LanguageTests
         var premium = GameSession.Get<Dictionary<string, UIImageItem>>(list, "_items").Values
             .First(i => GameSession.Get<KeyValuePair<string, ImageModel>>(i, "_imageItem").Value.Premium);
         Application.internetReachability = NetworkReachability.NotReachable;
-        Press(premium, "_button");
+        GameSession.Press(premium, "_button");
         Assert.True(game.Logged("[MNPopup] \"لا يوجد اتصال\": \"اتصل بالإنترنت لفتح هذه الصورة.\" buttons [حسنًا]"));
 
-        Container().Resolve<NativePopupManager>().ShowRate();
+        GameSession.Resolve<NativePopupManager>().ShowRate();
         Assert.True(game.Logged("[MNRateUsPopup] \"هل تستمتع باللعبة؟\": \"يرجى تقييمنا.\" buttons [قيّم الآن, لاحقًا, لا، شكرًا]"));
     }
 
@@ -84,7 +83,7 @@ public class LanguageTests
     public void AnUnknownLanguageUsesTheDefaultLocaleAndAMissingTextFallsBack()
     {
         using var game = AtMenu(FirstStart(), SystemLanguage.French);
-        var localization = Container().Resolve<LocalizationManager>();
+        var localization = GameSession.Resolve<LocalizationManager>();
         Assert.Equal("en", localization.GetLocale());
         Assert.Contains("Garden", CategoryNames());
 
@@ -125,7 +124,7 @@ public class LanguageTests
     public void OnlyTheTopBackActionRunsAndEachNeedsItsPresses()
     {
         using var game = AtMenu(FirstStart(), SystemLanguage.English);
-        var back = Container().Resolve<BackButtonManager>();
+        var back = GameSession.Resolve<BackButtonManager>();
         var runs = new List<string>();
         object lower = new object(), upper = new object();
         back.AddAction(() => runs.Add("lower"), lower, 2);
@@ -189,7 +188,4 @@ public class LanguageTests
         game.Frames(2);
     }
 
-    private static void Press(object owner, string field) => GameSession.Get<Button>(owner, field).onClick.Invoke();
-
-    private static DiContainer Container() => GameSession.Find<SceneContext>().Container;
 }

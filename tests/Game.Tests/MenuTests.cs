@@ -22,8 +22,6 @@ public class MenuTests
 
     private static T Field<T>(object owner, string field) => GameSession.Get<T>(owner, field);
 
-    private static void Press(object owner, string field) => Field<Button>(owner, field).onClick.Invoke();
-
     // The list's items in the order they sit in its scroll view.
     private static List<MonoBehaviour> Items(Component list)
     {
@@ -60,18 +58,18 @@ public class MenuTests
         Assert.Equal(new[] { "Garden", "Sea", "Shapes" }, Items(categories).Select(i => Field<Text>(i, "_nameText").text));
         Assert.Equal(new[] { "Bright morning", "Quiet evening" }, Items(collections).Select(i => Field<Text>(i, "_nameText").text));
 
-        Press(newImages, "_seeAllButton");
+        GameSession.Press(newImages, "_seeAllButton");
         game.WaitForScene(GameEnums.Scenes.ImagesMenu);
         var imagesMenu = GameSession.Find<UIImagesMenu>();
         Assert.Equal("New pictures", Field<Text>(imagesMenu, "_titleText").text);
         game.StepUntil(() => Items(ImageList()).Count >= 2, 5, "new pictures");
         Assert.Equal(new[] { "1011", "1010" }, Keys(ImageList()).Take(2));
 
-        Press(imagesMenu, "_backButton");
+        GameSession.Press(imagesMenu, "_backButton");
         game.WaitForScene(GameEnums.Scenes.Menu);
         categories = Field<UICategoryList>(GameSession.Find<UIMainMenu>(), "_categoryList");
         game.StepUntil(() => Items(categories).Count == 3, 5, "categories");
-        Press(Items(categories)[1], "_button");
+        GameSession.Press(Items(categories)[1], "_button");
         game.WaitForScene(GameEnums.Scenes.ImagesMenu);
         imagesMenu = GameSession.Find<UIImagesMenu>();
         Assert.Equal("Sea", Field<Text>(imagesMenu, "_titleText").text);
@@ -79,7 +77,7 @@ public class MenuTests
             && Thumbnail(Items(ImageList())[1]) != null, 10, "the category's icon and pictures");
         Assert.Equal(new[] { "1008", "1007" }, Keys(ImageList()).Take(2));
 
-        Press(ItemOf(ImageList(), "1007"), "_button");
+        GameSession.Press(ItemOf(ImageList(), "1007"), "_button");
         game.WaitForScene(GameEnums.Scenes.Compose);
         Assert.Equal("1007", RuntimeGameConfig.ImageItemKey);
     }
@@ -90,12 +88,12 @@ public class MenuTests
         using var game = Menu();
         var newImages = Field<UINewImagesList>(GameSession.Find<UIMainMenu>(), "_newImageList");
         game.StepUntil(() => Items(newImages).Count > 0 && Thumbnail(Items(newImages)[0]) != null, 10, "the first thumbnail");
-        Press(ItemOf(newImages, "1011"), "_button");
+        GameSession.Press(ItemOf(newImages, "1011"), "_button");
         game.StepUntil(() => GameSession.Find<UIPremiumImageBanner>() is var b && b != null && Field<bool>(b, "_currentStatus"), 5, "the premium banner");
         var banner = GameSession.Find<UIPremiumImageBanner>();
         Assert.Same(Thumbnail(ItemOf(newImages, "1011")), Field<RawImage>(banner, "_rawImage").texture);
 
-        Press(banner, "_subscriptionButton");
+        GameSession.Press(banner, "_subscriptionButton");
         game.StepUntil(() => GameSession.Find<UIPaidBanner>() is var p && p != null && Field<bool>(p, "_currentStatus"), 5, "the paywall");
         game.Frames(30);
         Assert.Equal("Menu", SceneManager.GetActiveScene().name);
@@ -113,21 +111,21 @@ public class MenuTests
         progress["1005"] = new UserDataModel.ProgressImagesModel.SavedImageModel { Timestamp = 200 };
 
         // The menu reads the works when it opens again.
-        Press(Field<UINewImagesList>(menu, "_newImageList"), "_seeAllButton");
+        GameSession.Press(Field<UINewImagesList>(menu, "_newImageList"), "_seeAllButton");
         game.WaitForScene(GameEnums.Scenes.ImagesMenu);
-        Press(GameSession.Find<UIImagesMenu>(), "_backButton");
+        GameSession.Press(GameSession.Find<UIImagesMenu>(), "_backButton");
         game.WaitForScene(GameEnums.Scenes.Menu);
         var works = Field<UIWorkHistoryList>(GameSession.Find<UIMainMenu>(), "_imageList");
         Assert.True(works.gameObject.activeSelf);
         game.StepUntil(() => Items(works).Count == 3, 5, "three works");
         Assert.Equal(new[] { "1007", "1005", "1003" }, Keys(works));
 
-        Press(ItemOf(works, "1005"), "_button");
+        GameSession.Press(ItemOf(works, "1005"), "_button");
         var sharing = SceneManager.GetActiveScene().GetRootGameObjects().Select(r => r.GetComponentInChildren<UISharingMenu>(true)).First(m => m != null);
         game.StepUntil(() => Field<UISharingMenu.Status>(sharing, "_currentStatus") == UISharingMenu.Status.AlreadyStarted, 5, "the sharing menu");
         Assert.Equal("1005", RuntimeGameConfig.ImageItemKey);
         var continueButton = Field<Button>(sharing, "_continueButton").gameObject.activeSelf ? "_continueButton" : "_continueMiniButton";
-        Press(sharing, continueButton);
+        GameSession.Press(sharing, continueButton);
         game.WaitForScene(GameEnums.Scenes.Compose);
         Assert.Equal("1005", RuntimeGameConfig.ImageItemKey);
         Assert.Equal(GameEnums.ImageColoringMode.Continue, RuntimeGameConfig.ImageColoringMode);
@@ -159,15 +157,15 @@ public class MenuTests
             config.ProgressImages.Images["1002"] = new UserDataModel.ProgressImagesModel.SavedImageModel { Timestamp = 1 };
             config.Categories.GetItem("garden").Items.Add("999");
 
-            Press(Field<UINewImagesList>(GameSession.Find<UIMainMenu>(), "_newImageList"), "_seeAllButton");
+            GameSession.Press(Field<UINewImagesList>(GameSession.Find<UIMainMenu>(), "_newImageList"), "_seeAllButton");
             game.WaitForScene(GameEnums.Scenes.ImagesMenu);
             Assert.Equal(Enumerable.Range(1005, 20).Reverse().Select(k => k.ToString()), Field<List<string>>(ImageList(), "_keys"));
-            Press(GameSession.Find<UIImagesMenu>(), "_backButton");
+            GameSession.Press(GameSession.Find<UIImagesMenu>(), "_backButton");
             game.WaitForScene(GameEnums.Scenes.Menu);
 
             var categories = Field<UICategoryList>(GameSession.Find<UIMainMenu>(), "_categoryList");
             game.StepUntil(() => Items(categories).Count == 3, 5, "categories");
-            Press(Items(categories)[0], "_button");
+            GameSession.Press(Items(categories)[0], "_button");
             game.WaitForScene(GameEnums.Scenes.ImagesMenu);
             game.StepUntil(() => Items(ImageList()).Count == 3, 5, "the garden's pictures");
             game.Frames(30);
@@ -206,17 +204,17 @@ public class MenuTests
         using var game = Menu();
         var categories = Field<UICategoryList>(GameSession.Find<UIMainMenu>(), "_categoryList");
         game.StepUntil(() => Items(categories).Count == 3, 5, "categories");
-        Press(Items(categories)[2], "_button");
+        GameSession.Press(Items(categories)[2], "_button");
         game.WaitForScene(GameEnums.Scenes.ImagesMenu);
         game.StepUntil(() => Items(ImageList()).Count >= 2, 5, "the shapes");
-        Press(ItemOf(ImageList(), "1010"), "_button");
+        GameSession.Press(ItemOf(ImageList(), "1010"), "_button");
         game.WaitForScene(GameEnums.Scenes.Compose);
         game.StepUntil(() => GameSession.Find<AssetImage>() != null, 10, "the picture");
 
-        Press(GameSession.Find<UIViewerMenu>(), "_backButton");
+        GameSession.Press(GameSession.Find<UIViewerMenu>(), "_backButton");
         game.WaitForScene(GameEnums.Scenes.ImagesMenu);
         Assert.Equal("Shapes", Field<Text>(GameSession.Find<UIImagesMenu>(), "_titleText").text);
-        Press(GameSession.Find<UIImagesMenu>(), "_backButton");
+        GameSession.Press(GameSession.Find<UIImagesMenu>(), "_backButton");
         game.WaitForScene(GameEnums.Scenes.Menu);
         Assert.NotNull(GameSession.Find<UIMainMenu>());
     }

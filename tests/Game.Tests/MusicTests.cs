@@ -15,7 +15,7 @@ public class MusicTests
         var game = new GameSession(persistent ?? StartTests.ReturningPlayer(), boot: false);
         Program.Boot(server ?? game.Server);
         game.WaitForScene(GameEnums.Scenes.Menu);
-        before?.Invoke(GameSession.Find<Zenject.SceneContext>().Container.Resolve<RuntimeGameConfig>());
+        before?.Invoke(GameSession.Resolve<RuntimeGameConfig>());
         GameSession.Find<SceneLoader>().LoadViewer(key, false);
         game.WaitForScene(GameEnums.Scenes.Compose);
         game.StepUntil(() => GameSession.Find<AssetImage>() != null, 10, "the picture");
@@ -30,11 +30,9 @@ public class MusicTests
     private static UIMusicItem Item(string key) => UnityEngine.Object.FindObjectsOfType<UIMusicItem>()
         .Single(i => GameSession.Get<System.Collections.Generic.KeyValuePair<string, MusicsModel.MusicModel>>(i, "_musicItem").Key == key);
 
-    private static void Press(UnityEngine.Object owner, string button) => GameSession.Get<Button>(owner, button).onClick.Invoke();
-
     private static void OpenMenu(GameSession game)
     {
-        Press(GameSession.Find<UIViewerMenu>(), "_musicButton");
+        GameSession.Press(GameSession.Find<UIViewerMenu>(), "_musicButton");
         game.StepUntil(() => Field<ScrollSnapBase>("_scrollSnap").CurrentPage == 1, 5, "the track list");
     }
 
@@ -61,7 +59,7 @@ public class MusicTests
             OpenMenu(game);
             Assert.All(new[] { "drift", "breeze" }, k => Assert.Equal(UIMusicItem.Status.Locked, Item(k).CurrentStatus));
             Assert.Equal("Unlock", GameSession.Get<Text>(Item("drift"), "_nameText").text);
-            Press(Menu, "_closeButton");
+            GameSession.Press(Menu, "_closeButton");
             game.StepUntil(() => Field<ScrollSnapBase>("_scrollSnap").CurrentPage == 0, 5, "the list to close");
 
             // Two pictures were finished before; this one is the third.
@@ -74,20 +72,20 @@ public class MusicTests
             Assert.Equal(key == "drift" ? "Drift" : "Breeze", Field<Text>("_unlockedNameText").text);
             Assert.Equal("1", Field<Text>("_unlockedCountText").text);
             Assert.Equal(UIMusicItem.Status.Unlocked, Item(key).CurrentStatus);
-            Press(Menu, "_unlockedOkButton");
+            GameSession.Press(Menu, "_unlockedOkButton");
             game.StepUntil(() => Field<ScrollSnapBase>("_scrollSnapUnlocked").CurrentPage == 1, 5, "the reveal to close");
 
             OpenMenu(game);
             Assert.False(Field<Text>("_unlockedCountText").transform.parent.gameObject.activeSelf);
             var sound = "music_" + key;
-            Press(Item(key), "_playButton");
+            GameSession.Press(Item(key), "_playButton");
             game.StepUntil(() => game.Logged("AudioSource.Play " + sound), 10, "the track to play");
             Assert.True(File.Exists(CacheFile(game, sound + ".wav")));
             Assert.Equal(UIMusicItem.Status.Plaing, Item(key).CurrentStatus);
-            Press(Item(key), "_pauseButton");
+            GameSession.Press(Item(key), "_pauseButton");
             Assert.True(game.Logged("AudioSource.Stop " + sound));
             Assert.Equal(UIMusicItem.Status.Unlocked, Item(key).CurrentStatus);
-            Press(Item(key), "_playButton");
+            GameSession.Press(Item(key), "_playButton");
             Assert.Equal(2, game.Log.Count(l => l == "AudioSource.Play " + sound));
 
             // The remembered track plays again when the next picture opens.
@@ -111,16 +109,16 @@ public class MusicTests
         {
             persistent = game.Persistent;
             OpenMenu(game);
-            Press(Item("drift"), "_playButton");
+            GameSession.Press(Item("drift"), "_playButton");
             game.StepUntil(() => game.Logged("AudioSource.Play music_drift"), 10, "drift to play");
             Assert.False(File.Exists(CacheFile(game, "music_breeze.wav")));
         }
         using (var game = OpenPicture("1002", persistent, "http://127.0.0.1:9/"))
         {
             OpenMenu(game);
-            Press(Item("drift"), "_playButton");
+            GameSession.Press(Item("drift"), "_playButton");
             game.StepUntil(() => game.Logged("AudioSource.Play music_drift"), 10, "drift to play from the cache");
-            Press(Item("breeze"), "_playButton");
+            GameSession.Press(Item("breeze"), "_playButton");
             Assert.True(game.Logged("AudioSource.Stop music_drift"));
             Assert.Equal(UIMusicItem.Status.Unlocked, Item("drift").CurrentStatus);
             game.StepUntil(() => game.Logged("[MNPopup] \"Download failed\""), 20, "the error popup");
@@ -134,12 +132,12 @@ public class MusicTests
         using (var game = OpenPicture("1002", before: config => config.CompletedImages["1000"] = DateTime.UtcNow))
         {
             OpenMenu(game);
-            Press(Item("drift"), "_playButton");
+            GameSession.Press(Item("drift"), "_playButton");
             game.Frames(30);
             Assert.Equal(UIMusicItem.Status.Locked, Item("drift").CurrentStatus);
             Assert.False(game.Logged("AudioSource.Play music_"));
             Assert.False(File.Exists(CacheFile(game, "music_drift.wav")));
-            Press(Menu, "_closeButton");
+            GameSession.Press(Menu, "_closeButton");
             game.StepUntil(() => !Menu.HasClose, 5, "the list to close");
 
             ColourPicture(game);

@@ -18,15 +18,15 @@ public class SettingsTests
         var sounds = GameSession.Get<object>(settings, "_soundsToggler");
         Assert.Equal(0, Snap(sounds).CurrentPage);
 
-        Press(sounds, "_button");
+        GameSession.Press(sounds, "_button");
         game.Frames(2);
         Assert.False(RuntimeGameConfig.Instance.Settings.Sounds);
         Assert.Equal(1, Snap(sounds).CurrentPage);
 
         game.Log.Clear();
-        Press(settings, "_backButton");
+        GameSession.Press(settings, "_backButton");
         game.StepUntil(() => !settings.gameObject.activeSelf, 5, "the settings to close");
-        Press(GameSession.Find<UIMainMenu>(), "_settingsButton");
+        GameSession.Press(GameSession.Find<UIMainMenu>(), "_settingsButton");
         game.Frames(2);
         Assert.True(settings.HasClose);
         Assert.False(game.Logged("AudioSource.PlayOneShot"));
@@ -39,7 +39,7 @@ public class SettingsTests
         var settings = OpenSettings(game);
         foreach (var button in new[] { "_contactUsButton", "_helpCenterButton", "_shareButton", "_policyButton", "_restorePurchasesButton", "_ourAppsButton" })
         {
-            Press(settings, button);
+            GameSession.Press(settings, button);
         }
         Assert.True(game.Logged("[Zendesk] ShowRequestList"));
         Assert.True(game.Logged("[Zendesk] ShowHelpCenter 1000"));
@@ -49,17 +49,17 @@ public class SettingsTests
         Assert.True(game.Logged("Application.OpenURL https://example.com/apps"));
 
         var badge = GameSession.Get<Text>(settings, "_zendeskMessagesCountText");
-        Container().Resolve<OnZendeskMessageCountUpdateSignal>().Fire(3);
+        GameSession.Resolve<OnZendeskMessageCountUpdateSignal>().Fire(3);
         Assert.Equal("3", badge.text);
         Assert.True(badge.transform.parent.gameObject.activeSelf);
 
         var items = GameSession.Get<Dictionary<string, UIOurGameItem>>(GameSession.Find<UIOurGamesList>(), "_items");
         Assert.Equal(new[] { "dots", "tiles" }, items.Keys.OrderBy(k => k));
         game.StepUntil(() => items.Values.All(i => GameSession.Get<RawImage>(i, "_image").texture != null), 10, "the game icons");
-        Press(items["tiles"], "_button");
+        GameSession.Press(items["tiles"], "_button");
         Assert.True(game.Logged("Application.OpenURL https://example.com/apps/tile-garden"));
 
-        Press(settings, "_tutorialButton");
+        GameSession.Press(settings, "_tutorialButton");
         game.WaitForScene(GameEnums.Scenes.Compose);
         Assert.Equal(GameEnums.ImageListMode.Tutorial, RuntimeGameConfig.ViewMode);
         Assert.Equal("1000", RuntimeGameConfig.ImageItemKey);
@@ -79,7 +79,7 @@ public class SettingsTests
         game.Frames(2);
         var data = Path.Combine(game.Persistent, "data");
         var settings = OpenSettings(game);
-        Press(settings, "_contactUsButton");
+        GameSession.Press(settings, "_contactUsButton");
         Assert.True(File.Exists(Path.Combine(data, ImagesModel.FileName)));
         Assert.True(PlayerPrefs.HasKey("ZendeskUserId"));
         Tap(settings, "_clearCache", 10);
@@ -97,7 +97,7 @@ public class SettingsTests
             var settings = OpenSettings(game);
             foreach (var toggler in new[] { "_soundsToggler", "_musicsToggler", "_oneHandToggler" })
             {
-                Press(GameSession.Get<object>(settings, toggler), "_button");
+                GameSession.Press(GameSession.Get<object>(settings, toggler), "_button");
             }
             game.Frames(2);
         }
@@ -151,12 +151,12 @@ public class SettingsTests
             var settings = OpenSettings(game);
             Assert.True(Row(settings, "_vibrationRightToggler").activeSelf);
             var vibro = new VibroManager();
-            Container().Inject(vibro);
+            GameSession.Find<SceneContext>().Container.Inject(vibro);
             vibro.PlayVibroLight();
             vibro.PlayVibroHeavy();
             Assert.Single(game.Log, l => l == "Handheld.Vibrate");
-            Press(GameSession.Get<object>(settings, "_vibrationWrongToggler"), "_button");
-            Press(GameSession.Get<object>(settings, "_vibrationRightToggler"), "_button");
+            GameSession.Press(GameSession.Get<object>(settings, "_vibrationWrongToggler"), "_button");
+            GameSession.Press(GameSession.Get<object>(settings, "_vibrationRightToggler"), "_button");
             game.Log.Clear();
             vibro.PlayVibroLight();
             Assert.False(game.Logged("Handheld.Vibrate"));
@@ -190,7 +190,7 @@ public class SettingsTests
     {
         var menu = GameSession.Find<UIMainMenu>();
         var settings = GameSession.Get<UISettingsMenu>(menu, "_settingsMenu");
-        Press(menu, "_settingsButton");
+        GameSession.Press(menu, "_settingsButton");
         game.Frames(2);
         Assert.True(settings.HasClose && settings.gameObject.activeSelf);
         return settings;
@@ -200,15 +200,12 @@ public class SettingsTests
     {
         for (var i = 0; i < times; i++)
         {
-            Press(owner, field);
+            GameSession.Press(owner, field);
         }
     }
-
-    private static void Press(object owner, string field) => GameSession.Get<Button>(owner, field).onClick.Invoke();
 
     private static ScrollSnapBase Snap(object toggler) => GameSession.Get<ScrollSnapBase>(toggler, "_scrollSnap");
 
     private static GameObject Row(UISettingsMenu settings, string toggler) => GameSession.Get<Button>(GameSession.Get<object>(settings, toggler), "_button").transform.parent.gameObject;
 
-    private static DiContainer Container() => GameSession.Find<SceneContext>().Container;
 }

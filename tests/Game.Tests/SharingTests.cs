@@ -8,14 +8,11 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using Xunit;
-using Zenject;
 
 /// <summary>The sharing menu as the player meets it: after finishing, from the viewer's share button, from the lists.</summary>
 public class SharingTests
 {
-    private static T Resolve<T>() => GameSession.Find<SceneContext>().Container.Resolve<T>();
-    private static UISharingMenu Menu => Resolve<UISharingMenu>();
-    private static void Press(Component owner, string field) => GameSession.Get<Button>(owner, field).onClick.Invoke();
+    private static UISharingMenu Menu => GameSession.Resolve<UISharingMenu>();
     private static void PressShare(string field) => GameSession.Get<UISharingMenu.SharingButton>(Menu, field).Button.onClick.Invoke();
     private static int Page(string snap = "_scrollSnap") => GameSession.Get<ScrollSnapBase>(Menu, snap).CurrentPage;
     private static bool Shown(string field) => GameSession.Get<Component>(Menu, field).gameObject.activeSelf;
@@ -53,21 +50,21 @@ public class SharingTests
     }
 
     /// <summary>Opens the menu the way the viewer does (its own signal) and waits for the preview zoom.</summary>
-    private static void ShowMenu(GameSession game, UISharingMenu.Status status) => WaitOpen(game, () => Resolve<ShowSharingMenuSignal>().Fire(status));
+    private static void ShowMenu(GameSession game, UISharingMenu.Status status) => WaitOpen(game, () => GameSession.Resolve<ShowSharingMenuSignal>().Fire(status));
 
     private static void WaitOpen(GameSession game, Action open, bool zoom = true)
     {
         var zoomed = false;
         Action done = () => zoomed = true;
-        Resolve<OnSharingZoominFinishedSignal>().Listen(done);
+        GameSession.Resolve<OnSharingZoominFinishedSignal>().Listen(done);
         open();
         game.StepUntil(() => (zoomed || !zoom) && Page() == 0, 10, "the sharing menu");
-        Resolve<OnSharingZoominFinishedSignal>().Unlisten(done);
+        GameSession.Resolve<OnSharingZoominFinishedSignal>().Unlisten(done);
     }
 
     private static void CloseMenu(GameSession game)
     {
-        Press(Menu, "_closeButton");
+        GameSession.Press(Menu, "_closeButton");
         game.StepUntil(() => Page() == 1, 5, "the menu to close");
     }
 
@@ -131,7 +128,7 @@ public class SharingTests
         Assert.Equal((1080, 1080, 405 * 75, 405, 75), png);
         game.StepUntil(() => Page("_okScrollSnap") == 1, 5, "the done page to go");
 
-        Press(Menu, "_goToGalleryButton");
+        GameSession.Press(Menu, "_goToGalleryButton");
         game.WaitForScene(GameEnums.Scenes.Menu);
         Assert.True(File.Exists(Path.Combine(game.Persistent, "screenshots", "user", "preview_1002.bytes")));
     }
@@ -140,7 +137,7 @@ public class SharingTests
     public void TheViewersShareButtonSharesThePngAndTheReplayVideo()
     {
         using var game = Open("1003");
-        WaitOpen(game, () => Press(GameSession.Find<UIViewerMenu>(), "_shareButton"));
+        WaitOpen(game, () => GameSession.Press(GameSession.Find<UIViewerMenu>(), "_shareButton"));
         Assert.Equal("Your picture", Title);
 
         PressShare("_nativeShareButton");
@@ -162,7 +159,7 @@ public class SharingTests
     {
         using var game = Open("1002");
         TapRegion(game, 0);
-        Press(GameSession.Find<UIViewerMenu>(), "_backButton");
+        GameSession.Press(GameSession.Find<UIViewerMenu>(), "_backButton");
         game.WaitForScene(GameEnums.Scenes.Menu);
         var list = GameSession.Get<UIWorkHistoryList>(GameSession.Find<UIMainMenu>(), "_imageList");
         UIImageItem item = null;
@@ -172,7 +169,7 @@ public class SharingTests
         var preview = GameSession.Get<RawImage>(item, "_image").texture;
 
         // Only the colouring scene's camera reports the preview zoom.
-        WaitOpen(game, () => Press(item, "_button"), zoom: false);
+        WaitOpen(game, () => GameSession.Press(item, "_button"), zoom: false);
         Assert.Equal(UISharingMenu.Status.AlreadyStarted, Status);
         Assert.Equal("Sharing cancelled", Title);
         Assert.True(Shown("_continueButton") && Shown("_restartButton") && !Shown("_nextButton"));
@@ -191,15 +188,15 @@ public class SharingTests
     {
         using var game = Open("1003");
         ShowMenu(game, UISharingMenu.Status.FinishColoring);
-        Press(Menu, "_restartColoredButton");
+        GameSession.Press(Menu, "_restartColoredButton");
         game.Frames(2);
         Assert.Equal(0, Page("_restartConfirmScrollSnap"));
-        Press(Menu, "_restartConfirmNoButton");
+        GameSession.Press(Menu, "_restartConfirmNoButton");
         game.Frames(2);
         Assert.Equal(1, Page("_restartConfirmScrollSnap"));
         Assert.False(game.Logged("Log event: redoBtn_tapped"));
 
-        Press(Menu, "_nextButton");
+        GameSession.Press(Menu, "_nextButton");
         game.StepUntil(() => RuntimeGameConfig.ImageItemKey == "1002" && GameSession.Find<AssetImage>() != null, 10, "the next picture");
         Assert.Equal(GameEnums.ImageListMode.Categories, RuntimeGameConfig.ViewMode);
         Assert.Equal("garden", RuntimeGameConfig.CategoryItemKey);
@@ -210,21 +207,21 @@ public class SharingTests
     {
         using var game = Open("1001");
         // Every picture of the garden category is started (this one just finished).
-        var progress = Resolve<RuntimeGameConfig>().ProgressImages.Images;
+        var progress = GameSession.Resolve<RuntimeGameConfig>().ProgressImages.Images;
         foreach (var key in new[] { "1001", "1002", "1003", "1004" })
         {
             progress[key] = new UserDataModel.ProgressImagesModel.SavedImageModel();
         }
         ShowMenu(game, UISharingMenu.Status.FinishColoring);
-        Press(Menu, "_nextButton");
+        GameSession.Press(Menu, "_nextButton");
         game.StepUntil(() => RuntimeGameConfig.ImageItemKey == "1009" && GameSession.Find<AssetImage>() != null, 10, "the collection's next picture");
         Assert.Equal((GameEnums.ImageListMode.Collections, "morning"), (RuntimeGameConfig.ViewMode, RuntimeGameConfig.CategoryItemKey));
 
         // In its category the next is 1011, a premium picture: without a subscription its banner opens.
         game.Frames(5);
         ShowMenu(game, UISharingMenu.Status.FinishColoring);
-        Press(Menu, "_nextButton");
-        var banner = Resolve<UIPremiumImageBanner>();
+        GameSession.Press(Menu, "_nextButton");
+        var banner = GameSession.Resolve<UIPremiumImageBanner>();
         game.StepUntil(() => banner.gameObject.activeSelf && GameSession.Get<string>(banner, "_imageId") == "1011", 5, "the premium banner");
         game.Frames(30);
         Assert.Equal("1009", RuntimeGameConfig.ImageItemKey);
@@ -237,7 +234,7 @@ public class SharingTests
         ShowMenu(game, UISharingMenu.Status.FinishColoring);
         Assert.True(Shown("_watermarkElement"));
 
-        Press(Menu, "_deleteWatermark");
+        GameSession.Press(Menu, "_deleteWatermark");
         var paywall = UIPaidBanner.Instance;
         game.StepUntil(() => paywall.gameObject.activeSelf, 5, "the paywall");
         StandInStore.PayNextPurchase();
@@ -246,8 +243,8 @@ public class SharingTests
         // The result panel's button closes it and hands the purchase on to the paywall's caller.
         var result = UISubscriptionResultBanner.Instance;
         game.StepUntil(() => GameSession.Get<GameObject>(result, "_succcessfulPanel").activeInHierarchy && GameSession.Get<bool>(result, "_currentStatus"), 5, "the purchase result");
-        Press(result, "_successfulButton");
-        game.StepUntil(() => Resolve<IAPManager>().HasSubscription() && !Shown("_watermarkElement"), 10, "the subscription");
+        GameSession.Press(result, "_successfulButton");
+        game.StepUntil(() => GameSession.Resolve<IAPManager>().HasSubscription() && !Shown("_watermarkElement"), 10, "the subscription");
 
         PressShare("_saveImageButton");
         var png = ReadPng(Path.Combine(game.Persistent, "Gallery", Application.productName, "1003.png"));
@@ -258,7 +255,7 @@ public class SharingTests
     public void RateUsShowsOnceAfterMoreThanTwoCompletedPicturesWhileOnline()
     {
         using var game = Open("1003");
-        var completed = Resolve<RuntimeGameConfig>().CompletedImages;
+        var completed = GameSession.Resolve<RuntimeGameConfig>().CompletedImages;
         completed["1001"] = completed["1002"] = DateTime.UtcNow;
         int Rates() => game.Log.Count(l => l.StartsWith("[MNRateUsPopup] \"Enjoying the game?\""));
 

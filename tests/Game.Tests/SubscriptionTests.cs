@@ -9,8 +9,6 @@ using Xunit;
 /// <summary>The paywall, the purchase result, the free-trial offers and the ads, against the stand-in store.</summary>
 public class SubscriptionTests
 {
-    private static T Resolve<T>() => GameSession.Find<Zenject.SceneContext>().Container.Resolve<T>();
-    private static void Press(UnityEngine.Object owner, string button) => GameSession.Get<Button>(owner, button).onClick.Invoke();
 
     /// <summary>A later start of a player who went through the first start; it waits for the Menu.</summary>
     private static GameSession SecondStart(string persistent = null, string server = null)
@@ -26,11 +24,11 @@ public class SubscriptionTests
     {
         GameSession.Find<SceneLoader>().LoadViewer("1002", false);
         game.WaitForScene(GameEnums.Scenes.Compose);
-        game.StepUntil(() => Resolve<IAPManager>().GetProductInfo(GameEnums.PaymentKeys.Paid1Month) != null, 10, "the store");
+        game.StepUntil(() => GameSession.Resolve<IAPManager>().GetProductInfo(GameEnums.PaymentKeys.Paid1Month) != null, 10, "the store");
         var music = GameSession.Find<UIMusicMenu>();
-        Press(GameSession.Find<UIViewerMenu>(), "_musicButton");
+        GameSession.Press(GameSession.Find<UIViewerMenu>(), "_musicButton");
         game.StepUntil(() => GameSession.Get<ScrollSnapBase>(music, "_scrollSnap").CurrentPage == 1, 5, "the track list");
-        Press(music, "_openAllButton");
+        GameSession.Press(music, "_openAllButton");
         var paywall = UIPaidBanner.Instance;
         game.StepUntil(() => Opened(paywall), 5, "the paywall");
         return paywall;
@@ -56,8 +54,8 @@ public class SubscriptionTests
             game.StepUntil(() => Opened(result) && GameSession.Get<GameObject>(result, "_errorPanel").activeSelf, 5, "the error page");
             Assert.True(game.Logged("[IAP] Stand-in store: com.example.colorbook.month not paid"));
             Assert.False(GameSession.Get<GameObject>(result, "_succcessfulPanel").activeSelf);
-            Assert.False(Resolve<IAPManager>().HasSubscription());
-            Assert.Empty(Resolve<RuntimeGameConfig>().Subscriptions);
+            Assert.False(GameSession.Resolve<IAPManager>().HasSubscription());
+            Assert.Empty(GameSession.Resolve<RuntimeGameConfig>().Subscriptions);
             Assert.All(UnityEngine.Object.FindObjectsOfType<UIMusicItem>(), i => Assert.Equal(UIMusicItem.Status.Locked, i.CurrentStatus));
         }
     }
@@ -72,12 +70,12 @@ public class SubscriptionTests
             BuyButton(paywall, GameEnums.PaymentKeys.Paid1Year).Button.onClick.Invoke();
             var result = UISubscriptionResultBanner.Instance;
             game.StepUntil(() => Opened(result) && GameSession.Get<GameObject>(result, "_succcessfulPanel").activeSelf, 5, "the success page");
-            var iap = Resolve<IAPManager>();
+            var iap = GameSession.Resolve<IAPManager>();
             Assert.True(iap.HasSubscription());
-            var saved = Resolve<RuntimeGameConfig>().Subscriptions["paid_1_year"];
+            var saved = GameSession.Resolve<RuntimeGameConfig>().Subscriptions["paid_1_year"];
             Assert.InRange(saved.Timestamp.AddSeconds(saved.Time), DateTime.UtcNow.AddYears(1).AddMinutes(-1), DateTime.UtcNow.AddYears(1));
 
-            Press(result, "_successfulButton");
+            GameSession.Press(result, "_successfulButton");
             game.StepUntil(() => !paywall.gameObject.activeSelf, 5, "the paywall to hide");
             var music = GameSession.Find<UIMusicMenu>();
             Assert.All(UnityEngine.Object.FindObjectsOfType<UIMusicItem>(), i => Assert.Equal(UIMusicItem.Status.Unlocked, i.CurrentStatus));
@@ -99,23 +97,23 @@ public class SubscriptionTests
         using (var game = SecondStart())
         {
             persistent = game.Persistent;
-            game.StepUntil(() => Resolve<IAPManager>().GetProductInfo(GameEnums.PaymentKeys.Free7Days) != null, 10, "the store");
+            game.StepUntil(() => GameSession.Resolve<IAPManager>().GetProductInfo(GameEnums.PaymentKeys.Free7Days) != null, 10, "the store");
             var top = GameSession.Find<UITopFreeTrialBanner>();
-            Press(top, "_openButton");
+            GameSession.Press(top, "_openButton");
             game.StepUntil(() => Opened(top), 5, "the free-trial offer to open");
             StandInStore.PayNextPurchase();
-            Press(top, "_tryFreeTrialButton");
+            GameSession.Press(top, "_tryFreeTrialButton");
             var result = UISubscriptionResultBanner.Instance;
             game.StepUntil(() => Opened(result) && GameSession.Get<GameObject>(result, "_succcessfulPanel").activeSelf, 5, "the success page");
-            Assert.Equal(7 * 24 * 3600, Resolve<RuntimeGameConfig>().Subscriptions["free_7_days"].Time);
-            Press(result, "_successfulButton");
+            Assert.Equal(7 * 24 * 3600, GameSession.Resolve<RuntimeGameConfig>().Subscriptions["free_7_days"].Time);
+            GameSession.Press(result, "_successfulButton");
             game.StepUntil(() => !top.gameObject.activeSelf, 5, "the offer to hide");
         }
 
         // Offline, a week later minus a day: still subscribed; no ads are set up and no offer shows.
         Offline(persistent, TimeSpan.FromDays(-6), game =>
         {
-            Assert.True(Resolve<IAPManager>().HasSubscription());
+            Assert.True(GameSession.Resolve<IAPManager>().HasSubscription());
             Assert.False(GameSession.Get<bool>(GameSession.Find<AdsManager>(), "_isInitialize"));
             Assert.Null(GameSession.Find<UITopFreeTrialBanner>());
         });
@@ -124,7 +122,7 @@ public class SubscriptionTests
         // trial is not offered again.
         Offline(persistent, TimeSpan.FromDays(-2), game =>
         {
-            Assert.False(Resolve<IAPManager>().HasSubscription());
+            Assert.False(GameSession.Resolve<IAPManager>().HasSubscription());
             Assert.True(GameSession.Get<bool>(GameSession.Find<AdsManager>(), "_isInitialize"));
             var top = UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects()
                 .Select(g => g.GetComponent<UITopFreeTrialBanner>()).Single(b => b != null);
@@ -140,7 +138,7 @@ public class SubscriptionTests
         {
             Program.Boot(game.Server);
             game.WaitForScene(GameEnums.Scenes.Menu);
-            var config = Resolve<RuntimeGameConfig>();
+            var config = GameSession.Resolve<RuntimeGameConfig>();
             config.Subscriptions["free_7_days"].Timestamp += shift;
             config.SaveUserData();
         }
@@ -166,14 +164,14 @@ public class SubscriptionTests
     {
         using (var game = SecondStart())
         {
-            Press(Picture(game, "1011"), "_button");
-            var premium = Resolve<UIPremiumImageBanner>();
+            GameSession.Press(Picture(game, "1011"), "_button");
+            var premium = GameSession.Resolve<UIPremiumImageBanner>();
             game.StepUntil(() => Opened(premium), 5, "the premium offer");
-            Press(premium, "_rewardAdsButton");
+            GameSession.Press(premium, "_rewardAdsButton");
             Assert.True(Opened(premium));
             Assert.Equal(GameEnums.Scenes.Menu.ToString(), UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 
-            Press(premium, "_subscriptionButton");
+            GameSession.Press(premium, "_subscriptionButton");
             var paywall = UIPaidBanner.Instance;
             game.StepUntil(() => Opened(paywall), 5, "the paywall");
             GameSession.Get<System.Collections.Generic.List<UIPaidBanner.Banner>>(paywall, "_banners")[0].CloseButton.onClick.Invoke();
@@ -181,7 +179,7 @@ public class SubscriptionTests
             Assert.Equal(0, GameSession.Get<ScrollSnapBase>(premium, "_scrollSnap").CurrentPage);
 
             // A free picture asks for an interstitial, which never loads, and opens straight away.
-            Press(Picture(game, "1010"), "_button");
+            GameSession.Press(Picture(game, "1010"), "_button");
             game.WaitForScene(GameEnums.Scenes.Compose);
             Assert.True(game.Logged("[Appodeal] isLoaded(3) -> false"));
             // Once the picture is on screen it asks for the ad banner (none loads).

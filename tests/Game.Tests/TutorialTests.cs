@@ -8,12 +8,9 @@ using Action = GameEnums.TutorialAction;
 
 public class TutorialTests
 {
-    private static List<Action> Queue => GameSession.Get<List<Action>>(Viewer.Resolve<TutorialManager>(), "_actions");
+    private static List<Action> Queue => GameSession.Get<List<Action>>(GameSession.Resolve<TutorialManager>(), "_actions");
     private static Action? Step => Queue.Count > 0 ? Queue[0] : (Action?)null;
-    private static float Zoom => Viewer.Resolve<ViewerCameraManager>().ZoomCoef;
-    private static UIMagicItem Wand => Object.FindObjectsOfType<UIMagicItem>().First(m => !(m is UIMagicAllInItem));
-    private static UIMagicAllInItem AllIn => GameSession.Find<UIMagicAllInItem>();
-    private static string Count(UIMagicItem item) => GameSession.Get<Text>(item, "_countText").text;
+    private static float Zoom => GameSession.Resolve<ViewerCameraManager>().ZoomCoef;
 
     // The zoom targets on this 1080x1920 screen: 1 - TutorialZooming[0 or 1] / aspect.
     private static readonly float ZoomInTarget = 1f - 0.28f / (1080f / 1920f);
@@ -56,12 +53,12 @@ public class TutorialTests
         UpToSymbolAction(game);
         Viewer.TapRegion(game, 0);
         Assert.Equal(Action.MagicWardSelect, Step);
-        Viewer.Press(Wand, "_button");
+        GameSession.Press(Viewer.Wand, "_button");
         Viewer.TapRegion(game, 2);
         game.Frames(1);
         Assert.Equal(Action.AllInSelect, Step);
         Assert.Equal("101010", Viewer.Used);
-        Viewer.Press(AllIn, "_button");
+        GameSession.Press(Viewer.AllIn, "_button");
         Viewer.TapRegion(game, 5);
         Assert.Null(Step);
         Assert.Equal("111111", Viewer.Used);
@@ -69,9 +66,9 @@ public class TutorialTests
         Assert.Equal(hints.ChildObjects.Length - 1, hints.CurrentPage);
         Assert.False(GameSession.Get<Button>(menu, "_backButton").gameObject.activeSelf);
         // First start counted one, the finish another.
-        Assert.Equal(2, Viewer.Resolve<RuntimeGameConfig>().UserData.TutorialComplete);
+        Assert.Equal(2, GameSession.Resolve<RuntimeGameConfig>().UserData.TutorialComplete);
 
-        var sharing = Viewer.Resolve<UISharingMenu>();
+        var sharing = GameSession.Resolve<UISharingMenu>();
         game.StepUntil(() => GameSession.Get<UISharingMenu.Status>(sharing, "_currentStatus") == UISharingMenu.Status.FinishColoring, 5, "the finish page");
         var close = GameSession.Get<Button>(sharing, "_closeTutorialButton");
         Assert.True(close.gameObject.activeSelf);
@@ -90,7 +87,7 @@ public class TutorialTests
         game.Frames(2);
         Assert.Equal(1f, Zoom);
         Viewer.PressSymbol(0);
-        Viewer.Press(Wand, "_button");
+        GameSession.Press(Viewer.Wand, "_button");
         Assert.Null(Viewer.Current);
         Assert.Equal(Action.ZoomIn, Step);
         Scroll(game, 10f, Action.ZoomOut);
@@ -106,15 +103,15 @@ public class TutorialTests
         Viewer.TapRegion(game, 0);
         Assert.Equal(Action.MagicWardSelect, Step);
         // The all-in is not yet in turn; the wand only counts on the third symbol's region.
-        Viewer.Press(AllIn, "_button");
+        GameSession.Press(Viewer.AllIn, "_button");
         Assert.Equal(Action.MagicWardSelect, Step);
-        Viewer.Press(Wand, "_button");
+        GameSession.Press(Viewer.Wand, "_button");
         Viewer.TapRegion(game, 5);
         Assert.Equal(Action.MagicWardAction, Step);
         Assert.Equal("100000", Viewer.Used);
 
         // Leaving here (the tutorial menu's back) logs the steps taken.
-        Viewer.Press(GameSession.Find<UITutorialMenu>(), "_backButton");
+        GameSession.Press(GameSession.Find<UITutorialMenu>(), "_backButton");
         game.WaitForScene(GameEnums.Scenes.Menu);
         Assert.True(game.Logged("LogEvent tutor_skipped") && game.Log.Any(l => l.Contains("tutor_skipped") && l.Contains("steps=6")));
     }
@@ -148,20 +145,20 @@ public class TutorialTests
     public void EachBoosterStepGrantsOneThatIsNotKept()
     {
         using var game = Start();
-        var saved = Viewer.Resolve<RuntimeGameConfig>().MagicItems.ToDictionary(p => p.Key, p => p.Value);
-        Assert.Equal("0", Count(Wand));
+        var saved = GameSession.Resolve<RuntimeGameConfig>().MagicItems.ToDictionary(p => p.Key, p => p.Value);
+        Assert.Equal("0", Viewer.Count(Viewer.Wand));
         UpToSymbolAction(game);
         Viewer.TapRegion(game, 0);
-        Assert.Equal("1", Count(Wand));
-        Assert.Equal("0", Count(AllIn));
-        Viewer.Press(Wand, "_button");
+        Assert.Equal("1", Viewer.Count(Viewer.Wand));
+        Assert.Equal("0", Viewer.Count(Viewer.AllIn));
+        GameSession.Press(Viewer.Wand, "_button");
         Viewer.TapRegion(game, 4);
-        Assert.Equal("0", Count(Wand));
-        Assert.Equal("1", Count(AllIn));
-        Viewer.Press(AllIn, "_button");
+        Assert.Equal("0", Viewer.Count(Viewer.Wand));
+        Assert.Equal("1", Viewer.Count(Viewer.AllIn));
+        GameSession.Press(Viewer.AllIn, "_button");
         Viewer.TapRegion(game, 5);
-        Assert.Equal("0", Count(AllIn));
-        Assert.Equal(saved, Viewer.Resolve<RuntimeGameConfig>().MagicItems);
+        Assert.Equal("0", Viewer.Count(Viewer.AllIn));
+        Assert.Equal(saved, GameSession.Resolve<RuntimeGameConfig>().MagicItems);
     }
 
     [Fact]
@@ -170,7 +167,7 @@ public class TutorialTests
         using var game = new GameSession(StartTests.ReturningPlayer());
         game.WaitForScene(GameEnums.Scenes.Menu);
         var settings = GameSession.Get<UISettingsMenu>(GameSession.Find<UIMainMenu>(), "_settingsMenu");
-        Viewer.Press(settings, "_tutorialButton");
+        GameSession.Press(settings, "_tutorialButton");
         game.WaitForScene(GameEnums.Scenes.Compose);
         Assert.Equal(GameEnums.ImageListMode.Tutorial, RuntimeGameConfig.ViewMode);
         Assert.Equal("1000", RuntimeGameConfig.ImageItemKey);
