@@ -60,11 +60,7 @@ public class ScrollRectEnsureVisible : MonoBehaviour
     {
         if (_scrollRect == null)
         {
-            _scrollRect = GetComponent<ScrollRect>();
-            if (_scrollRect == null)
-            {
-                _scrollRect = GetComponentInParent<ScrollRect>();
-            }
+            _scrollRect = ScrollRect.OnOrAbove(this);
         }
         return _scrollRect != null && _scrollRect.content != null;
     }

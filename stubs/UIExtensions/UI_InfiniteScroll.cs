@@ -40,11 +40,7 @@ namespace UnityEngine.UI.Extensions
         {
             if (_scrollRect == null)
             {
-                _scrollRect = GetComponent<ScrollRect>();
-                if (_scrollRect == null)
-                {
-                    _scrollRect = GetComponentInParent<ScrollRect>();
-                }
+                _scrollRect = ScrollRect.OnOrAbove(this);
             }
             if (_scrollRect == null || _scrollRect.content == null)
             {

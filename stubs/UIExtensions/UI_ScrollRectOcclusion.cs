@@ -161,11 +161,7 @@ namespace UnityEngine.UI.Extensions
         {
             if (_scrollRect == null)
             {
-                _scrollRect = GetComponent<ScrollRect>();
-                if (_scrollRect == null)
-                {
-                    _scrollRect = GetComponentInParent<ScrollRect>();
-                }
+                _scrollRect = ScrollRect.OnOrAbove(this);
             }
             return _scrollRect != null && _scrollRect.content != null;
         }

@@ -10,6 +10,14 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler,
         IEndDragHandler
     {
+        // The ScrollRect on the owner's object, else the nearest one above it: how the UI Extensions
+        // stand-ins find the ScrollRect they work on.
+        internal static ScrollRect OnOrAbove(Component owner)
+        {
+            var scrollRect = owner.GetComponent<ScrollRect>();
+            return scrollRect != null ? scrollRect : owner.GetComponentInParent<ScrollRect>();
+        }
+
         public enum MovementType
         {
             Unrestricted,
