@@ -651,32 +651,25 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Steps frames until Quit() was called (then tears everything down) or maxFrames ran; returns the
-        /// frames run. With realTime (as a player runs) no frame starts before its 1/60 s slot of wall-clock
-        /// time, so real work (web requests, files) takes as many frames as it would in the game.
+        /// Steps frames, as a player runs them, until Quit() was called, then tears everything down. No
+        /// frame starts before its 1/60 s slot of wall-clock time, so real work (web requests, files)
+        /// takes as many frames as it would in the game.
         /// </summary>
-        public static int Run(int maxFrames = int.MaxValue, bool realTime = true)
+        public static void Run()
         {
             int frames = 0;
             var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (!IsQuitRequested && frames < maxFrames)
+            while (!IsQuitRequested)
             {
-                if (realTime)
+                var wait = TimeSpan.FromSeconds(frames * (double)FrameTime) - clock.Elapsed;
+                if (wait > TimeSpan.Zero)
                 {
-                    var wait = TimeSpan.FromSeconds(frames * (double)FrameTime) - clock.Elapsed;
-                    if (wait > TimeSpan.Zero)
-                    {
-                        System.Threading.Thread.Sleep(wait);
-                    }
+                    System.Threading.Thread.Sleep(wait);
                 }
                 Step();
                 frames++;
             }
-            if (IsQuitRequested)
-            {
-                DestroyScene(null);
-            }
-            return frames;
+            DestroyScene(null);
         }
 
         /// <summary>Application.Quit: sends OnApplicationQuit to every live behaviour and makes Run stop after this frame.</summary>
