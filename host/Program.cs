@@ -275,7 +275,8 @@ public static class Program
         return info;
     }
 
-    private static object GetField(object target, string field)
+    /// <summary>A field of the object's class or of a base class, private ones too (the tests read through it).</summary>
+    public static object GetField(object target, string field)
     {
         return Field(target, field).GetValue(target);
     }

@@ -147,13 +147,7 @@ public sealed class GameSession : IDisposable
 
     public static T Get<T>(object target, string field)
     {
-        var type = target.GetType();
-        FieldInfo info = null;
-        while (type != null && (info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) == null)
-        {
-            type = type.BaseType;
-        }
-        return (T)info.GetValue(target);
+        return (T)Program.GetField(target, field);
     }
 
     public void Dispose()
