@@ -9,7 +9,7 @@ public class LanguageTests
     [Fact]
     public void MenuTextsFollowTheSystemLanguage()
     {
-        var persistent = FirstStart();
+        var persistent = StartTests.ReturningPlayer();
         using (var game = AtMenu(persistent, SystemLanguage.English))
         {
             Assert.Contains("Garden", CategoryNames());
@@ -24,7 +24,7 @@ public class LanguageTests
     [Fact]
     public void BackKeyClosesTheOpenPanelThenTwoQuickBackButtonPressesQuit()
     {
-        using var game = AtMenu(FirstStart(), SystemLanguage.English);
+        using var game = AtMenu(StartTests.ReturningPlayer(), SystemLanguage.English);
         var menu = GameSession.Find<UIMainMenu>();
         var settings = GameSession.Get<UISettingsMenu>(menu, "_settingsMenu");
         GameSession.Press(menu, "_settingsButton");
@@ -47,7 +47,7 @@ public class LanguageTests
     [Fact]
     public void TwoQuickBackKeyPressesOnTheMenuQuit()
     {
-        using var game = AtMenu(FirstStart(), SystemLanguage.English);
+        using var game = AtMenu(StartTests.ReturningPlayer(), SystemLanguage.English);
         Escape(game);
         Assert.False(Player.IsQuitRequested);
         Escape(game);
@@ -57,7 +57,7 @@ public class LanguageTests
     [Fact]
     public void BackKeyInThePicturesListGoesBackToTheMenu()
     {
-        using var game = AtMenu(FirstStart(), SystemLanguage.English);
+        using var game = AtMenu(StartTests.ReturningPlayer(), SystemLanguage.English);
         GameSession.Press(GameSession.Get<UINewImagesList>(GameSession.Find<UIMainMenu>(), "_newImageList"), "_seeAllButton");
         game.WaitForScene(GameEnums.Scenes.ImagesMenu);
         Escape(game);
@@ -67,7 +67,7 @@ public class LanguageTests
     [Fact]
     public void PopupsShowTheirTextsInTheLanguage()
     {
-        using var game = AtMenu(FirstStart(), SystemLanguage.Arabic);
+        using var game = AtMenu(StartTests.ReturningPlayer(), SystemLanguage.Arabic);
         var list = GameSession.Get<UINewImagesList>(GameSession.Find<UIMainMenu>(), "_newImageList");
         var premium = GameSession.Get<Dictionary<string, UIImageItem>>(list, "_items").Values
             .First(i => GameSession.Get<KeyValuePair<string, ImageModel>>(i, "_imageItem").Value.Premium);
@@ -82,7 +82,7 @@ public class LanguageTests
     [Fact]
     public void AnUnknownLanguageUsesTheDefaultLocaleAndAMissingTextFallsBack()
     {
-        using var game = AtMenu(FirstStart(), SystemLanguage.French);
+        using var game = AtMenu(StartTests.ReturningPlayer(), SystemLanguage.French);
         var localization = GameSession.Resolve<LocalizationManager>();
         Assert.Equal("en", localization.GetLocale());
         Assert.Contains("Garden", CategoryNames());
@@ -98,7 +98,7 @@ public class LanguageTests
     [InlineData(SystemLanguage.English, false)]
     public void RightToLeftMirrorsLayoutAndAlignmentAndKeepsTheScaleDepth(SystemLanguage language, bool mirrored)
     {
-        using var game = AtMenu(FirstStart(), language);
+        using var game = AtMenu(StartTests.ReturningPlayer(), language);
         var label = new GameObject("Label", typeof(RectTransform));
         var rect = (RectTransform)label.transform;
         rect.anchorMin = new Vector2(0.2f, 0f);
@@ -123,7 +123,7 @@ public class LanguageTests
     [Fact]
     public void OnlyTheTopBackActionRunsAndEachNeedsItsPresses()
     {
-        using var game = AtMenu(FirstStart(), SystemLanguage.English);
+        using var game = AtMenu(StartTests.ReturningPlayer(), SystemLanguage.English);
         var back = GameSession.Resolve<BackButtonManager>();
         var runs = new List<string>();
         object lower = new object(), upper = new object();
@@ -161,14 +161,8 @@ public class LanguageTests
         public int GetHashCode((float, float, float) v) => 0;
     }
 
-    private static string FirstStart()
-    {
-        using var game = new GameSession();
-        game.WaitForScene(GameEnums.Scenes.Compose);
-        return game.Persistent;
-    }
-
-    private static GameSession AtMenu(string persistent, SystemLanguage language)
+    /// <summary>A later start of the player's folder in this system language, up to the menu.</summary>
+    internal static GameSession AtMenu(string persistent, SystemLanguage language)
     {
         var game = new GameSession(persistent, boot: false);
         Application.systemLanguage = language;

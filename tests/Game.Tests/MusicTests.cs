@@ -17,9 +17,7 @@ public class MusicTests
         game.WaitForScene(GameEnums.Scenes.Menu);
         before?.Invoke(GameSession.Resolve<RuntimeGameConfig>());
         GameSession.Find<SceneLoader>().LoadViewer(key, false);
-        game.WaitForScene(GameEnums.Scenes.Compose);
-        game.StepUntil(() => GameSession.Find<AssetImage>() != null, 10, "the picture");
-        game.Frames(30);
+        InPicture.WaitForPicture(game);
         return game;
     }
 

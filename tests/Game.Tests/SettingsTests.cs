@@ -13,7 +13,7 @@ public class SettingsTests
     [Fact]
     public void TogglesStartFromTheSettingsAndSoundsOffSilencesTheGame()
     {
-        using var game = AtMenu(FirstStart());
+        using var game = LanguageTests.AtMenu(StartTests.ReturningPlayer(), SystemLanguage.English);
         var settings = OpenSettings(game);
         var sounds = GameSession.Get<object>(settings, "_soundsToggler");
         Assert.Equal(0, Snap(sounds).CurrentPage);
@@ -35,7 +35,7 @@ public class SettingsTests
     [Fact]
     public void SupportLinksOurGamesAndTutorialOpenFromTheSettings()
     {
-        using var game = AtMenu(FirstStart());
+        using var game = LanguageTests.AtMenu(StartTests.ReturningPlayer(), SystemLanguage.English);
         var settings = OpenSettings(game);
         foreach (var button in new[] { "_contactUsButton", "_helpCenterButton", "_shareButton", "_policyButton", "_restorePurchasesButton", "_ourAppsButton" })
         {
@@ -68,7 +68,7 @@ public class SettingsTests
     [Fact]
     public void TenQuickTapsFlipDebugModeOrClearTheCacheAndReloadTheMenu()
     {
-        using var game = AtMenu(FirstStart());
+        using var game = LanguageTests.AtMenu(StartTests.ReturningPlayer(), SystemLanguage.English);
         var menu = GameSession.Find<UIMainMenu>();
         Tap(OpenSettings(game), "_developmentModeButton", 10);
         game.StepUntil(() => GameSession.Find<UIMainMenu>() != null && GameSession.Find<UIMainMenu>() != menu, 10, "the menu to reload");
@@ -91,8 +91,8 @@ public class SettingsTests
     [Fact]
     public void TogglesAreSavedWhenTheMenuEndsAndStartFromThemNextTime()
     {
-        var persistent = FirstStart();
-        using (var game = AtMenu(persistent))
+        var persistent = StartTests.ReturningPlayer();
+        using (var game = LanguageTests.AtMenu(persistent, SystemLanguage.English))
         {
             var settings = OpenSettings(game);
             foreach (var toggler in new[] { "_soundsToggler", "_musicsToggler", "_oneHandToggler" })
@@ -107,7 +107,7 @@ public class SettingsTests
         {
             System.Threading.Thread.Sleep(20);
         }
-        using (var game = AtMenu(persistent))
+        using (var game = LanguageTests.AtMenu(persistent, SystemLanguage.English))
         {
             var saved = RuntimeGameConfig.Instance.Settings;
             Assert.Equal((false, false, false, true), (saved.Sounds, saved.Musics, saved.OneHandControl, saved.VibrationRight));
@@ -120,7 +120,7 @@ public class SettingsTests
     [Fact]
     public void TapsOnTheHiddenButtonCountOnlyWithinThreeSeconds()
     {
-        using var game = AtMenu(FirstStart());
+        using var game = LanguageTests.AtMenu(StartTests.ReturningPlayer(), SystemLanguage.English);
         var menu = GameSession.Find<UIMainMenu>();
         var settings = OpenSettings(game);
         Tap(settings, "_developmentModeButton", 9);
@@ -138,8 +138,8 @@ public class SettingsTests
     [Fact]
     public void VibrationRowsShowOnlyWithAVibratorAndVibrationFollowsItsSetting()
     {
-        var persistent = FirstStart();
-        using (var game = AtMenu(persistent))
+        var persistent = StartTests.ReturningPlayer();
+        using (var game = LanguageTests.AtMenu(persistent, SystemLanguage.English))
         {
             var settings = GameSession.Get<UISettingsMenu>(GameSession.Find<UIMainMenu>(), "_settingsMenu");
             Assert.False(Row(settings, "_vibrationRightToggler").activeSelf);
@@ -147,7 +147,7 @@ public class SettingsTests
         SystemInfo.supportsVibration = true;
         try
         {
-            using var game = AtMenu(persistent);
+            using var game = LanguageTests.AtMenu(persistent, SystemLanguage.English);
             var settings = OpenSettings(game);
             Assert.True(Row(settings, "_vibrationRightToggler").activeSelf);
             var vibro = new VibroManager();
@@ -167,23 +167,6 @@ public class SettingsTests
         {
             SystemInfo.supportsVibration = false;
         }
-    }
-
-    private static string FirstStart()
-    {
-        using var game = new GameSession();
-        game.WaitForScene(GameEnums.Scenes.Compose);
-        return game.Persistent;
-    }
-
-    private static GameSession AtMenu(string persistent)
-    {
-        var game = new GameSession(persistent, boot: false);
-        // A player who was already offered the free trial, so its banner does not take the back key.
-        PlayerPrefs.SetInt("AskedFreeTrial", 1);
-        Program.Boot(game.Server);
-        game.WaitForScene(GameEnums.Scenes.Menu);
-        return game;
     }
 
     private static UISettingsMenu OpenSettings(GameSession game)
