@@ -10,11 +10,16 @@ using UnityEngine.Purchasing;
 /// <summary>Steps of a player in a picture opened from the menu (boosters, continue/restart, replay, camera).</summary>
 public static class InPicture
 {
-    /// <summary>A later start of a copy of a player past the first start, with the picture opened from the menu.</summary>
-    public static GameSession Open(string key)
+    /// <summary>
+    /// A later start of a player past the first start (a copy, unless `persistent` is given), from `server`
+    /// if given, with the picture opened from the menu; `before` may change the saved data in the menu.
+    /// </summary>
+    public static GameSession Open(string key, string persistent = null, string server = null, Action<RuntimeGameConfig> before = null)
     {
-        var game = new GameSession(StartTests.ReturningPlayer());
+        var game = new GameSession(persistent ?? StartTests.ReturningPlayer(), boot: false);
+        Program.Boot(server ?? game.Server);
         game.WaitForScene(GameEnums.Scenes.Menu);
+        before?.Invoke(GameSession.Resolve<RuntimeGameConfig>());
         GameSession.Resolve<SceneLoader>().LoadViewer(key, false);
         WaitForPicture(game);
         return game;

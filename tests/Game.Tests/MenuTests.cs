@@ -11,7 +11,7 @@ public class MenuTests
 {
     // A player past the first start (the tutorial); each test starts again from a copy of that folder,
     // so the game opens the menu. `before` may change the copy first.
-    private static GameSession Menu(Action<string> before = null)
+    internal static GameSession Menu(Action<string> before = null)
     {
         var copy = StartTests.ReturningPlayer();
         before?.Invoke(copy);

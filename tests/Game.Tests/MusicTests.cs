@@ -9,18 +9,6 @@ using Xunit;
 /// <summary>The music menu of the colouring scene: the track list, unlocking, playing and the cache.</summary>
 public class MusicTests
 {
-    /// <summary>A later start of a player who went through the first start, with picture `key` open.</summary>
-    private static GameSession OpenPicture(string key, string persistent = null, string server = null, Action<RuntimeGameConfig> before = null)
-    {
-        var game = new GameSession(persistent ?? StartTests.ReturningPlayer(), boot: false);
-        Program.Boot(server ?? game.Server);
-        game.WaitForScene(GameEnums.Scenes.Menu);
-        before?.Invoke(GameSession.Resolve<RuntimeGameConfig>());
-        GameSession.Find<SceneLoader>().LoadViewer(key, false);
-        InPicture.WaitForPicture(game);
-        return game;
-    }
-
     private static RuntimeGameConfig Config => GameSession.Get<RuntimeGameConfig>(Menu, "_runtimeGameConfig");
     private static UIMusicMenu Menu => GameSession.Find<UIMusicMenu>();
     private static T Field<T>(string name) => GameSession.Get<T>(Menu, name);
@@ -52,7 +40,7 @@ public class MusicTests
     [Fact]
     public void FinishingTheThirdPictureUnlocksATrackThatPlaysPausesAndResumes()
     {
-        using (var game = OpenPicture("1002"))
+        using (var game = InPicture.Open("1002"))
         {
             OpenMenu(game);
             Assert.All(new[] { "drift", "breeze" }, k => Assert.Equal(UIMusicItem.Status.Locked, Item(k).CurrentStatus));
@@ -98,7 +86,7 @@ public class MusicTests
     public void ACachedTrackPlaysWithTheServerDownAndAnUncachedOneShowsTheError()
     {
         string persistent;
-        using (var game = OpenPicture("1002", before: config =>
+        using (var game = InPicture.Open("1002", before: config =>
         {
             config.UnlockedMusics["drift"] = DateTime.UtcNow;
             config.UnlockedMusics["breeze"] = DateTime.UtcNow;
@@ -111,7 +99,7 @@ public class MusicTests
             game.StepUntil(() => game.Logged("AudioSource.Play music_drift"), 10, "drift to play");
             Assert.False(File.Exists(CacheFile(game, "music_breeze.wav")));
         }
-        using (var game = OpenPicture("1002", persistent, "http://127.0.0.1:9/"))
+        using (var game = InPicture.Open("1002", persistent, "http://127.0.0.1:9/"))
         {
             OpenMenu(game);
             GameSession.Press(Item("drift"), "_playButton");
@@ -127,7 +115,7 @@ public class MusicTests
     [Fact]
     public void ALockedTrackDoesNotPlayAndOnlyEveryThirdFinishedPictureUnlocksOneTrack()
     {
-        using (var game = OpenPicture("1002", before: config => config.CompletedImages["1000"] = DateTime.UtcNow))
+        using (var game = InPicture.Open("1002", before: config => config.CompletedImages["1000"] = DateTime.UtcNow))
         {
             OpenMenu(game);
             GameSession.Press(Item("drift"), "_playButton");

@@ -9,16 +9,6 @@ using Xunit;
 /// <summary>The paywall, the purchase result, the free-trial offers and the ads, against the stand-in store.</summary>
 public class SubscriptionTests
 {
-
-    /// <summary>A later start of a player who went through the first start; it waits for the Menu.</summary>
-    private static GameSession SecondStart(string persistent = null, string server = null)
-    {
-        var game = new GameSession(persistent ?? StartTests.ReturningPlayer(), boot: false);
-        Program.Boot(server ?? game.Server);
-        game.WaitForScene(GameEnums.Scenes.Menu);
-        return game;
-    }
-
     /// <summary>Opens a picture and, in its music menu, the unlock-all paywall.</summary>
     private static UIPaidBanner OpenPaywall(GameSession game)
     {
@@ -43,7 +33,7 @@ public class SubscriptionTests
     [Fact]
     public void TheUnpaidStoreShowsTheErrorPageAndUnlocksNothing()
     {
-        using (var game = SecondStart())
+        using (var game = MenuTests.Menu())
         {
             var paywall = OpenPaywall(game);
             var month = BuyButton(paywall, GameEnums.PaymentKeys.Paid1Month);
@@ -63,7 +53,7 @@ public class SubscriptionTests
     [Fact]
     public void APaidYearShowsTheSuccessPageRecordsTheSubscriptionAndUnlocksTheTracks()
     {
-        using (var game = SecondStart())
+        using (var game = MenuTests.Menu())
         {
             var paywall = OpenPaywall(game);
             StandInStore.PayNextPurchase();
@@ -94,7 +84,7 @@ public class SubscriptionTests
     public void TheFreeTrialLastsSevenDaysAndOfflineTheSavedExpiryDecides()
     {
         string persistent;
-        using (var game = SecondStart())
+        using (var game = MenuTests.Menu())
         {
             persistent = game.Persistent;
             game.StepUntil(() => GameSession.Resolve<IAPManager>().GetProductInfo(GameEnums.PaymentKeys.Free7Days) != null, 10, "the store");
@@ -162,7 +152,7 @@ public class SubscriptionTests
     [Fact]
     public void WithoutAdsAPicturesOffersRouteToThePaywallAndPicturesOpenAtOnce()
     {
-        using (var game = SecondStart())
+        using (var game = MenuTests.Menu())
         {
             GameSession.Press(Picture(game, "1011"), "_button");
             var premium = GameSession.Resolve<UIPremiumImageBanner>();
