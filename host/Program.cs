@@ -56,17 +56,18 @@ public static class Program
 
             var installers = new List<Type>
             {
-                typeof(GlobalInstaller), typeof(FirebaseInstaller), typeof(AnalyticsInstaller), typeof(AdsInstaller),
+                typeof(GlobalInstaller), typeof(FirebaseInstaller), typeof(AnalyticsInstaller),
                 typeof(AudioInstaller), typeof(FileManagerInstaller),
             };
-            // InitializeInstaller binds IAPManager itself; the banners need IAPInstaller's signals.
+            // InitializeInstaller binds IAPManager itself; the banners need IAPInstaller's signals. Ads are
+            // set up after Initialize, once the saved subscriptions have loaded.
             if (scene == GameEnums.Scenes.Initialize)
             {
                 installers.Add(typeof(InitializeInstaller));
             }
             else
             {
-                installers.AddRange(new[] { typeof(IAPInstaller), typeof(BannersInstaller), typeof(ImageListInstaller) });
+                installers.AddRange(new[] { typeof(AdsInstaller), typeof(IAPInstaller), typeof(BannersInstaller), typeof(ImageListInstaller) });
             }
             if (scene == GameEnums.Scenes.Compose)
             {
@@ -138,6 +139,11 @@ public static class Program
                     confetti.transform.SetParent(results.transform);
                     confetti._sound = GameEnums.Sounds.Applause;
                     SetField(results, "_animators", new[] { confetti });
+                    // The space kept for the ad banner sits on a canvas; its background hides while the
+                    // paywall shows.
+                    var adSpace = Root<UIAdsBanner>();
+                    adSpace.transform.SetParent(new GameObject("Canvas", typeof(Canvas), typeof(UnityEngine.UI.CanvasScaler)).transform, false);
+                    SetField(adSpace, "_hideImageIfPaidBannerView", true);
                     // ... and the tutorial menu's hint pages: one before the first step and one after each.
                     var hints = (UnityEngine.UI.Extensions.ScrollSnapBase)GetField(GameObject.Find("UITutorialMenu").GetComponent<UITutorialMenu>(), "_scrollSnap");
                     var hintPages = new GameObject("Pages", typeof(RectTransform)).transform;
@@ -166,6 +172,28 @@ public static class Program
                     // Its snap rests on the closed page (1) until the offer opens.
                     ((UnityEngine.UI.Extensions.ScrollSnapBase)GetField(topBanner, "_scrollSnap")).StartingScreen = 1;
                     bound.Add(topBanner);
+                    // The plans panel: one item per payment key, and its open button in a row of the menu
+                    // (the row hides for subscribers); its snap rests on the closed page and its selector
+                    // moves at a set speed.
+                    var plans = Root<UIBottomBanner>();
+                    ((UnityEngine.UI.Extensions.ScrollSnapBase)GetField(plans, "_scrollSnap")).StartingScreen = 1;
+                    var plansRow = (GameObject)GetField(plans, "_rectInGroup");
+                    plansRow.transform.SetParent(mainMenu.transform, false);
+                    ((Component)GetField(plans, "_openButton")).transform.SetParent(plansRow.transform, false);
+                    SetField(plans, "_selectorTweenerSpeed", 4f);
+                    SetField(plans, "_items", Config.Payments.Keys.Select(key =>
+                    {
+                        var item = new UIBottomBanner.SubscriptionItem();
+                        var button = new GameObject(key.ToString(), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button));
+                        button.transform.SetParent(plans.transform, false);
+                        SetField(item, "_key", key);
+                        SetField(item, "_button", button.GetComponent<UnityEngine.UI.Button>());
+                        SetField(item, "_colorTweener", button.AddComponent<UIImageColorTween>());
+                        SetField(item, "_titleText", new GameObject("Title", typeof(UnityEngine.UI.Text)).GetComponent<UnityEngine.UI.Text>());
+                        ((Component)GetField(item, "_titleText")).transform.SetParent(button.transform, false);
+                        return item;
+                    }).ToList());
+                    bound.Add(plans);
                     // The settings panel sits in the menu; the scene binds it so its Initialize/Dispose run.
                     bound.Add((Component)GetField(mainMenu, "_settingsMenu"));
                     bound.Add(SceneList(Root<UIOurGamesList>(), GameEnums.ImageListMode.OurGames, true));

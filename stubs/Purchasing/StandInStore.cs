@@ -1,8 +1,7 @@
 // The billing stand-in behind Unity IAP (UnityEngine.Purchasing): a store with nobody to pay it.
 // - Initialize answers a frame later: OnInitialized with a controller holding the products the builder
-//   was given (OnInitializeFailed(NoProductsAvailable) when there are none). A product's metadata comes
-//   from Catalogue when it lists the product, else it is what Unity IAP's own fake store reports
-//   ("$0.01", "Fake title for <id>", USD).
+//   was given (OnInitializeFailed(NoProductsAvailable) when there are none). Nothing describes the
+//   products to this store, so their metadata is null.
 // - InitiatePurchase answers a frame later with OnPurchaseFailed(PaymentDeclined): nothing is paid.
 // - Test-only: StandInStore.PayNextPurchase() makes the next InitiatePurchase pay. The product then
 //   gets a Google-Play-shaped receipt signed with a key made at random in this process, and the
@@ -31,9 +30,6 @@ namespace UnityEngine.Purchasing
         private static bool _payNext;
         private static Runner _runner;
         private static IStoreListener _listener;
-
-        // Metadata the store reports per product id (optional; the host may describe its products here).
-        public static readonly Dictionary<string, ProductMetadata> Catalogue = new Dictionary<string, ProductMetadata>();
 
         // TEST ONLY: the next InitiatePurchase is paid.
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -70,7 +66,7 @@ namespace UnityEngine.Purchasing
 
             var products = definitions.Select(d =>
             {
-                var product = new Product(d, MetadataFor(d.id));
+                var product = new Product(d, null);
                 if (OwnedReceipts.TryGetValue(d.storeSpecificId, out string receipt))
                 {
                     product.receipt = receipt;
@@ -102,15 +98,6 @@ namespace UnityEngine.Purchasing
             {
                 return hmac.ComputeHash(Encoding.UTF8.GetBytes(json));
             }
-        }
-
-        private static ProductMetadata MetadataFor(string id)
-        {
-            if (Catalogue.TryGetValue(id, out ProductMetadata metadata))
-            {
-                return metadata;
-            }
-            return new ProductMetadata("$0.01", "Fake title for " + id, "Fake description for " + id, "USD", 0.01m);
         }
 
         private static string MakeReceipt(Product product, out string transactionId)

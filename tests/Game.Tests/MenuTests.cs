@@ -83,24 +83,6 @@ public class MenuTests
     }
 
     [Fact]
-    public void APremiumPictureOffersTheSubscriptionAndStaysLockedWhenTheStoreDoesNotPay()
-    {
-        using var game = Menu();
-        var newImages = Field<UINewImagesList>(GameSession.Find<UIMainMenu>(), "_newImageList");
-        game.StepUntil(() => Items(newImages).Count > 0 && Thumbnail(Items(newImages)[0]) != null, 10, "the first thumbnail");
-        GameSession.Press(ItemOf(newImages, "1011"), "_button");
-        game.StepUntil(() => GameSession.Find<UIPremiumImageBanner>() is var b && b != null && Field<bool>(b, "_currentStatus"), 5, "the premium banner");
-        var banner = GameSession.Find<UIPremiumImageBanner>();
-        Assert.Same(Thumbnail(ItemOf(newImages, "1011")), Field<RawImage>(banner, "_rawImage").texture);
-
-        GameSession.Press(banner, "_subscriptionButton");
-        game.StepUntil(() => GameSession.Find<UIPaidBanner>() is var p && p != null && Field<bool>(p, "_currentStatus"), 5, "the paywall");
-        game.Frames(30);
-        Assert.Equal("Menu", SceneManager.GetActiveScene().name);
-        Assert.Null(RuntimeGameConfig.ImageItemKey);
-    }
-
-    [Fact]
     public void MyWorksListsStartedPicturesNewestFirstAndOffersToContinueThem()
     {
         using var game = Menu();

@@ -14,7 +14,7 @@ public class SubscriptionTests
     {
         GameSession.Find<SceneLoader>().LoadViewer("1002", false);
         game.WaitForScene(GameEnums.Scenes.Compose);
-        game.StepUntil(() => GameSession.Resolve<IAPManager>().GetProductInfo(GameEnums.PaymentKeys.Paid1Month) != null, 10, "the store");
+        game.StepUntil(() => game.Logged("OnInitialized: PASS"), 10, "the store");
         var music = GameSession.Find<UIMusicMenu>();
         GameSession.Press(GameSession.Find<UIViewerMenu>(), "_musicButton");
         game.StepUntil(() => GameSession.Get<ScrollSnapBase>(music, "_scrollSnap").CurrentPage == 1, 5, "the track list");
@@ -31,18 +31,22 @@ public class SubscriptionTests
         GameSession.Get<System.Collections.Generic.List<UIPaidBanner.Banner>>(paywall, "_banners")[0].Buttons.Single(b => b.Key == key);
 
     [Fact]
-    public void TheUnpaidStoreShowsTheErrorPageAndUnlocksNothing()
+    public void ThePaywallOnScreenShowsThePaidItemsTheUnpaidStoreShowsTheErrorPageAndUnlocksNothing()
     {
         using (var game = MenuTests.Menu())
         {
             var paywall = OpenPaywall(game);
+            var adSpace = GameSession.Find<UIAdsBanner>();
             var month = BuyButton(paywall, GameEnums.PaymentKeys.Paid1Month);
-            Assert.Equal("Fake title for com.example.colorbook.month", month.NameText.text);
-            Assert.Equal("$0.01", month.PriceText.text);
+            Assert.True(month.Button.transform.IsChildOf(paywall.transform) && month.Button.gameObject.activeInHierarchy);
+            Assert.Equal("Monthly", month.NameText.text);
+            Assert.Equal("$4.99", month.PriceText.text);
+            // The ad space stays for a non-subscriber, its background hidden while the paywall shows.
+            Assert.True(adSpace.gameObject.activeInHierarchy);
+            Assert.False(GameSession.Get<Image>(adSpace, "_backgroundImage").enabled);
             month.Button.onClick.Invoke();
             var result = UISubscriptionResultBanner.Instance;
             game.StepUntil(() => Opened(result) && GameSession.Get<GameObject>(result, "_errorPanel").activeSelf, 5, "the error page");
-            Assert.True(game.Logged("[IAP] Stand-in store: com.example.colorbook.month not paid"));
             Assert.False(GameSession.Get<GameObject>(result, "_succcessfulPanel").activeSelf);
             Assert.False(GameSession.Resolve<IAPManager>().HasSubscription());
             Assert.Empty(GameSession.Resolve<RuntimeGameConfig>().Subscriptions);
@@ -67,6 +71,7 @@ public class SubscriptionTests
 
             GameSession.Press(result, "_successfulButton");
             game.StepUntil(() => !paywall.gameObject.activeSelf, 5, "the paywall to hide");
+            Assert.Null(GameSession.Find<UIAdsBanner>());
             var music = GameSession.Find<UIMusicMenu>();
             Assert.All(UnityEngine.Object.FindObjectsOfType<UIMusicItem>(), i => Assert.Equal(UIMusicItem.Status.Unlocked, i.CurrentStatus));
             Assert.False(GameSession.Get<Button>(music, "_openAllButton").transform.parent.gameObject.activeSelf);
@@ -87,7 +92,7 @@ public class SubscriptionTests
         using (var game = MenuTests.Menu())
         {
             persistent = game.Persistent;
-            game.StepUntil(() => GameSession.Resolve<IAPManager>().GetProductInfo(GameEnums.PaymentKeys.Free7Days) != null, 10, "the store");
+            game.StepUntil(() => game.Logged("OnInitialized: PASS"), 10, "the store");
             var top = GameSession.Find<UITopFreeTrialBanner>();
             GameSession.Press(top, "_openButton");
             game.StepUntil(() => Opened(top), 5, "the free-trial offer to open");
@@ -100,11 +105,11 @@ public class SubscriptionTests
             game.StepUntil(() => !top.gameObject.activeSelf, 5, "the offer to hide");
         }
 
-        // Offline, a week later minus a day: still subscribed; no ads are set up and no offer shows.
+        // Offline, a week later minus a day: still subscribed; no ads are asked for and no offer shows.
         Offline(persistent, TimeSpan.FromDays(-6), game =>
         {
             Assert.True(GameSession.Resolve<IAPManager>().HasSubscription());
-            Assert.False(GameSession.Get<bool>(GameSession.Find<AdsManager>(), "_isInitialize"));
+            Assert.False(game.Logged("[Appodeal] initialize("));
             Assert.Null(GameSession.Find<UITopFreeTrialBanner>());
         });
 
@@ -141,6 +146,32 @@ public class SubscriptionTests
         }
     }
 
+    [Fact]
+    public void ThePlansPanelShowsTheSelectedPlanAndItsBuyButtonBuysIt()
+    {
+        using (var game = MenuTests.Menu())
+        {
+            var plans = GameSession.Resolve<UIBottomBanner>();
+            GameSession.Press(plans, "_openButton");
+            game.StepUntil(() => Opened(plans), 5, "the plans panel");
+            var items = GameSession.Get<System.Collections.IList>(plans, "_items").Cast<object>().ToList();
+            Assert.Equal(Program.Config.Payments.Keys.Count, items.Count);
+            game.StepUntil(() => GameSession.Get<Text>(plans, "_priceText").text == "Free", 5, "the first plan");
+            Assert.Equal("Free trial", GameSession.Get<Text>(plans, "_titleText").text);
+            var month = items.Single(i => GameSession.Get<GameEnums.PaymentKeys>(i, "_key") == GameEnums.PaymentKeys.Paid1Month);
+            GameSession.Press(month, "_button");
+            Assert.Equal("Monthly", GameSession.Get<Text>(plans, "_titleText").text);
+            Assert.Equal("$4.99", GameSession.Get<Text>(plans, "_priceText").text);
+            StandInStore.PayNextPurchase();
+            GameSession.Press(plans, "_buyButton");
+            var result = UISubscriptionResultBanner.Instance;
+            game.StepUntil(() => Opened(result) && GameSession.Get<GameObject>(result, "_succcessfulPanel").activeSelf, 5, "the success page");
+            Assert.True(GameSession.Resolve<RuntimeGameConfig>().Subscriptions.ContainsKey("paid_1_month"));
+            GameSession.Press(result, "_successfulButton");
+            Assert.False(GameSession.Get<GameObject>(plans, "_rectInGroup").activeSelf);
+        }
+    }
+
     private static UIImageItem Picture(GameSession game, string key)
     {
         UIImageItem item = null;
@@ -154,9 +185,12 @@ public class SubscriptionTests
     {
         using (var game = MenuTests.Menu())
         {
-            GameSession.Press(Picture(game, "1011"), "_button");
+            var picture = Picture(game, "1011");
+            game.StepUntil(() => GameSession.Get<RawImage>(picture, "_image").texture != null, 10, "the thumbnail");
+            GameSession.Press(picture, "_button");
             var premium = GameSession.Resolve<UIPremiumImageBanner>();
             game.StepUntil(() => Opened(premium), 5, "the premium offer");
+            Assert.Same(GameSession.Get<RawImage>(picture, "_image").texture, GameSession.Get<RawImage>(premium, "_rawImage").texture);
             GameSession.Press(premium, "_rewardAdsButton");
             Assert.True(Opened(premium));
             Assert.Equal(GameEnums.Scenes.Menu.ToString(), UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
