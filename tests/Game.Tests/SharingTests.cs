@@ -20,17 +20,9 @@ public class SharingTests
     private static UISharingMenu.Status Status => GameSession.Get<UISharingMenu.Status>(Menu, "_currentStatus");
 
     /// <summary>A returning player (past the first start) opens this picture from the menu.</summary>
-    private static GameSession Open(string key, bool watermark = false)
+    private static GameSession Open(string key)
     {
         var game = new GameSession(StartTests.ReturningPlayer());
-        if (watermark)
-        {
-            // The settings' watermark picture (a blank asset here): opaque white, 3x the capture's width.
-            var texture = new Texture2D(3240, 600);
-            texture.SetPixels32(Enumerable.Repeat(new Color32(255, 255, 255, 255), 3240 * 600).ToArray());
-            texture.Apply();
-            Program.Config.Watermark = texture;
-        }
         game.WaitForScene(GameEnums.Scenes.Menu);
         GameSession.Find<SceneLoader>().LoadViewer(key, false);
         game.WaitForScene(GameEnums.Scenes.Compose);
@@ -112,7 +104,7 @@ public class SharingTests
     [Fact]
     public void FinishingAPictureOffersSavingWithTheWatermarkThenTheGallery()
     {
-        using var game = Open("1002", watermark: true);
+        using var game = Open("1002");
         foreach (var region in new[] { 0, 2, 1 })
         {
             TapRegion(game, region);
@@ -143,7 +135,7 @@ public class SharingTests
         PressShare("_nativeShareButton");
         var png = Path.Combine(game.Persistent, "screenshots", "user", "1003.png");
         game.StepUntil(() => game.Logged($"file={png} url= type=image/png"), 5, "the picture share");
-        Assert.Equal((1080, 1080), (ReadPng(png).width, ReadPng(png).height));
+        Assert.Equal((1080, 1080, 405 * 75, 405, 75), ReadPng(png));
 
         PressShare("_videoShareButton");
         game.StepUntil(() => game.Logged("type=video/mp4"), 10, "the video share");
@@ -230,7 +222,7 @@ public class SharingTests
     [Fact]
     public void TheWatermarkGoesOnlyWithoutASubscription()
     {
-        using var game = Open("1003", watermark: true);
+        using var game = Open("1003");
         ShowMenu(game, UISharingMenu.Status.FinishColoring);
         Assert.True(Shown("_watermarkElement"));
 

@@ -4,7 +4,8 @@
 // Resources.Load(path) reads `<AppContext.BaseDirectory>/Resources/<path>.json`:
 // - a ScriptableObject type: created with ScriptableObject.CreateInstance and filled by Newtonsoft
 //   (public and [SerializeField] fields; an asset-typed value (Texture, Material, AudioClip, Shader...)
-//   written as a string becomes a blank asset of that name, as an object it is that asset's fields;
+//   written as a string becomes a blank asset of that name (a texture: read from `Resources/<name>.png`
+//   if there is one), as an object it is that asset's fields;
 //   enums by name);
 // - a GameObject (or a component type: the component on the loaded GameObject): a prefab description
 //   `{"name":"...","active":true,"components":{"TypeName":{"field":value}},"children":[...]}`

@@ -1,4 +1,5 @@
-// Stand-in for Unity's textures (UnityEngine): Texture, Texture2D (keeps real pixels in its raw format; no GPU),
+// Stand-in for Unity's textures (UnityEngine): Texture, Texture2D (keeps real pixels in its raw format; no GPU;
+// a texture asset is read from a PNG as Unity imports one),
 // RenderTexture (size only; nothing is ever rendered into it), TextureFormat, RenderTextureFormat,
 // TextureWrapMode, Graphics (Blit draws nothing) and UnityException.
 using System;
@@ -65,6 +66,20 @@ namespace UnityEngine
             format = textureFormat;
             mipmapCount = mipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(width, height)), 2)) : 1;
             _data = new byte[RawSize()];
+        }
+
+        // A texture asset from its PNG, as Unity imports one: RGBA32 with its mip chain, rows bottom to top.
+        internal static Texture2D ReadPng(string name, byte[] png)
+        {
+            var image = StbImageSharp.ImageResult.FromMemory(png, StbImageSharp.ColorComponents.RedGreenBlueAlpha);
+            var texture = new Texture2D(image.Width, image.Height) { name = name };
+            int row = image.Width * 4;
+            for (int y = 0; y < image.Height; y++)
+            {
+                Buffer.BlockCopy(image.Data, (image.Height - 1 - y) * row, texture._data, y * row, row);
+            }
+            texture.Apply();
+            return texture;
         }
 
         public TextureFormat format { get; private set; }
