@@ -145,13 +145,28 @@ public static class Program
                     adSpace.transform.SetParent(new GameObject("Canvas", typeof(Canvas), typeof(UnityEngine.UI.CanvasScaler)).transform, false);
                     SetField(adSpace, "_hideImageIfPaidBannerView", true);
                     // ... and the tutorial menu's hint pages: one before the first step and one after each.
+                    // A step's page holds its caption, laid out from the left and mirrored for right-to-left
+                    // languages (the font component mirrors its alignment).
                     var hints = (UnityEngine.UI.Extensions.ScrollSnapBase)GetField(GameObject.Find("UITutorialMenu").GetComponent<UITutorialMenu>(), "_scrollSnap");
                     var hintPages = new GameObject("Pages", typeof(RectTransform)).transform;
                     hintPages.SetParent(hints.transform, false);
                     hints.GetComponent<UnityEngine.UI.ScrollRect>().content = (RectTransform)hintPages;
                     for (int i = 0; i <= Config.TutorialActions.Count; i++)
                     {
-                        new GameObject("Hint" + i, typeof(RectTransform)).transform.SetParent(hintPages, false);
+                        var page = new GameObject("Hint" + i, typeof(RectTransform)).transform;
+                        page.SetParent(hintPages, false);
+                        if (i < Config.TutorialActions.Count && Enum.TryParse("Tutorial" + Config.TutorialActions[i], true, out GameEnums.LocalizationKey key))
+                        {
+                            var caption = new GameObject("Caption", typeof(RectTransform), typeof(UnityEngine.UI.Text));
+                            caption.transform.SetParent(page, false);
+                            var rect = (RectTransform)caption.transform;
+                            rect.anchorMin = rect.anchorMax = rect.pivot = new Vector2(0f, 0.5f);
+                            caption.GetComponent<UnityEngine.UI.Text>().alignment = TextAnchor.MiddleLeft;
+                            SetField(caption.AddComponent<UILocalizationText>(), "_key", key);
+                            SetField(caption.GetComponent<UILocalizationText>(), "_alignment", false);
+                            caption.AddComponent<UILocalizationPivot>();
+                            caption.AddComponent<UILocalizationFont>();
+                        }
                     }
                     break;
                 default:
@@ -167,8 +182,9 @@ public static class Program
                     // it is shown; it hides itself for subscribers).
                     var topBanner = Root<UITopFreeTrialBanner>();
                     SetField(topBanner, "_disableIfClose", false);
-                    // ... and sets which item its free-trial button buys.
+                    // ... and sets which item its free-trial button buys, and its id for the analytics.
                     SetField(topBanner, "_freeKey", GameEnums.PaymentKeys.Free7Days);
+                    SetField(topBanner, "_id", "top_free_trial_banner");
                     // Its snap rests on the closed page (1) until the offer opens.
                     ((UnityEngine.UI.Extensions.ScrollSnapBase)GetField(topBanner, "_scrollSnap")).StartingScreen = 1;
                     bound.Add(topBanner);
@@ -181,6 +197,7 @@ public static class Program
                     plansRow.transform.SetParent(mainMenu.transform, false);
                     ((Component)GetField(plans, "_openButton")).transform.SetParent(plansRow.transform, false);
                     SetField(plans, "_selectorTweenerSpeed", 4f);
+                    SetField(plans, "_id", "bottom_banner");
                     SetField(plans, "_items", Config.Payments.Keys.Select(key =>
                     {
                         var item = new UIBottomBanner.SubscriptionItem();
@@ -194,8 +211,14 @@ public static class Program
                         return item;
                     }).ToList());
                     bound.Add(plans);
-                    // The settings panel sits in the menu; the scene binds it so its Initialize/Dispose run.
-                    bound.Add((Component)GetField(mainMenu, "_settingsMenu"));
+                    // The settings panel sits in the menu; the scene binds it so its Initialize/Dispose run,
+                    // and names each switch for its analytics event.
+                    var settings = (Component)GetField(mainMenu, "_settingsMenu");
+                    foreach (var toggler in new[] { "_vibrationRightToggler", "_vibrationWrongToggler", "_oneHandToggler", "_soundsToggler", "_musicsToggler" })
+                    {
+                        SetField(GetField(settings, toggler), "_itemId", toggler.Substring(1).Replace("Toggler", ""));
+                    }
+                    bound.Add(settings);
                     bound.Add(SceneList(Root<UIOurGamesList>(), GameEnums.ImageListMode.OurGames, true));
                     bound.Add(Root<UISharingMenu>());
                     break;

@@ -94,30 +94,31 @@ public class LanguageTests
     }
 
     [Theory]
-    [InlineData(SystemLanguage.Arabic, true)]
-    [InlineData(SystemLanguage.English, false)]
-    public void RightToLeftMirrorsLayoutAndAlignmentAndKeepsTheScaleDepth(SystemLanguage language, bool mirrored)
+    [InlineData(SystemLanguage.Arabic, true, "باعد بين إصبعين للتكبير", "ابدأ التجربة المجانية")]
+    [InlineData(SystemLanguage.English, false, "Spread two fingers to zoom in", "Start free trial")]
+    public void TheTutorialHintsAndThePaywallShowTheLanguageAndRightToLeftMirrorsThem(SystemLanguage language, bool mirrored, string zoomIn, string freeTrial)
     {
-        using var game = AtMenu(StartTests.ReturningPlayer(), language);
-        var label = new GameObject("Label", typeof(RectTransform));
-        var rect = (RectTransform)label.transform;
-        rect.anchorMin = new Vector2(0.2f, 0f);
-        rect.anchorMax = new Vector2(0.3f, 1f);
-        rect.pivot = new Vector2(0f, 0.5f);
-        rect.anchoredPosition = new Vector2(40f, 5f);
-        rect.localScale = new Vector3(1f, 1f, 2f);
-        var text = label.AddComponent<Text>();
-        text.alignment = TextAnchor.MiddleLeft;
-        label.AddComponent<UILocalizationPivot>();
-        label.AddComponent<UILocalizationFont>();
-        game.Frames(2);
-
-        var x = mirrored ? -1f : 1f;
-        Assert.Equal(mirrored ? (0.8f, 0.7f, 1f) : (0.2f, 0.3f, 0f), (rect.anchorMin.x, rect.anchorMax.x, rect.pivot.x), new Near());
-        Assert.Equal(new Vector3(x, 1f, 2f), rect.localScale);
-        Assert.Equal(new Vector2(40f * x, 5f), rect.anchoredPosition);
-        Assert.Equal(mirrored ? TextAnchor.MiddleRight : TextAnchor.MiddleLeft, text.alignment);
-        Assert.Null(label.GetComponent<UILocalizationPivot>());
+        using (var game = AtMenu(null, language, GameEnums.Scenes.Compose))
+        {
+            var caption = GameObject.Find("Hint1").transform.Find("Caption");
+            var rect = (RectTransform)caption;
+            Assert.Equal(zoomIn, caption.GetComponent<Text>().text);
+            Assert.Equal(mirrored ? (1f, 1f, 1f) : (0f, 0f, 0f), (rect.anchorMin.x, rect.anchorMax.x, rect.pivot.x), new Near());
+            Assert.Equal(mirrored ? TextAnchor.MiddleRight : TextAnchor.MiddleLeft, caption.GetComponent<Text>().alignment);
+            Assert.Null(caption.GetComponent<UILocalizationPivot>());
+        }
+        using (var game = AtMenu(StartTests.ReturningPlayer(), language))
+        {
+            var banner = GameSession.Get<List<UIPaidBanner.Banner>>(SubscriptionTests.OpenPaywall(game), "_banners")[0];
+            var name = banner.Buttons.Single(b => b.Key == GameEnums.PaymentKeys.Free7Days).NameText;
+            game.Frames(2);
+            Assert.Equal(freeTrial, name.text);
+            Assert.Equal(mirrored ? TextAnchor.UpperRight : TextAnchor.UpperLeft, name.alignment);
+            var terms = banner.Parent.transform.Find("Terms").GetComponent<Text>().text;
+            Assert.Contains("$4.99", terms);
+            Assert.Contains("<a href=https://example.com/terms>", terms);
+            Assert.Contains("<a href=https://example.com/privacy>", terms);
+        }
     }
 
     [Fact]
@@ -161,15 +162,15 @@ public class LanguageTests
         public int GetHashCode((float, float, float) v) => 0;
     }
 
-    /// <summary>A later start of the player's folder in this system language, up to the menu.</summary>
-    internal static GameSession AtMenu(string persistent, SystemLanguage language)
+    /// <summary>A start of the player's folder (a new one when null) in this system language, up to the scene.</summary>
+    internal static GameSession AtMenu(string persistent, SystemLanguage language, GameEnums.Scenes scene = GameEnums.Scenes.Menu)
     {
         var game = new GameSession(persistent, boot: false);
         Application.systemLanguage = language;
         // A player who was already offered the free trial, so its banner does not take the back key.
         PlayerPrefs.SetInt("AskedFreeTrial", 1);
         Program.Boot(game.Server);
-        game.WaitForScene(GameEnums.Scenes.Menu);
+        game.WaitForScene(scene);
         return game;
     }
 

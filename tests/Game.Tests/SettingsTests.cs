@@ -22,6 +22,7 @@ public class SettingsTests
         game.Frames(2);
         Assert.False(RuntimeGameConfig.Instance.Settings.Sounds);
         Assert.Equal(1, Snap(sounds).CurrentPage);
+        Assert.True(game.Logged("[Firebase] LogEvent settings_toggle {item_id=sounds, enable=False}"));
 
         game.Log.Clear();
         GameSession.Press(settings, "_backButton");

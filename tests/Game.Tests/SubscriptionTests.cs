@@ -10,7 +10,7 @@ using Xunit;
 public class SubscriptionTests
 {
     /// <summary>Opens a picture and, in its music menu, the unlock-all paywall.</summary>
-    private static UIPaidBanner OpenPaywall(GameSession game)
+    internal static UIPaidBanner OpenPaywall(GameSession game)
     {
         GameSession.Find<SceneLoader>().LoadViewer("1002", false);
         game.WaitForScene(GameEnums.Scenes.Compose);
@@ -41,6 +41,7 @@ public class SubscriptionTests
             Assert.True(month.Button.transform.IsChildOf(paywall.transform) && month.Button.gameObject.activeInHierarchy);
             Assert.Equal("Monthly", month.NameText.text);
             Assert.Equal("$4.99", month.PriceText.text);
+            Assert.True(game.Logged("[Firebase] LogEvent Subscr_opened {window_id=paid_banner}"));
             // The ad space stays for a non-subscriber, its background hidden while the paywall shows.
             Assert.True(adSpace.gameObject.activeInHierarchy);
             Assert.False(GameSession.Get<Image>(adSpace, "_backgroundImage").enabled);
@@ -96,6 +97,7 @@ public class SubscriptionTests
             var top = GameSession.Find<UITopFreeTrialBanner>();
             GameSession.Press(top, "_openButton");
             game.StepUntil(() => Opened(top), 5, "the free-trial offer to open");
+            Assert.True(game.Logged("[Firebase] LogEvent Subscr_opened {window_id=top_free_trial_banner}"));
             StandInStore.PayNextPurchase();
             GameSession.Press(top, "_tryFreeTrialButton");
             var result = UISubscriptionResultBanner.Instance;
@@ -154,6 +156,7 @@ public class SubscriptionTests
             var plans = GameSession.Resolve<UIBottomBanner>();
             GameSession.Press(plans, "_openButton");
             game.StepUntil(() => Opened(plans), 5, "the plans panel");
+            Assert.True(game.Logged("[Firebase] LogEvent Subscr_opened {window_id=bottom_banner}"));
             var items = GameSession.Get<System.Collections.IList>(plans, "_items").Cast<object>().ToList();
             Assert.Equal(Program.Config.Payments.Keys.Count, items.Count);
             game.StepUntil(() => GameSession.Get<Text>(plans, "_priceText").text == "Free", 5, "the first plan");
@@ -190,6 +193,7 @@ public class SubscriptionTests
             GameSession.Press(picture, "_button");
             var premium = GameSession.Resolve<UIPremiumImageBanner>();
             game.StepUntil(() => Opened(premium), 5, "the premium offer");
+            Assert.True(game.Logged("[Firebase] LogEvent Subscr_opened {window_id=premium_image_banner}"));
             Assert.Same(GameSession.Get<RawImage>(picture, "_image").texture, GameSession.Get<RawImage>(premium, "_rawImage").texture);
             GameSession.Press(premium, "_rewardAdsButton");
             Assert.True(Opened(premium));
