@@ -155,7 +155,14 @@ public static class Program
                     // is saved active (it becomes the shared template), the other inactive.
                     bound.Add(SceneList((Component)GetField(mainMenu, "_imageList"), GameEnums.ImageListMode.WorkHistory, true));
                     bound.Add(SceneList((Component)GetField(mainMenu, "_newImageList"), GameEnums.ImageListMode.NewImages, false));
-                    bound.Add(SceneList((Component)GetField(mainMenu, "_categoryList"), GameEnums.ImageListMode.Categories, true));
+                    // ... and gives the category list a category tile template (its field is typed as a collection tile).
+                    var categories = (Component)GetField(mainMenu, "_categoryList");
+                    var collectionTile = (Component)GetField(categories, "_baseItem");
+                    var categoryTile = new GameObject("_baseItem").AddComponent<UICategoryItem>();
+                    categoryTile.transform.SetParent(collectionTile.transform.parent, false);
+                    UnityEngine.Object.DestroyImmediate(collectionTile.gameObject);
+                    SetField(categories, "_baseItem", categoryTile);
+                    bound.Add(SceneList(categories, GameEnums.ImageListMode.Categories, true));
                     SceneList((Component)GetField(mainMenu, "_collectionList"), GameEnums.ImageListMode.Collections, false);
                     // The menu's free-trial strip stays on screen when closed (the menu offers it only while
                     // it is shown; it hides itself for subscribers).
@@ -214,7 +221,9 @@ public static class Program
             var root = list.transform.root;
             root.SetParent(canvas.transform, false);
         }
-        var content = new GameObject("Content").transform;
+        var content = (RectTransform)new GameObject("Content").transform;
+        // A scroll view's content is anchored and pivoted at its top, where the items start.
+        content.anchorMin = content.anchorMax = content.pivot = new Vector2(0.5f, 1f);
         var scrollView = (UnityEngine.UI.ScrollRect)GetField(list, "_scrollView");
         content.SetParent(scrollView.transform, false);
         foreach (var field in new[] { "_scrollView", "_scrollViewOcclusion", "_scrollViewInfinite" })
