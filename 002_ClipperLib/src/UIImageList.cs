@@ -87,8 +87,10 @@ public class UIImageList : UIImageLoadingList<UIImageItem, ImageModel>, IInitial
         _scrollViewOcclusion.SetStatusGridComponents(true);
         if (keys != null && keys.Any()) {
             _keys = keys.ToList();
-            // Keys absent from the image config are dropped, so indexes match the config.
-            _keys = _keys.Where(i => _runtimeGameConfig.Images.Images.ContainsKey(i)).ToList();
+            // Keys absent from the image config, and pictures not yet published that the user has not
+            // started (CreateItems skips those), are dropped, so indexes match the created items.
+            var now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
+            _keys = _keys.Where(i => _runtimeGameConfig.Images.Images.ContainsKey(i) && (_runtimeGameConfig.ProgressImages.Images != null && _runtimeGameConfig.ProgressImages.Images.ContainsKey(i) || _runtimeGameConfig.Images.Images[i].Timestamp <= now)).ToList();
             // ListPosition.z holds the number of items created when the position was saved; that
             // many are recreated so the saved normalized position points at the same content.
             if (RuntimeGameConfig.ListPosition != Vector3.zero) {
