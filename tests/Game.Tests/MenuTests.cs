@@ -70,6 +70,7 @@ public class MenuTests
         categories = Field<UICategoryList>(GameSession.Find<UIMainMenu>(), "_categoryList");
         game.StepUntil(() => Items(categories).Count == 3, 5, "categories");
         GameSession.Press(Items(categories)[1], "_button");
+        Assert.True(game.Logged("[Firebase] LogEvent category_tapped {category_id=sea}"));
         game.WaitForScene(GameEnums.Scenes.ImagesMenu);
         imagesMenu = GameSession.Find<UIImagesMenu>();
         Assert.Equal("Sea", Field<Text>(imagesMenu, "_titleText").text);
@@ -131,50 +132,59 @@ public class MenuTests
         Assert.Equal(GameEnums.ImageColoringMode.Continue, RuntimeGameConfig.ImageColoringMode);
     }
 
-    [Fact]
-    public void ListsShowTheNewestKeysAndDropUnknownAndFuturePictures()
+    // Scrolls the list to its end as a player would, again while more tiles come, and gives the keys of
+    // the tiles shown on the way (active in its content), in order.
+    private static List<string> Scrolled(GameSession game, Component list)
     {
-        // A tall screen: every item of a list is in view, so the list pages through all of them.
-        Action<Scene, LoadSceneMode> tall = (scene, mode) =>
+        var view = Field<ScrollRect>(list, "_scrollView");
+        var shown = new List<string>();
+        for (var still = 0; still < 3;)
         {
-            foreach (var view in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Extensions.UI_ScrollRectOcclusion>())
-            {
-                ((RectTransform)view.transform).sizeDelta = new Vector2(100, 10000);
-            }
-        };
-        SceneManager.sceneLoaded += tall;
-        try
-        {
-            using var game = Menu();
-            var config = RuntimeGameConfig.Instance;
-            for (var key = 1012; key <= 1024; key++)
-            {
-                config.Images.Images[key.ToString()] = new ImageModel { Image = "preview_1000.bytes", Android = "picture_a.bundle", Timestamp = 1700000000 };
-            }
-            var future = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds + 86400;
-            config.Images.Images["1001"].Timestamp = future;
-            config.Images.Images["1002"].Timestamp = future;
-            config.ProgressImages.Images["1002"] = new UserDataModel.ProgressImagesModel.SavedImageModel { Timestamp = 1 };
-            config.Categories.GetItem("garden").Items.Add("999");
-
-            GameSession.Press(Field<UINewImagesList>(GameSession.Find<UIMainMenu>(), "_newImageList"), "_seeAllButton");
-            game.WaitForScene(GameEnums.Scenes.ImagesMenu);
-            Assert.Equal(Enumerable.Range(1005, 20).Reverse().Select(k => k.ToString()), Field<List<string>>(ImageList(), "_keys"));
-            GameSession.Press(GameSession.Find<UIImagesMenu>(), "_backButton");
-            game.WaitForScene(GameEnums.Scenes.Menu);
-
-            var categories = Field<UICategoryList>(GameSession.Find<UIMainMenu>(), "_categoryList");
-            game.StepUntil(() => Items(categories).Count == 3, 5, "categories");
-            GameSession.Press(Items(categories)[0], "_button");
-            game.WaitForScene(GameEnums.Scenes.ImagesMenu);
-            game.StepUntil(() => Items(ImageList()).Count == 3, 5, "the garden's pictures");
-            game.Frames(30);
-            Assert.Equal(new[] { "1004", "1003", "1002" }, Keys(ImageList()));
+            var count = view.content.childCount;
+            view.verticalNormalizedPosition = 0;
+            game.Frames(5);
+            shown.AddRange(Items(list).Where(i => i.gameObject.activeSelf).Select(Key).Except(shown));
+            still = view.content.childCount == count ? still + 1 : 0;
         }
-        finally
+        return shown;
+    }
+
+    private static IEnumerable<string> Down(int from, int to) => Enumerable.Range(to, from - to + 1).Reverse().Select(k => k.ToString());
+
+    [Fact]
+    public void ListsShowEveryPublishedPictureToTheirEndAndDropUnknownAndFutureOnes()
+    {
+        using var game = Menu();
+        var config = RuntimeGameConfig.Instance;
+        foreach (var key in Down(1024, 1012))
         {
-            SceneManager.sceneLoaded -= tall;
+            config.Images.Images[key] = new ImageModel { Image = "preview_1000.bytes", Android = "picture_a.bundle", Timestamp = 1700000000 };
         }
+        var future = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds + 86400;
+        config.Images.Images["1013"].Timestamp = future;
+        config.Images.Images["1001"].Timestamp = future;
+        config.Images.Images["1002"].Timestamp = future;
+        config.ProgressImages.Images["1002"] = new UserDataModel.ProgressImagesModel.SavedImageModel { Timestamp = 1 };
+        config.Categories.GetItem("garden").Items.AddRange(Down(1016, 1012).Append("999"));
+        config.Collections.GetItem("morning").Items.AddRange(Down(1024, 1017));
+        var newest = Down(1024, 1005).Where(k => k != "1013");
+
+        GameSession.Press(Field<UINewImagesList>(GameSession.Find<UIMainMenu>(), "_newImageList"), "_seeAllButton");
+        game.WaitForScene(GameEnums.Scenes.ImagesMenu);
+        Assert.Equal(newest, Scrolled(game, ImageList()));
+        GameSession.Press(GameSession.Find<UIImagesMenu>(), "_backButton");
+        game.WaitForScene(GameEnums.Scenes.Menu);
+        var menu = GameSession.Find<UIMainMenu>();
+        Assert.Equal(newest, Scrolled(game, Field<UINewImagesList>(menu, "_newImageList")));
+
+        GameSession.Press(Items(Field<UICategoryList>(menu, "_categoryList"))[0], "_button");
+        game.WaitForScene(GameEnums.Scenes.ImagesMenu);
+        Assert.Equal(new[] { "1016", "1015", "1014", "1012", "1004", "1003", "1002" }, Scrolled(game, ImageList()));
+        GameSession.Press(GameSession.Find<UIImagesMenu>(), "_backButton");
+        game.WaitForScene(GameEnums.Scenes.Menu);
+        GameSession.Press(Items(Field<UICollectionList>(GameSession.Find<UIMainMenu>(), "_collectionList"))[0], "_button");
+        game.WaitForScene(GameEnums.Scenes.ImagesMenu);
+        Assert.Equal(Down(1024, 1017).Concat(new[] { "1009", "1005" }), Scrolled(game, ImageList()));
     }
 
     [Fact]
