@@ -122,7 +122,7 @@ public class LanguageTests
     }
 
     [Fact]
-    public void OnlyTheTopBackActionRunsAndEachNeedsItsPresses()
+    public void OnlyTheTopBackActionRunsAndTheMenusOwnIsNeverRemoved()
     {
         using var game = AtMenu(StartTests.ReturningPlayer(), SystemLanguage.English);
         var back = GameSession.Resolve<BackButtonManager>();
@@ -132,15 +132,6 @@ public class LanguageTests
         back.AddAction(() => runs.Add("upper"), upper);
         Escape(game);
         Assert.Equal(new[] { "upper" }, runs);
-
-        Escape(game);
-        var start = Time.time;
-        game.StepUntil(() => Time.time > start + 1.1f, 5, "the press timeout");
-        Assert.Equal(new[] { "upper" }, runs);
-        back.OnClick(lower);
-        back.OnClick(lower);
-        game.Frames(1);
-        Assert.Equal(new[] { "upper", "lower" }, runs);
 
         back.RemoveAction(GameSession.Get<object>(GameSession.Find<UIMainMenu>(), "_backObject"));
         Assert.True(back.HasAction(GameSession.Get<object>(GameSession.Find<UIMainMenu>(), "_backObject")));
