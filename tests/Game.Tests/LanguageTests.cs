@@ -133,6 +133,7 @@ public class LanguageTests
         Escape(game);
         Assert.Equal(new[] { "upper" }, runs);
 
+        back.RemoveAction(lower);
         back.RemoveAction(GameSession.Get<object>(GameSession.Find<UIMainMenu>(), "_backObject"));
         Assert.True(back.HasAction(GameSession.Get<object>(GameSession.Find<UIMainMenu>(), "_backObject")));
     }
