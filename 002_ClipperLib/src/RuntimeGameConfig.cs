@@ -526,16 +526,12 @@ public class RuntimeGameConfig : IInitializable, ILateDisposable
 
     private void WriteFile(string path, object obj)
     {
-        // Saves run on worker tasks, so the set of files being written is shared under a lock.
-        lock (_savedItems)
+        if (_savedItems.Contains(path))
         {
-            if (_savedItems.Contains(path))
-            {
-                return;
-            }
-
-            _savedItems.Add(path);
+            return;
         }
+            
+        _savedItems.Add(path);
 
         try
         {
@@ -561,10 +557,7 @@ public class RuntimeGameConfig : IInitializable, ILateDisposable
         }
         finally
         {
-            lock (_savedItems)
-            {
-                _savedItems.Remove(path);
-            }
+            _savedItems.Remove(path);
         }
     }
     
