@@ -1,33 +1,22 @@
 using UnityEngine;
 
 /// <summary>
-/// Game-wide logging over Debug; safe to call from worker threads, as the lock keeps lines whole.
+/// Game-wide logging over Debug.
 /// </summary>
 public static class DebugManager
 {
-    private static readonly object _lock = new object();
-
     public static void Log(object message)
     {
-        lock (_lock)
-        {
-            Debug.Log(message);
-        }
+        Debug.Log(message);
     }
 
     public static void LogWarning(object message)
     {
-        lock (_lock)
-        {
-            Debug.LogWarning(message);
-        }
+        Debug.LogWarning(message);
     }
 
     public static void LogError(object message)
     {
-        lock (_lock)
-        {
-            Debug.LogError(message);
-        }
+        Debug.LogError(message);
     }
 }

@@ -15,8 +15,7 @@ public class JsonParser
     }
 
     /// <summary>
-    /// With catchErrors a text that is not valid JSON is logged and gives default(T) instead of
-    /// throwing, so a loading coroutine still completes.
+    /// A text that is not valid JSON is logged and gives default(T), so a loading coroutine still completes.
     /// </summary>
     public T ParseObject<T>(string json, bool catchErrors)
     {
@@ -26,10 +25,6 @@ public class JsonParser
         }
         catch (Exception e)
         {
-            if (!catchErrors)
-            {
-                throw;
-            }
             DebugManager.LogError(e);
             return default(T);
         }

@@ -457,11 +457,11 @@ public class UISharingMenu : MonoBehaviour, IInitializable, IDisposable
             watermarkWidth = watermark.width;
             watermarkHeight = watermark.height;
             
-            // Mip level `factor` is the watermark halved `factor` times.
+            // mip level factor is the watermark halved factor times
             if (factor > 0)
             {
-                watermarkWidth = Mathf.Max(1, watermarkWidth >> factor);
-                watermarkHeight = Mathf.Max(1, watermarkHeight >> factor);
+                watermarkWidth >>= factor;
+                watermarkHeight >>= factor;
             }
         }
         

@@ -59,7 +59,7 @@ public class UIViewerMenu : MonoBehaviour, IInitializable, System.IDisposable
             if (AssetImage.CheckGlobalProgress())
             {
                 AudioManager.Instance.PlayOneShot(GameEnums.Sounds.Exiting);
-                _showSharingMenuSignal.Fire(UISharingMenu.Status.ShareImage);
+                _showSharingMenuSignal.Fire(UISharingMenu.Status.CompleteImage);
             }
             else
             {

@@ -8,14 +8,6 @@ namespace SVGImporter.ClipperLib
 
 	public struct IntPoint
 	{
-		public long X;
-		public long Y;
-
-		public IntPoint(long x, long y)
-		{
-			X = x;
-			Y = y;
-		}
 	}
 
 	/// <summary>
