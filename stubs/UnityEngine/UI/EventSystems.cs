@@ -128,9 +128,6 @@ namespace UnityEngine.EventSystems
         }
 
         public Vector2 position;
-        public Vector2 delta;
-        public int clickCount;
-        public bool dragging;
         public InputButton button = InputButton.Left;
     }
 
