@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.Object: name, instance id, Unity's null semantics (a destroyed
-// object compares equal to null), Instantiate (see Cloner.cs), Destroy at the end of the frame,
+// object compares equal to null), Instantiate (see Cloner in Serialization.cs), Destroy at the end of the frame,
 // DontDestroyOnLoad and FindObject(s)OfType over the live scene objects.
 using System;
 using System.Collections.Generic;

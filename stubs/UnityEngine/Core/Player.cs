@@ -3,9 +3,8 @@
 // OnDisable, OnDestroy, OnApplicationPause(false) after Awake, OnApplicationQuit), runs coroutines
 // and steps frames of a fixed 1/60 s. Also the stand-in for Unity's Time.
 //
-// Host/test API: Step() runs one frame; Run(maxFrames, realTime) steps until Quit() (paced to the
-// wall clock unless realTime is false); DeferAwake() opens a
-// scope (nesting) in which new components get no Awake/OnEnable until the outermost scope ends;
+// Host/test API: Step() runs one frame; Run() steps until Quit(), paced to the wall clock; DeferAwake()
+// opens a scope (nesting) in which new components get no Awake/OnEnable until the outermost scope ends;
 // Quit() (called by Application.Quit) sends OnApplicationQuit; Reset() destroys everything and
 // clears engine state (other areas clear theirs by subscribing to `Resetting`).
 // An exception thrown by a message or coroutine is logged with Debug.LogException (and kept in
