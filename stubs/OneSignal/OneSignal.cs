@@ -79,6 +79,5 @@ public class OSPermissionSubscriptionState
 
 public class OSSubscriptionState
 {
-    public bool subscribed;
     public string userId;
 }

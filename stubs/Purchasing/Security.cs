@@ -61,35 +61,20 @@ namespace UnityEngine.Purchasing.Security
     {
         string transactionID { get; }
         string productID { get; }
-        DateTime purchaseDate { get; }
-    }
-
-    public enum GooglePurchaseState
-    {
-        Purchased = 0,
-        Cancelled = 1,
-        Refunded = 2
     }
 
     public class GooglePlayReceipt : IPurchaseReceipt
     {
-        public GooglePlayReceipt(string productID, string transactionID, string packageName, string purchaseToken,
-            DateTime purchaseTime, GooglePurchaseState purchaseState)
+        public GooglePlayReceipt(string productID, string transactionID, string packageName)
         {
             this.productID = productID;
             this.transactionID = transactionID;
             this.packageName = packageName;
-            this.purchaseToken = purchaseToken;
-            purchaseDate = purchaseTime;
-            this.purchaseState = purchaseState;
         }
 
         public string productID { get; }
         public string transactionID { get; }
         public string packageName { get; }
-        public string purchaseToken { get; }
-        public DateTime purchaseDate { get; }
-        public GooglePurchaseState purchaseState { get; }
     }
 
     public class CrossPlatformValidator
@@ -140,10 +125,7 @@ namespace UnityEngine.Purchasing.Security
                 result = new GooglePlayReceipt(
                     (string)purchase["productId"],
                     (string)purchase["orderId"],
-                    (string)purchase["packageName"],
-                    (string)purchase["purchaseToken"],
-                    DateTimeOffset.FromUnixTimeMilliseconds((long)purchase["purchaseTime"]).UtcDateTime,
-                    (GooglePurchaseState)(int)purchase["purchaseState"]);
+                    (string)purchase["packageName"]);
             }
             catch (Exception e)
             {

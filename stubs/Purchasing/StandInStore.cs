@@ -110,7 +110,7 @@ namespace UnityEngine.Purchasing
             {
                 return metadata;
             }
-            return new ProductMetadata("$0.01", "Fake title for " + id, "Fake description for " + id, "USD", 0.01m);
+            return new ProductMetadata("$0.01", "Fake title for " + id, "USD", 0.01m);
         }
 
         private static string MakeReceipt(Product product, out string transactionId)

@@ -1,8 +1,8 @@
 // Stand-in for Unity UI Extensions' TextPic (UnityEngine.UI.Extensions): a Text whose `<a href=URL>label</a>`
 // tags become links. OutputText is the text with each tag replaced by its label (what would be drawn);
-// the links (URL and the label's character range in OutputText) are read again by Reset_m_HrefInfos and
-// whenever the text changes. Nothing is laid out, so a click cannot be placed on a glyph: a click on
-// the text opens its first link (onHrefClick with the URL). Reset_m_HrefInfos and OutputText are not in
+// the links' URLs are read again by Reset_m_HrefInfos and whenever the text changes. Nothing is laid
+// out, so a click cannot be placed on a glyph: a click on the text opens its first link (onHrefClick
+// with the URL). Reset_m_HrefInfos and OutputText are not in
 // the published library; they are written from the game's calls.
 using System;
 using System.Collections.Generic;
@@ -23,8 +23,6 @@ namespace UnityEngine.UI.Extensions
         private class HrefInfo
         {
             public string Url;
-            public int StartIndex;
-            public int EndIndex;
         }
 
         private static readonly Regex HrefRegex = new Regex(@"<a href=([^>\n]+)>(.*?)</a>", RegexOptions.Singleline);
@@ -93,9 +91,7 @@ namespace UnityEngine.UI.Extensions
                 string label = match.Groups[2].Value;
                 _hrefInfos.Add(new HrefInfo
                 {
-                    Url = match.Groups[1].Value.Trim().Trim('"', '\''),
-                    StartIndex = output.Length,
-                    EndIndex = output.Length + label.Length
+                    Url = match.Groups[1].Value.Trim().Trim('"', '\'')
                 });
                 output.Append(label);
                 index = match.Index + match.Length;

@@ -47,12 +47,6 @@ namespace Zenject
             return new ConcreteBinder<T>(AddBinding(typeof(T), SelfAndInterfaces(typeof(T))));
         }
 
-        /// <summary>Non-generic form, for code that knows the type only at run time (scene bindings).</summary>
-        public ConcreteBinder<object> BindInterfacesAndSelfTo(Type type)
-        {
-            return new ConcreteBinder<object>(AddBinding(type, SelfAndInterfaces(type)));
-        }
-
         public ConcreteBinder<TContract> BindInstance<TContract>(TContract instance)
         {
             return Bind<TContract>().FromInstance(instance);
@@ -85,11 +79,6 @@ namespace Zenject
         {
             return TryResolve(type) ?? throw new ZenjectException(
                 $"Unable to resolve '{type.Name}': nothing is bound to it in this container or its parents.");
-        }
-
-        public T TryResolve<T>() where T : class
-        {
-            return (T)TryResolve(typeof(T));
         }
 
         /// <summary>The instance bound to the type here, else in the nearest parent that binds it; null if none.</summary>

@@ -103,16 +103,13 @@ namespace UnityEngine
 
     public class AssetBundleRequest : AsyncOperation
     {
-        internal AssetBundleRequest(Object asset, Object[] all)
+        internal AssetBundleRequest(Object asset)
         {
             this.asset = asset;
-            allAssets = all;
             Complete();
         }
 
         public Object asset { get; }
-
-        public Object[] allAssets { get; }
     }
 
     public sealed class AssetBundle : Object
@@ -189,12 +186,12 @@ namespace UnityEngine
 
         public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object
         {
-            return new AssetBundleRequest(LoadAsset(name, typeof(T)), null);
+            return new AssetBundleRequest(LoadAsset(name, typeof(T)));
         }
 
         public AssetBundleRequest LoadAssetAsync(string name, Type type)
         {
-            return new AssetBundleRequest(LoadAsset(name, type), null);
+            return new AssetBundleRequest(LoadAsset(name, type));
         }
 
         public void Unload(bool unloadAllLoadedObjects)

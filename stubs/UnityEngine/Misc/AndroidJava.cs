@@ -16,14 +16,6 @@ namespace UnityEngine
         private string Describe(string method, object[] args) =>
             $"{_className}.{method}({string.Join(", ", args ?? new object[0])})";
 
-        public void Call(string methodName, params object[] args) => Debug.Log("AndroidJava call " + Describe(methodName, args));
-
-        public T Call<T>(string methodName, params object[] args)
-        {
-            Debug.Log("AndroidJava call " + Describe(methodName, args));
-            return default;
-        }
-
         public void CallStatic(string methodName, params object[] args) => Debug.Log("AndroidJava static call " + Describe(methodName, args));
 
         public T CallStatic<T>(string methodName, params object[] args)
@@ -31,9 +23,6 @@ namespace UnityEngine
             Debug.Log("AndroidJava static call " + Describe(methodName, args));
             return default;
         }
-
-        public T Get<T>(string fieldName) => default;
-        public T GetStatic<T>(string fieldName) => default;
 
         public void Dispose() { }
     }

@@ -1,7 +1,6 @@
 // Stand-in for Unity's scene components (UnityEngine): Camera (projects with its position, rotation and
 // orthographic size or field of view; renders nothing), Collider/BoxCollider/MeshCollider (world bounds),
-// Physics.Raycast (hits the nearest collider on the ray: mesh triangles if the mesh has them, else its world
-// bounds), Ray, RaycastHit, LayerMask, MeshFilter, Renderer/MeshRenderer, Animator (holds parameters) and
+// Physics.Raycast (hits the nearest collider whose world bounds the ray crosses), Ray, RaycastHit, LayerMask, MeshFilter, Renderer/MeshRenderer, Animator (holds parameters) and
 // ParticleSystem (holds its playing state).
 using System;
 using System.Collections.Generic;
@@ -251,59 +250,9 @@ namespace UnityEngine
 
         internal override Bounds LocalBounds => sharedMesh != null ? sharedMesh.bounds : new Bounds();
 
-        // Against the mesh's triangles when it has them, else against its bounds.
-        internal override float? Intersect(Ray ray, float maxDistance)
-        {
-            if (sharedMesh == null)
-            {
-                return null;
-            }
-            var box = IntersectBox(bounds, ray, maxDistance);
-            var verts = sharedMesh.RawVertices;
-            var tris = sharedMesh.triangles;
-            if (box == null || verts.Length == 0 || tris == null || tris.Length < 3)
-            {
-                return box;
-            }
-            var t = transform;
-            float? best = null;
-            for (int i = 0; i + 2 < tris.Length; i += 3)
-            {
-                var hit = IntersectTriangle(ray, t.TransformPoint(verts[tris[i]]), t.TransformPoint(verts[tris[i + 1]]), t.TransformPoint(verts[tris[i + 2]]));
-                if (hit.HasValue && hit.Value <= maxDistance && (best == null || hit.Value < best.Value))
-                {
-                    best = hit;
-                }
-            }
-            return best;
-        }
-
-        // Möller–Trumbore, both faces.
-        private static float? IntersectTriangle(Ray ray, Vector3 a, Vector3 b, Vector3 c)
-        {
-            Vector3 e1 = b - a, e2 = c - a;
-            var p = Vector3.Cross(ray.direction, e2);
-            float det = Vector3.Dot(e1, p);
-            if (Math.Abs(det) < 1e-12f)
-            {
-                return null;
-            }
-            float inv = 1f / det;
-            var s = ray.origin - a;
-            float u = Vector3.Dot(s, p) * inv;
-            if (u < 0f || u > 1f)
-            {
-                return null;
-            }
-            var q = Vector3.Cross(s, e1);
-            float v = Vector3.Dot(ray.direction, q) * inv;
-            if (v < 0f || u + v > 1f)
-            {
-                return null;
-            }
-            float dist = Vector3.Dot(e2, q) * inv;
-            return dist >= 0f ? dist : (float?)null;
-        }
+        // A collider without a mesh is hit by nothing.
+        internal override float? Intersect(Ray ray, float maxDistance) =>
+            sharedMesh != null ? base.Intersect(ray, maxDistance) : null;
     }
 
     public static class Physics
@@ -367,18 +316,6 @@ namespace UnityEngine
             set => sharedMaterial = value;
         }
 
-        public Material[] sharedMaterials
-        {
-            get => sharedMaterial != null ? new[] { sharedMaterial } : new Material[0];
-            set => sharedMaterial = value != null && value.Length > 0 ? value[0] : null;
-        }
-
-        public Material[] materials
-        {
-            get => sharedMaterials;
-            set => sharedMaterials = value;
-        }
-
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
     }
 
@@ -415,14 +352,8 @@ namespace UnityEngine
         private readonly Dictionary<string, object> _parameters = new Dictionary<string, object>();
         private readonly HashSet<string> _triggers = new HashSet<string>();
 
-        public float speed { get; set; } = 1f;
-        public string currentState { get; private set; }
-
         public void SetTrigger(string name) => _triggers.Add(name);
         public void SetBool(string name, bool value) => _parameters[name] = value;
-        public void SetFloat(string name, float value) => _parameters[name] = value;
-        public float GetFloat(string name) => _parameters.TryGetValue(name, out var v) && v is float f ? f : 0f;
-        public void Play(string stateName, int layer = -1, float normalizedTime = 0f) => currentState = stateName;
     }
 
     public class ParticleSystem : Component

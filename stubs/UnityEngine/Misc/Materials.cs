@@ -1,5 +1,5 @@
 // Stand-in for Unity's Shader, Material, Mesh, Sprite and Font (UnityEngine): shaders are names, materials keep
-// their named properties, meshes keep vertices/triangles and bounds. Nothing is drawn.
+// their named properties, meshes keep their bounds. Nothing is drawn.
 using System;
 using System.Collections.Generic;
 
@@ -87,9 +87,6 @@ namespace UnityEngine
 
         private T Get<T>(int id, T fallback) => _properties.TryGetValue(id, out var v) && v is T t ? t : fallback;
 
-        public bool HasProperty(string name) => _properties.ContainsKey(Shader.PropertyToID(name));
-        public bool HasProperty(int nameID) => _properties.ContainsKey(nameID);
-
         public void SetFloat(string name, float value) => _properties[Shader.PropertyToID(name)] = value;
         public void SetFloat(int nameID, float value) => _properties[nameID] = value;
         public float GetFloat(string name) => Get(Shader.PropertyToID(name), 0f);
@@ -105,8 +102,6 @@ namespace UnityEngine
 
         public void SetVector(string name, Vector4 value) => _properties[Shader.PropertyToID(name)] = value;
         public void SetVector(int nameID, Vector4 value) => _properties[nameID] = value;
-        public Vector4 GetVector(string name) => Get(Shader.PropertyToID(name), Vector4.zero);
-        public Vector4 GetVector(int nameID) => Get(nameID, Vector4.zero);
 
         public void SetTexture(string name, Texture value) => _properties[Shader.PropertyToID(name)] = value;
         public void SetTexture(int nameID, Texture value) => _properties[nameID] = value;
@@ -116,55 +111,14 @@ namespace UnityEngine
         // Scale and offset live in "<name>_ST" (x,y scale; z,w offset), default scale 1.
         private Vector4 GetST(string name) => Get(Shader.PropertyToID(name + "_ST"), new Vector4(1, 1, 0, 0));
         public Vector2 GetTextureScale(string name) { var st = GetST(name); return new Vector2(st.x, st.y); }
-        public Vector2 GetTextureOffset(string name) { var st = GetST(name); return new Vector2(st.z, st.w); }
         public void SetTextureScale(string name, Vector2 value) { var st = GetST(name); SetVector(name + "_ST", new Vector4(value.x, value.y, st.z, st.w)); }
-        public void SetTextureOffset(string name, Vector2 value) { var st = GetST(name); SetVector(name + "_ST", new Vector4(st.x, st.y, value.x, value.y)); }
     }
 
     public class Mesh : Object
     {
-        private Vector3[] _vertices = new Vector3[0];
-
         public Mesh() { }
 
         public Bounds bounds { get; set; }
-
-        // Setting the vertices recalculates the bounds, as in Unity.
-        public Vector3[] vertices
-        {
-            get => (Vector3[])_vertices.Clone();
-            set
-            {
-                _vertices = value != null ? (Vector3[])value.Clone() : new Vector3[0];
-                RecalculateBounds();
-            }
-        }
-
-        public int[] triangles { get; set; } = new int[0];
-
-        internal Vector3[] RawVertices => _vertices;
-
-        public void RecalculateBounds()
-        {
-            if (_vertices.Length == 0)
-            {
-                bounds = new Bounds();
-                return;
-            }
-            var b = new Bounds(_vertices[0], Vector3.zero);
-            foreach (var v in _vertices)
-            {
-                b.Encapsulate(v);
-            }
-            bounds = b;
-        }
-
-        public void Clear()
-        {
-            _vertices = new Vector3[0];
-            triangles = new int[0];
-            bounds = new Bounds();
-        }
     }
 
     public class Sprite : Object

@@ -10,8 +10,6 @@ namespace UnityEngine
 
     public static class Screen
     {
-        private static Rect? _safeArea;
-
         public static int width { get; set; } = 1080;
         public static int height { get; set; } = 1920;
         public static float dpi { get; set; } = 420f;
@@ -21,12 +19,8 @@ namespace UnityEngine
         public static bool autorotateToLandscapeLeft { get; set; } = true;
         public static bool autorotateToLandscapeRight { get; set; } = true;
 
-        // The whole screen unless a test sets a smaller area (null restores the default).
-        public static Rect safeArea
-        {
-            get => _safeArea ?? new Rect(0, 0, width, height);
-            set => _safeArea = value;
-        }
+        // The whole screen.
+        public static Rect safeArea => new Rect(0, 0, width, height);
     }
 
     public static class SystemInfo

@@ -21,7 +21,6 @@ namespace UnityEngine
         public static Vector2 zero => new Vector2(0, 0);
         public static Vector2 one => new Vector2(1, 1);
         public static Vector2 up => new Vector2(0, 1);
-        public static Vector2 down => new Vector2(0, -1);
         public static Vector2 left => new Vector2(-1, 0);
         public static Vector2 right => new Vector2(1, 0);
         public static Vector2 positiveInfinity => new Vector2(float.PositiveInfinity, float.PositiveInfinity);
@@ -31,7 +30,6 @@ namespace UnityEngine
         [JsonIgnore] public Vector2 normalized { get { var m = magnitude; return m > 1e-5f ? this / m : zero; } }
 
         public void Set(float newX, float newY) { x = newX; y = newY; }
-        public void Normalize() { this = normalized; }
 
         public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
         public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
@@ -85,7 +83,6 @@ namespace UnityEngine
         public static Vector3 zero => new Vector3(0, 0, 0);
         public static Vector3 one => new Vector3(1, 1, 1);
         public static Vector3 up => new Vector3(0, 1, 0);
-        public static Vector3 down => new Vector3(0, -1, 0);
         public static Vector3 left => new Vector3(-1, 0, 0);
         public static Vector3 right => new Vector3(1, 0, 0);
         public static Vector3 forward => new Vector3(0, 0, 1);
@@ -96,7 +93,6 @@ namespace UnityEngine
         [JsonIgnore] public Vector3 normalized { get { var m = magnitude; return m > 1e-5f ? this / m : zero; } }
 
         public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
-        public void Normalize() { this = normalized; }
 
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
         public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;

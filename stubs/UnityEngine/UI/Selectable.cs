@@ -101,33 +101,13 @@ namespace UnityEngine.UI
             set => _onValueChanged = value;
         }
 
-        public float minValue
-        {
-            get => _minValue;
-            set
-            {
-                _minValue = value;
-                Set(_value);
-            }
-        }
-
-        public float maxValue
-        {
-            get => _maxValue;
-            set
-            {
-                _maxValue = value;
-                Set(_value);
-            }
-        }
-
         public float value
         {
             get => _wholeNumbers ? Mathf.Round(_value) : _value;
             set => Set(value);
         }
 
-        // Clamps into minValue..maxValue (rounded for whole numbers) and raises onValueChanged on change.
+        // Clamps into _minValue.._maxValue (rounded for whole numbers) and raises onValueChanged on change.
         private void Set(float input)
         {
             float next = Mathf.Clamp(input, Mathf.Min(_minValue, _maxValue), Mathf.Max(_minValue, _maxValue));
