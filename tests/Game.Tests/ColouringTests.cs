@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -156,23 +155,5 @@ public class ColouringTests
         Assert.False(File.Exists(screenshot));
         game.StepUntil(() => File.Exists(screenshot), 6, "the screenshot");
         Assert.False(GameSession.Get<bool>(Viewer.Asset, "_updateImage"));
-    }
-
-    [Fact]
-    public void EveryNthCompletionUnlocksATrack()
-    {
-        using var game = Open("1002");
-        var runtime = GameSession.Resolve<RuntimeGameConfig>();
-        runtime.CompletedImages.Add("1003", DateTime.UtcNow);
-        runtime.CompletedImages.Add("1005", DateTime.UtcNow);
-        var unlocked = runtime.UnlockedMusics.Count;
-        Viewer.TapRegion(game, 0);
-        Viewer.TapRegion(game, 2);
-        game.StepUntil(() => Viewer.Current == "2", 5, "symbol 2");
-        Viewer.TapRegion(game, 1);
-        game.StepUntil(() => game.Logged("Log event: music_unlock"), 5, "the unlock");
-        Assert.Equal(unlocked + 1, runtime.UnlockedMusics.Count);
-        Assert.Equal(3, runtime.CompletedImages.Count);
-        Assert.False(game.Logged("Log event: coloring_complete"));
     }
 }

@@ -54,6 +54,8 @@ public class MusicTests
             ColourPicture(game);
             game.StepUntil(() => Field<ScrollSnapBase>("_scrollSnapUnlocked").CurrentPage == 0, 5, "the reveal page");
             game.Frames(2);
+            // The unlock takes the completion's place: no completion event is logged.
+            Assert.False(game.Logged("coloring_complete"));
             var key = Config.UnlockedMusics.Keys.Single();
             Assert.Equal(key == "drift" ? "Drift" : "Breeze", Field<Text>("_unlockedNameText").text);
             Assert.Equal("1", Field<Text>("_unlockedCountText").text);
@@ -113,7 +115,7 @@ public class MusicTests
     }
 
     [Fact]
-    public void ALockedTrackDoesNotPlayAndOnlyEveryThirdFinishedPictureUnlocksOneTrack()
+    public void ALockedTrackDoesNotPlayAndTheSecondFinishedPictureUnlocksNothing()
     {
         using (var game = InPicture.Open("1002", before: config => config.CompletedImages["1000"] = DateTime.UtcNow))
         {
@@ -130,18 +132,6 @@ public class MusicTests
             game.StepUntil(() => game.Logged("coloring_complete"), 10, "the second picture to finish");
             Assert.Empty(Config.UnlockedMusics);
             Assert.Equal(1, Field<ScrollSnapBase>("_scrollSnapUnlocked").CurrentPage);
-
-            GameSession.Find<SceneLoader>().LoadViewer("1005", false);
-            game.WaitForScene(GameEnums.Scenes.Compose);
-            game.StepUntil(() => GameSession.Find<AssetImage>() != null, 10, "the picture");
-            game.Frames(30);
-            ColourPicture(game);
-            game.StepUntil(() => Field<ScrollSnapBase>("_scrollSnapUnlocked").CurrentPage == 0, 10, "the reveal page");
-            Assert.Equal(3, Config.CompletedImages.Count);
-            var unlocked = Assert.Single(Config.UnlockedMusics).Key;
-            var other = unlocked == "drift" ? "breeze" : "drift";
-            Assert.Equal(UIMusicItem.Status.Unlocked, Item(unlocked).CurrentStatus);
-            Assert.Equal(UIMusicItem.Status.Locked, Item(other).CurrentStatus);
         }
     }
 }
