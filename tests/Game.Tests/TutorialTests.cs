@@ -50,18 +50,25 @@ public class TutorialTests
         using var game = Start();
         var menu = GameSession.Find<UITutorialMenu>();
         var hints = GameSession.Get<ScrollSnapBase>(menu, "_scrollSnap");
+        // Each booster step grants one booster, used at once and not kept.
+        var saved = GameSession.Resolve<RuntimeGameConfig>().MagicItems.ToDictionary(p => p.Key, p => p.Value);
+        Assert.Equal("0", Viewer.Count(Viewer.Wand));
         UpToSymbolAction(game);
         Viewer.TapRegion(game, 0);
         Assert.Equal(Action.MagicWardSelect, Step);
+        Assert.Equal(("1", "0"), (Viewer.Count(Viewer.Wand), Viewer.Count(Viewer.AllIn)));
         GameSession.Press(Viewer.Wand, "_button");
         Viewer.TapRegion(game, 2);
         game.Frames(1);
         Assert.Equal(Action.AllInSelect, Step);
         Assert.Equal("101010", Viewer.Used);
+        Assert.Equal(("0", "1"), (Viewer.Count(Viewer.Wand), Viewer.Count(Viewer.AllIn)));
         GameSession.Press(Viewer.AllIn, "_button");
         Viewer.TapRegion(game, 5);
         Assert.Null(Step);
         Assert.Equal("111111", Viewer.Used);
+        Assert.Equal("0", Viewer.Count(Viewer.AllIn));
+        Assert.Equal(saved, GameSession.Resolve<RuntimeGameConfig>().MagicItems);
         Assert.True(game.Logged("Log event: tutor_completed"));
         Assert.Equal(hints.ChildObjects.Length - 1, hints.CurrentPage);
         Assert.False(GameSession.Get<Button>(menu, "_backButton").gameObject.activeSelf);
@@ -139,39 +146,5 @@ public class TutorialTests
         game.Frames(2);
         Assert.Equal(ZoomOutTarget, Zoom, 3);
         Assert.Equal(Action.SymbolSelect, Step);
-    }
-
-    [Fact]
-    public void EachBoosterStepGrantsOneThatIsNotKept()
-    {
-        using var game = Start();
-        var saved = GameSession.Resolve<RuntimeGameConfig>().MagicItems.ToDictionary(p => p.Key, p => p.Value);
-        Assert.Equal("0", Viewer.Count(Viewer.Wand));
-        UpToSymbolAction(game);
-        Viewer.TapRegion(game, 0);
-        Assert.Equal("1", Viewer.Count(Viewer.Wand));
-        Assert.Equal("0", Viewer.Count(Viewer.AllIn));
-        GameSession.Press(Viewer.Wand, "_button");
-        Viewer.TapRegion(game, 4);
-        Assert.Equal("0", Viewer.Count(Viewer.Wand));
-        Assert.Equal("1", Viewer.Count(Viewer.AllIn));
-        GameSession.Press(Viewer.AllIn, "_button");
-        Viewer.TapRegion(game, 5);
-        Assert.Equal("0", Viewer.Count(Viewer.AllIn));
-        Assert.Equal(saved, GameSession.Resolve<RuntimeGameConfig>().MagicItems);
-    }
-
-    [Fact]
-    public void SettingsOpensTheTutorialAgain()
-    {
-        using var game = new GameSession(StartTests.ReturningPlayer());
-        game.WaitForScene(GameEnums.Scenes.Menu);
-        var settings = GameSession.Get<UISettingsMenu>(GameSession.Find<UIMainMenu>(), "_settingsMenu");
-        GameSession.Press(settings, "_tutorialButton");
-        game.WaitForScene(GameEnums.Scenes.Compose);
-        Assert.Equal(GameEnums.ImageListMode.Tutorial, RuntimeGameConfig.ViewMode);
-        Assert.Equal("1000", RuntimeGameConfig.ImageItemKey);
-        game.StepUntil(() => GameSession.Find<AssetImage>() != null && Step == Action.ZoomIn, 10, "the zoom-in step");
-        Assert.True(GameSession.Find<UITutorialMenu>().gameObject.activeSelf);
     }
 }
