@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using Xunit;
-using Zenject;
 
 public class SettingsTests
 {
@@ -150,18 +149,17 @@ public class SettingsTests
             using var game = LanguageTests.AtMenu(persistent, SystemLanguage.English);
             var settings = OpenSettings(game);
             Assert.True(Row(settings, "_vibrationRightToggler").activeSelf);
-            var vibro = new VibroManager();
-            GameSession.Find<SceneContext>().Container.Inject(vibro);
-            vibro.PlayVibroLight();
-            vibro.PlayVibroHeavy();
-            Assert.Single(game.Log, l => l == "Handheld.Vibrate");
+            // Wrong taps on, right taps off: in a picture only the wrong tap vibrates.
             GameSession.Press(GameSession.Get<object>(settings, "_vibrationWrongToggler"), "_button");
             GameSession.Press(GameSession.Get<object>(settings, "_vibrationRightToggler"), "_button");
-            game.Log.Clear();
-            vibro.PlayVibroLight();
-            Assert.False(game.Logged("Handheld.Vibrate"));
-            vibro.PlayVibroHeavy();
-            Assert.True(game.Logged("Handheld.Vibrate"));
+            GameSession.Resolve<SceneLoader>().LoadViewer("1001", false);
+            InPicture.WaitForPicture(game);
+            InPicture.Tap(game, 1);
+            Assert.Equal(1, Viewer.Sounds(game, "ColoringWrong"));
+            Assert.Single(game.Log, l => l == "Handheld.Vibrate");
+            InPicture.Tap(game, 0);
+            Assert.Equal(1, Viewer.Sounds(game, "ColoringRight"));
+            Assert.Single(game.Log, l => l == "Handheld.Vibrate");
         }
         finally
         {
