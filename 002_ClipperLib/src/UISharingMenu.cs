@@ -457,7 +457,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable, IDisposable
             watermarkWidth = watermark.width;
             watermarkHeight = watermark.height;
             
-            // mip level factor is the watermark halved factor times
+            // Mip level factor holds the watermark halved factor times.
             if (factor > 0)
             {
                 watermarkWidth >>= factor;
