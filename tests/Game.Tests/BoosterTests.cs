@@ -105,7 +105,7 @@ public class BoosterTests
         Assert.True(game.Logged("[MNPopup] \"No connection\": \"Connect to get more items.\""));
         Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 
-        game.StepUntil(() => GameSession.Resolve<IAPManager>().GetProductInfo(GameEnums.PaymentKeys.Paid1Year) != null, 10, "the store");
+        game.StepUntil(() => game.Logged("OnInitialized: PASS"), 10, "the store");
         var paywall = GameSession.Resolve<UIPaidBanner>();
         Assert.False(paywall.gameObject.activeSelf);
         GameSession.Press(Viewer.Wand, "_button");
