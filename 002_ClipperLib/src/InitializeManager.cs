@@ -3,7 +3,7 @@ using UnityEngine;
 using Zenject;
 
 /// <summary>
-/// Starts the app: waits for the database, config, Firebase and IAP, then sets up push
+/// Starts the app: waits for the saved config, the database, Firebase and IAP, then sets up push
 /// notifications and opens the home screen or the tutorial.
 /// </summary>
 public class InitializeManager : IInitializable, System.IDisposable
@@ -100,12 +100,12 @@ public class InitializeManager : IInitializable, System.IDisposable
     private IEnumerator WaitLoadingConfigs()
     {
         DatabaseManager.Status = GameEnums.DatabaseStatus.Connectivity;
+        // The remote read uses the saved catalogues (the server list among them), so they load first.
+        yield return new WaitUntil(() => RuntimeGameConfig.IsInitialized);
         _databaseManager.ReadConfigs();
 
         // Status is reset first so a previous Connected value cannot skip this wait.
         yield return new WaitWhile(delegate { return DatabaseManager.Status != GameEnums.DatabaseStatus.Connected; });
-
-        yield return new WaitUntil(() => RuntimeGameConfig.IsInitialized);
 
         // Firebase and IAP each get until 30 seconds after the scene loaded; their result values
         // are ignored, so a failure still continues startup.

@@ -76,10 +76,15 @@ public class StartTests
             var servers = Read<ServersModel>(persistent, "Servers");
             servers.Servers = new System.Collections.Generic.List<string> { DeadServer, game.Server };
             Write(persistent, "Servers", servers);
+            // Older pictures, and saved versions that say so: only the versions of the second server
+            // tell that newer ones are there.
             var images = Read<ImagesModel>(persistent, "Images");
             images.Timestamp = 1;
-            images.Images.Clear();
+            images.Images = images.Images.Take(2).ToDictionary(i => i.Key, i => i.Value);
             Write(persistent, "Images", images);
+            var versions = Read<VersionsModel>(persistent, "Versions");
+            versions.Images = 1;
+            Write(persistent, "Versions", versions);
 
             Program.Boot(DeadServer);
             game.WaitForScene(GameEnums.Scenes.Menu);
