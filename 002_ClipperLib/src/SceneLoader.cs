@@ -43,8 +43,9 @@ public class SceneLoader : MonoBehaviour
 
     public void BackToPreviousScene()
     {
-        // The bottom entry is never popped, so back does nothing once one scene is left.
-        if (_scenes.Count > 1)
+        // The last entry is popped too: a first start's history holds only "Menu" once the
+        // tutorial is left (Viewer and Menu name one scene).
+        if (_scenes.Count > 0)
         {
             var scene = _scenes.Pop();
             LoadScene(scene);

@@ -199,6 +199,28 @@ public class MenuTests
     }
 
     [Fact]
+    public void InTheFirstSessionBackLeavesEachListForTheMenu()
+    {
+        using var game = new GameSession();
+        game.WaitForScene(GameEnums.Scenes.Compose);
+        game.StepUntil(() => GameSession.Find<AssetImage>() != null, 10, "the tutorial picture");
+        GameSession.Press(GameSession.Find<UITutorialMenu>(), "_backButton");
+        game.WaitForScene(GameEnums.Scenes.Menu);
+
+        var categories = Field<UICategoryList>(GameSession.Find<UIMainMenu>(), "_categoryList");
+        game.StepUntil(() => Items(categories).Count == 3, 5, "categories");
+        GameSession.Press(Items(categories)[0], "_button");
+        game.WaitForScene(GameEnums.Scenes.ImagesMenu);
+        GameSession.Press(GameSession.Find<UIImagesMenu>(), "_backButton");
+        game.WaitForScene(GameEnums.Scenes.Menu, 5);
+
+        GameSession.Press(Field<UINewImagesList>(GameSession.Find<UIMainMenu>(), "_newImageList"), "_seeAllButton");
+        game.WaitForScene(GameEnums.Scenes.ImagesMenu);
+        Input.SetKeyDown(KeyCode.Escape);
+        game.WaitForScene(GameEnums.Scenes.Menu, 5);
+    }
+
+    [Fact]
     public void BackReturnsThroughTheScenesOpenedSkippingTheColouringScene()
     {
         using var game = Menu();
