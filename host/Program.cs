@@ -162,8 +162,9 @@ public static class Program
                             var rect = (RectTransform)caption.transform;
                             rect.anchorMin = rect.anchorMax = rect.pivot = new Vector2(0f, 0.5f);
                             caption.GetComponent<UnityEngine.UI.Text>().alignment = TextAnchor.MiddleLeft;
-                            SetField(caption.AddComponent<UILocalizationText>(), "_key", key);
-                            SetField(caption.GetComponent<UILocalizationText>(), "_alignment", false);
+                            var localized = caption.AddComponent<UILocalizationText>();
+                            SetField(localized, "_key", key);
+                            SetField(localized, "_alignment", false);
                             caption.AddComponent<UILocalizationPivot>();
                             caption.AddComponent<UILocalizationFont>();
                         }
@@ -213,8 +214,9 @@ public static class Program
                         SetField(item, "_key", key);
                         SetField(item, "_button", button.GetComponent<UnityEngine.UI.Button>());
                         SetField(item, "_colorTweener", button.AddComponent<UIImageColorTween>());
-                        SetField(item, "_titleText", new GameObject("Title", typeof(UnityEngine.UI.Text)).GetComponent<UnityEngine.UI.Text>());
-                        ((Component)GetField(item, "_titleText")).transform.SetParent(button.transform, false);
+                        var title = new GameObject("Title", typeof(UnityEngine.UI.Text));
+                        title.transform.SetParent(button.transform, false);
+                        SetField(item, "_titleText", title.GetComponent<UnityEngine.UI.Text>());
                         return item;
                     }).ToList());
                     bound.Add(plans);
@@ -279,7 +281,7 @@ public static class Program
         content.SetParent(scrollView.transform, false);
         foreach (var field in new[] { "_scrollView", "_scrollViewOcclusion", "_scrollViewInfinite" })
         {
-            ((Component)GetField(list, field)).GetComponent<UnityEngine.UI.ScrollRect>().content = (RectTransform)content;
+            ((Component)GetField(list, field)).GetComponent<UnityEngine.UI.ScrollRect>().content = content;
         }
         var template = (Component)GetField(list, "_baseItem");
         if (mode.HasValue)
