@@ -181,15 +181,15 @@ namespace UnityEngine.Purchasing
 
     public class Product
     {
-        internal Product(ProductDefinition definition, ProductMetadata metadata)
+        internal Product(ProductDefinition definition)
         {
             this.definition = definition;
-            this.metadata = metadata;
             availableToPurchase = true;
         }
 
         public ProductDefinition definition { get; }
-        public ProductMetadata metadata { get; }
+        // Nothing describes the products to the stand-in store.
+        public ProductMetadata metadata => null;
         public bool availableToPurchase { get; internal set; }
         public string receipt { get; internal set; }
         public string transactionID { get; internal set; }

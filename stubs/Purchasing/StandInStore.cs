@@ -66,7 +66,7 @@ namespace UnityEngine.Purchasing
 
             var products = definitions.Select(d =>
             {
-                var product = new Product(d, null);
+                var product = new Product(d);
                 if (OwnedReceipts.TryGetValue(d.storeSpecificId, out string receipt))
                 {
                     product.receipt = receipt;
