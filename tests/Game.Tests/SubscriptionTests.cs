@@ -27,6 +27,14 @@ public class SubscriptionTests
     private static bool Opened(UIScrollSnapBanner banner) =>
         banner.gameObject.activeInHierarchy && GameSession.Get<bool>(banner, "_currentStatus");
 
+    /// <summary>Waits for the purchase result to open on the page (panel) that the store's answer shows.</summary>
+    private static UISubscriptionResultBanner ResultPage(GameSession game, string panel)
+    {
+        var result = UISubscriptionResultBanner.Instance;
+        game.StepUntil(() => Opened(result) && GameSession.Get<GameObject>(result, panel).activeSelf, 5, "the result page " + panel);
+        return result;
+    }
+
     private static UIPaidBanner.Banner.BuyButton BuyButton(UIPaidBanner paywall, GameEnums.PaymentKeys key) =>
         GameSession.Get<System.Collections.Generic.List<UIPaidBanner.Banner>>(paywall, "_banners")[0].Buttons.Single(b => b.Key == key);
 
@@ -46,8 +54,7 @@ public class SubscriptionTests
             Assert.True(adSpace.gameObject.activeInHierarchy);
             Assert.False(GameSession.Get<Image>(adSpace, "_backgroundImage").enabled);
             month.Button.onClick.Invoke();
-            var result = UISubscriptionResultBanner.Instance;
-            game.StepUntil(() => Opened(result) && GameSession.Get<GameObject>(result, "_errorPanel").activeSelf, 5, "the error page");
+            var result = ResultPage(game, "_errorPanel");
             Assert.False(GameSession.Get<GameObject>(result, "_succcessfulPanel").activeSelf);
             Assert.False(GameSession.Resolve<IAPManager>().HasSubscription());
             Assert.Empty(GameSession.Resolve<RuntimeGameConfig>().Subscriptions);
@@ -63,8 +70,7 @@ public class SubscriptionTests
             var paywall = OpenPaywall(game);
             StandInStore.PayNextPurchase();
             BuyButton(paywall, GameEnums.PaymentKeys.Paid1Year).Button.onClick.Invoke();
-            var result = UISubscriptionResultBanner.Instance;
-            game.StepUntil(() => Opened(result) && GameSession.Get<GameObject>(result, "_succcessfulPanel").activeSelf, 5, "the success page");
+            var result = ResultPage(game, "_succcessfulPanel");
             var iap = GameSession.Resolve<IAPManager>();
             Assert.True(iap.HasSubscription());
             var saved = GameSession.Resolve<RuntimeGameConfig>().Subscriptions["paid_1_year"];
@@ -100,8 +106,7 @@ public class SubscriptionTests
             Assert.True(game.Logged("[Firebase] LogEvent Subscr_opened {window_id=top_free_trial_banner}"));
             StandInStore.PayNextPurchase();
             GameSession.Press(top, "_tryFreeTrialButton");
-            var result = UISubscriptionResultBanner.Instance;
-            game.StepUntil(() => Opened(result) && GameSession.Get<GameObject>(result, "_succcessfulPanel").activeSelf, 5, "the success page");
+            var result = ResultPage(game, "_succcessfulPanel");
             Assert.Equal(7 * 24 * 3600, GameSession.Resolve<RuntimeGameConfig>().Subscriptions["free_7_days"].Time);
             GameSession.Press(result, "_successfulButton");
             game.StepUntil(() => !top.gameObject.activeSelf, 5, "the offer to hide");
@@ -167,8 +172,7 @@ public class SubscriptionTests
             Assert.Equal("$4.99", GameSession.Get<Text>(plans, "_priceText").text);
             StandInStore.PayNextPurchase();
             GameSession.Press(plans, "_buyButton");
-            var result = UISubscriptionResultBanner.Instance;
-            game.StepUntil(() => Opened(result) && GameSession.Get<GameObject>(result, "_succcessfulPanel").activeSelf, 5, "the success page");
+            var result = ResultPage(game, "_succcessfulPanel");
             Assert.True(GameSession.Resolve<RuntimeGameConfig>().Subscriptions.ContainsKey("paid_1_month"));
             GameSession.Press(result, "_successfulButton");
             Assert.False(GameSession.Get<GameObject>(plans, "_rectInGroup").activeSelf);
