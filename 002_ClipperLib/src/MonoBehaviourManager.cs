@@ -16,9 +16,13 @@ public class MonoBehaviourManager : MonoBehaviour, IInitializable
 
     public static MonoBehaviourManager Instance {
         get {
-            // With no initialized instance, every access creates a new GameObject, and none of
-            // these is stored in _instance or subscribed to scene loads.
-            return _instance != null ? _instance : new GameObject(typeof(MonoBehaviourManager).ToString(), typeof(MonoBehaviourManager)).GetComponent<MonoBehaviourManager>();
+            // With no initialized instance, the first access creates one and initializes it, so it
+            // is stored in _instance and subscribed to scene loads.
+            if (_instance == null)
+            {
+                new GameObject(typeof(MonoBehaviourManager).ToString(), typeof(MonoBehaviourManager)).GetComponent<MonoBehaviourManager>().Initialize();
+            }
+            return _instance;
         }
     }
 
