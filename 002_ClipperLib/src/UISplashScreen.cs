@@ -36,8 +36,12 @@ public class UISplashScreen : MonoBehaviour, IInitializable, IDisposable {
             _viewerSplashScreen.Transform.gameObject.SetActive(false);
         }
 
-        _monoBehaviourManager.OnSceneLoadedSignal.AddListener(OnSceneLoaded);
-        _currentSplashScreen.Transform.gameObject.SetActive(true);
+        // A second instance has no current screen and is left alone; the first one is initialized
+        // again in every scene.
+        if (_instance == this) {
+            _monoBehaviourManager.OnSceneLoadedSignal.AddListener(OnSceneLoaded);
+            _currentSplashScreen.Transform.gameObject.SetActive(true);
+        }
     }
 
     public void Dispose() {
@@ -161,6 +165,13 @@ public class UISplashScreen : MonoBehaviour, IInitializable, IDisposable {
             _viewerSplashScreen._loadingPositionTweener.Play(false);
         }
         
+        // Coroutines need an active object, so an inactive overlay is hidden and calls back at once.
+        if (!gameObject.activeInHierarchy) {
+            Hide();
+            callback();
+            return;
+        }
+
         // The inner Hide is not forced and may leave the overlay visible. The callback still runs.
         StartCoroutine(WaitingTweensCoroutine(() => {
             Hide();
