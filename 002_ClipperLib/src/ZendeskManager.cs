@@ -101,13 +101,13 @@ public class ZendeskManager : MonoBehaviour, IInitializable, System.IDisposable
     public void OpenHelp()
     {
         // Snapshot before the async fetch; the callback later overwrites both counts with the real
-        // request total.
+        // number of updated requests, which the hourly poll compares against.
         _prevMessagesCount = _messagesCount;
         OnCountChanged(0);
         waitFocus = true;
-        GetAllRequests((data) =>
+        GetUpdatesForDevice((data) =>
         {
-            _messagesCount = _prevMessagesCount = data.Count;
+            _messagesCount = _prevMessagesCount = (bool)data["hasUpdates"] ? (int)(long)data["updateCount"] : 0;
         });
         SetCustomFields();
 
