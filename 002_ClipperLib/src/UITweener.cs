@@ -66,7 +66,8 @@ public abstract class UITweener<T, U> : MonoBehaviour, IUITweener where T : Comp
 	public virtual void Play(bool forward = true, CoroutineManager coroutineManager = null)
 	{
 		// Kept so that Stop and StartTween stop the coroutine on the same runner that started it.
-		// Null means this component.
+		// Null means this component. A running tween is stopped on its runner before it changes.
+		Stop();
 		_coroutineManager = coroutineManager;
 
 		// Resumes from the progress implied by the target's current value, not from 0.
@@ -117,13 +118,19 @@ public abstract class UITweener<T, U> : MonoBehaviour, IUITweener where T : Comp
 				StopCoroutine(_currentCoroutine);
 		}
 
-		// Coroutines cannot start on an inactive object, so nothing runs then.
-		if (gameObject.activeSelf)
+		// Coroutines cannot start on an inactive object, so nothing runs then; this component runs
+		// its own only while its parents are active too.
+		if (_coroutineManager != null ? gameObject.activeSelf : gameObject.activeInHierarchy)
 		{
 			if (_coroutineManager != null)
 				_currentCoroutine = _coroutineManager.StartCoroutine(TweenCoroutine(forward, finishTime));
 			else
 				_currentCoroutine = StartCoroutine(TweenCoroutine(forward, finishTime));
+
+			// With no delay, a tween that starts at its finish ends inside StartCoroutine, before
+			// its handle is stored, so the handle is dropped.
+			if (_delay <= 0.001f && !_loop && (forward ? _currentTimeValue > finishTime : _currentTimeValue < finishTime))
+				_currentCoroutine = null;
 		}
 	}
 
