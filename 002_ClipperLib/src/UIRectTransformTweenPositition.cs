@@ -9,6 +9,9 @@ public class UIRectTransformTweenPositition : UIRectTransformTween<Vector2>
 
 	protected override float GetTimeValue()
 	{
+		// Equal start and finish leave no distance to divide by; the target is then at its finish.
+		if (_currentStartValue == _currentFinishValue)
+			return 1;
 		// A value of 1 means the anchored position has reached the finish.
 		return 1 - Vector2.Distance(GetCurrentValue(), _currentFinishValue) / Vector2.Distance(_currentStartValue, _currentFinishValue);
 	}
