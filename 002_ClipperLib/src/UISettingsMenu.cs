@@ -470,7 +470,6 @@ public class UISettingsMenu : MonoBehaviour, IInitializable, System.IDisposable
             // Flips to the other page. The resulting page event, not this click, reports the new
             // state.
             _scrollSnap.ChangePage(_scrollSnap.CurrentPage == 1 ? 0 : 1);
-            AudioManager.Instance.PlayOneShot(GameEnums.Sounds.Button);
         }
 
         /// <summary>
