@@ -243,7 +243,13 @@ public class UIMusicItem : MonoBehaviour
                     }
                     else
                     {
-                        // On a failed load the status stays Plaing with the spinner still running.
+                        // On a failed load an item still playing forgets the track and returns to
+                        // Unlocked, so play can be pressed again.
+                        if (_currentStatus == Status.Plaing)
+                        {
+                            RuntimeGameConfig.MusicItemKey = string.Empty;
+                            SetStatus(Status.Unlocked);
+                        }
                         _nativePopupManager.ShowPopup(GameEnums.LocalizationKey.FileLoadErrorPopupTitle, GameEnums.LocalizationKey.FileLoadErrorPopupMessage, null, null);
                     }
                 });
