@@ -14,6 +14,9 @@ public class UICanvasAlphaTween : UITweener<CanvasGroup, float>
 
 	protected override float GetTimeValue()
 	{
+		// Equal start and finish leave no distance to divide by; the target is then at its finish.
+		if (_currentStartValue == _currentFinishValue)
+			return 1;
 		// Recovers progress from the current alpha. For example, start 0, finish 1 and alpha 0.25
 		// give 0.25.
 		return 1 - Mathf.Abs(GetCurrentValue() - _currentFinishValue) / Mathf.Abs(_currentStartValue - _currentFinishValue);

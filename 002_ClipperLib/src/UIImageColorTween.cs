@@ -11,6 +11,9 @@ public class UIImageColorTween : UITweener<MaskableGraphic, Color>
 
 	protected override float GetTimeValue()
 	{
+		// Equal start and finish leave no distance to divide by; the target is then at its finish.
+		if (_currentStartValue == _currentFinishValue)
+			return 1;
 		// Treats the color as a 4D vector: the distance left to the finish over the total
 		// distance, so 1 means arrived.
 		return 1 - Vector4.Distance(GetCurrentValue(), _currentFinishValue) / Vector4.Distance(_currentStartValue, _currentFinishValue);

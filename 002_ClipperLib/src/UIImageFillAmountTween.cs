@@ -11,6 +11,9 @@ public class UIImageFillAmountTween : UITweener<Image, float>
 
 	protected override float GetTimeValue()
 	{
+		// Equal start and finish leave no distance to divide by; the target is then at its finish.
+		if (_currentStartValue == _currentFinishValue)
+			return 1;
 		// Progress comes from the current fill. For example, start 0, finish 1 and fill 0.4 give
 		// 0.4, so a replay continues mid-tween.
 		return 1 - Mathf.Abs(GetCurrentValue() - _currentFinishValue) / Mathf.Abs(_currentStartValue - _currentFinishValue);
