@@ -35,20 +35,19 @@ public abstract class UIPressBackToAction : MonoBehaviour {
 
     /// <summary>
     /// With _countClickToAction above 1, the presses must arrive within _timeout seconds of the
-    /// first, or the count resets to zero.
+    /// first; the count resets to zero after the timeout and after the action.
     /// </summary>
     protected virtual System.Collections.IEnumerator CheckClickCoroutine() {
         if (_currentCountClicks < _countClickToAction) {
             yield return new WaitForSeconds(_timeout);
             if (_currentCountClicks >= _countClickToAction) {
                 OnClick();
-            } else {
-                _currentCountClicks = 0;
             }
         } else {
             // With enough presses already counted, the action runs on this frame without waiting.
             OnClick();
         }
+        _currentCountClicks = 0;
         _currentCoroutine = null;
     }
 

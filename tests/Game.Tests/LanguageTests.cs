@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -42,6 +43,33 @@ public class LanguageTests
         Assert.False(Player.IsQuitRequested);
         GameSession.Press(menu, "_backButton");
         Assert.True(Player.IsQuitRequested);
+    }
+
+    [Fact]
+    public void ABackButtonNeedingTwoPressesCountsThemAgainAfterItsAction()
+    {
+        using var game = AtMenu(StartTests.ReturningPlayer(), SystemLanguage.English);
+        var menu = GameSession.Find<UIMainMenu>();
+        var settings = GameSession.Get<UISettingsMenu>(menu, "_settingsMenu");
+        // A scene's back button that closes the settings on two quick presses.
+        var closer = new GameObject("BackToClose").AddComponent<UIPressBackToClose>();
+        GameSession.Find<Zenject.SceneContext>().Container.Inject(closer);
+        typeof(UIPressBackToAction).GetField("_countClickToAction", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(closer, 2);
+        typeof(UIPressBackToClose).GetField("_panel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(closer, settings.gameObject);
+        GameSession.Press(menu, "_settingsButton");
+        game.Frames(2);
+        GameSession.Press(closer, "_button");
+        GameSession.Press(closer, "_button");
+        var start = Time.time;
+        game.StepUntil(() => Time.time > start + 1.1f, 5, "the press timeout");
+        Assert.False(settings.HasClose);
+
+        GameSession.Press(menu, "_settingsButton");
+        game.Frames(2);
+        GameSession.Press(closer, "_button");
+        start = Time.time;
+        game.StepUntil(() => Time.time > start + 1.1f, 5, "the press timeout");
+        Assert.True(settings.HasClose);
     }
 
     [Fact]
