@@ -72,9 +72,11 @@ public class BackButtonManager : ITickable
     {
         if (_currentAction != null)
         {
-            _currentAction.Action();
+            // Cleared first, so an action that adds a handler of its own is not pushed back.
+            var action = _currentAction.Action;
             _currentAction = null;
             _currentCountClicks = 0;
+            action();
         }
     }
 
