@@ -34,6 +34,21 @@ public class UIScrollSnapLinker : MonoBehaviour, IBeginDragHandler, IEndDragHand
 	private void Awake()
 	{
 		_scrollSnap = GetComponent<ScrollSnapBase>();
+		if (_scrollSnap != null)
+		{
+			_scrollSnap.StartingScreen = _startingScreen;
+		}
+
+		// Forces _closedPage to 1, overriding the serialized value.
+		_closedPage = 1;
+		_currentPage = _closedPage;
+	}
+
+	/// <summary>
+	/// The listeners that OnDisable removes are added here, so they come back when re-enabled.
+	/// </summary>
+	private void OnEnable()
+	{
 		// The zoom-out signal re-evaluates from the controller's current position.
 		_onSharingZoomoutSignal.Listen(UpdateScrollRect);
 		if (_scrollSnap != null)
@@ -42,17 +57,12 @@ public class UIScrollSnapLinker : MonoBehaviour, IBeginDragHandler, IEndDragHand
 			_scrollSnap.OnSelectionPageChangedEvent.AddListener(OnPageSelect);
 			_scrollSnap.OnSelectionChangeStartEvent.AddListener(OnSelectionChangeStartEvent);
 			_scrollSnap.OnSelectionChangeEndEvent.AddListener(OnSelectionChangeEndEvent);
-			_scrollSnap.StartingScreen = _startingScreen;
 		}
 
 		if (_antiScrollSnap != null && _antiScrollSnap.gameObject.activeSelf)
 		{
 			_antiScrollSnap.OnSelectionPageChangedEvent.AddListener(OnAntiScrollSnapSelectionChangeStartEvent);
 		}
-
-		// Forces _closedPage to 1, overriding the serialized value.
-		_closedPage = 1;
-		_currentPage = _closedPage;
 	}
 
 	private void OnDisable()
@@ -185,7 +195,7 @@ public class UIScrollSnapLinker : MonoBehaviour, IBeginDragHandler, IEndDragHand
 
 		// The values above are still refreshed while the other snap holds the blocked page, but
 		// the page and position are left alone.
-		if (_antiScrollSnap.CurrentPage == _blockManualPageSelect && _antiScrollSnap.gameObject.activeSelf)
+		if (_antiScrollSnap != null && _antiScrollSnap.CurrentPage == _blockManualPageSelect && _antiScrollSnap.gameObject.activeSelf)
 		{
 			return;
 		}
