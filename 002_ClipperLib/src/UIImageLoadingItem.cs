@@ -98,15 +98,19 @@ public abstract class UIImageLoadingItem<T> : MonoBehaviour
 
     protected virtual void SetImage(Texture2D texture)
     {
-        // A texture arriving during a drag, after disable, or after another texture was set is
-        // ignored and not destroyed here.
-        if (_image != null && !_draging && _image.texture == null && gameObject.activeSelf)
+        // A texture arriving during a drag, while the item is hidden (its panel too), or after
+        // another texture was set is not shown and is destroyed here.
+        if (_image != null && !_draging && _image.texture == null && gameObject.activeInHierarchy)
         {
             _image.texture = texture;
             _image.color = Color.white;
             // Once the texture exists the raw bytes are no longer needed.
             textureBytes = null;
             StopLoadingTween();
+        }
+        else
+        {
+            Destroy(texture);
         }
     }
 
@@ -195,6 +199,8 @@ public abstract class UIImageLoadingItem<T> : MonoBehaviour
     /// </summary>
     protected IEnumerator UnloadTexture()
     {
+        // Held here, as the image may be destroyed with its list before the wait ends.
+        var texture = _image.texture;
         yield return new WaitForSeconds(_gameConfig.WaitBeforeUnloadingTexture);
         // Lets a new load start, including one that was cut off by the unload.
         _loadingTexture = false;
@@ -203,6 +209,10 @@ public abstract class UIImageLoadingItem<T> : MonoBehaviour
             Destroy(_image.texture);
             _image.texture = null;
             _image.color = _gameConfig.TrasparentColor;
+        }
+        else if (_image == null)
+        {
+            Destroy(texture);
         }
         // Cleared last so OnDisable can tell whether an unload is still pending.
         _unloadTextureCoroutine = null;
