@@ -159,8 +159,8 @@ public class UIImageItem : UIImageLoadingItem<ImageModel> {
     }
 
     /// <summary>
-    /// Subscribes to the list and sharing signals; OnDestroy only unsubscribes the sharing signals
-    /// when the key is non-empty.
+    /// Subscribes to the list and sharing signals; OnDestroy unsubscribes them for any item given a
+    /// key, an empty one too.
     /// </summary>
     public override void SetItem(KeyValuePair<string, ImageModel> imageItem) {
         _onUIImageListEndDragSignal.Listen(OnUIImageListEndDrag);
@@ -247,7 +247,7 @@ public class UIImageItem : UIImageLoadingItem<ImageModel> {
 
     protected override void OnDestroy() {
         base.OnDestroy();
-        if (!string.IsNullOrEmpty(_imageItem.Key)) {
+        if (_imageItem.Key != null) {
             _onSharingZoomoutSignal.Unlisten(OnSharingZoomout);
             _onContinueColoringImageSignal.Unlisten(OnContinueColoringImage);
             _onUIImageItemSelectSignal.Unlisten(OnUIImageItemSelect);

@@ -174,8 +174,8 @@ public abstract class UIImageLoadingItem<T> : MonoBehaviour
     protected virtual void OnDestroy()
     {
         // Only items that got SetItem registered listeners, so the template without a key skips
-        // the Unlisten.
-        if (!string.IsNullOrEmpty(_imageItem.Key))
+        // the Unlisten; an empty key still counts.
+        if (_imageItem.Key != null)
         {
             _onUIImageListEndDragSignal.Unlisten(OnUIImageListEndDrag);
             _onUIImageListStartDragSignal.Unlisten(OnUIImageListStartDrag);
