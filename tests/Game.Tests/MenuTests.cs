@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -167,6 +168,28 @@ public class MenuTests
         GameSession.Press(Items(Field<UICollectionList>(GameSession.Find<UIMainMenu>(), "_collectionList"))[0], "_button");
         game.WaitForScene(GameEnums.Scenes.ImagesMenu);
         Assert.Equal(Down(1024, 1017).Concat(new[] { "1009", "1005" }), Scrolled(game, ImageList()));
+    }
+
+    [Fact]
+    public void AScrollSnapLinkerWithNoOtherSnapFollowsItsControllerAfterBeingHiddenAndShownAgain()
+    {
+        using var game = Menu();
+        UIScrollSnapLinker linker;
+        using (Player.DeferAwake())
+        {
+            // A scene's snap that follows a controller list, with no other snap assigned.
+            linker = new GameObject("Linked", typeof(ScrollRect), typeof(UnityEngine.UI.Extensions.ScrollSnapBase)).AddComponent<UIScrollSnapLinker>();
+            GameSession.Find<Zenject.SceneContext>().Container.Inject(linker);
+            typeof(UIScrollSnapLinker).GetField("_controllerScrollRect", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(linker, new GameObject("Controller").AddComponent<ScrollRect>());
+            typeof(UIScrollSnapLinker).GetField("_antiScrollSnap", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(linker, null);
+        }
+        game.Frames(2);
+        linker.gameObject.SetActive(false);
+        linker.gameObject.SetActive(true);
+        Field<ScrollRect>(linker, "_controllerScrollRect").normalizedPosition = new Vector2(0, 0.3f);
+        game.Frames(2);
+        Assert.Equal(0.8f, Field<float>(linker, "_currentValue"), 3);
+        Assert.DoesNotContain(Player.Exceptions, e => e.StackTrace.Contains(nameof(UIScrollSnapLinker)));
     }
 
     [Fact]
