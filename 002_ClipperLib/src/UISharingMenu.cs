@@ -297,6 +297,10 @@ public class UISharingMenu : MonoBehaviour, IInitializable, IDisposable
         {
             SetTexture(texture, false);
         }
+        else
+        {
+            _texture = null;
+        }
 
         SetStatus(status);
         _coroutineManager.StartCoroutine(OpenCoroutine());
@@ -588,6 +592,11 @@ public class UISharingMenu : MonoBehaviour, IInitializable, IDisposable
                         SetButtonStatus(_nextButton, false);
                         SetButtonStatus(_nextMiniButton, true);
                     }
+                }
+                else
+                {
+                    SetButtonStatus(_nextButton, false);
+                    SetButtonStatus(_nextMiniButton, false);
                 }
                 break;
             

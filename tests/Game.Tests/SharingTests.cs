@@ -146,6 +146,9 @@ public class SharingTests
         Assert.Equal("Compose", SceneManager.GetActiveScene().name);
     }
 
+    private static UIImageItem ListItem(UIImageList list, string key) => list.GetComponentsInChildren<UIImageItem>().FirstOrDefault(i => GameSession.Get<
+        System.Collections.Generic.KeyValuePair<string, ImageModel>>(i, "_imageItem").Key == key);
+
     [Fact]
     public void AStartedPictureInTheListOpensTheMenuWhichSavesItsPreview()
     {
@@ -155,9 +158,7 @@ public class SharingTests
         game.WaitForScene(GameEnums.Scenes.Menu);
         var list = GameSession.Get<UIWorkHistoryList>(GameSession.Find<UIMainMenu>(), "_imageList");
         UIImageItem item = null;
-        game.StepUntil(() => (item = list.GetComponentsInChildren<UIImageItem>().FirstOrDefault(i => GameSession.Get<
-            System.Collections.Generic.KeyValuePair<string, ImageModel>>(i, "_imageItem").Key == "1002")) != null
-            && GameSession.Get<RawImage>(item, "_image").texture != null, 10, "the started picture in the list");
+        game.StepUntil(() => (item = ListItem(list, "1002")) != null && GameSession.Get<RawImage>(item, "_image").texture != null, 10, "the started picture in the list");
         var preview = GameSession.Get<RawImage>(item, "_image").texture;
 
         // Only the colouring scene's camera reports the preview zoom.
@@ -173,6 +174,37 @@ public class SharingTests
         Input.SetKeyDown(KeyCode.Escape);
         game.StepUntil(() => Page() == 1, 5, "back to close the menu");
         Assert.Equal("Menu", SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void APictureOpenedWhileItsPreviewStillLoadsIsTheOneSaved()
+    {
+        using var game = Open("1002");
+        TapRegion(game, 0);
+        GameSession.Resolve<RuntimeGameConfig>().ProgressImages.Images["1001"] = new UserDataModel.ProgressImagesModel.SavedImageModel();
+        GameSession.Press(GameSession.Find<UIViewerMenu>(), "_backButton");
+        game.WaitForScene(GameEnums.Scenes.Menu);
+        var list = GameSession.Get<UIWorkHistoryList>(GameSession.Find<UIMainMenu>(), "_imageList");
+        UIImageItem first = null, second = null;
+        RawImage Image(UIImageItem item) => GameSession.Get<RawImage>(item, "_image");
+        game.StepUntil(() => (first = ListItem(list, "1002")) != null && (second = ListItem(list, "1001")) != null
+            && Image(first).texture != null && Image(second).texture != null, 10, "both started pictures in the list");
+        WaitOpen(game, () => GameSession.Press(first, "_button"), zoom: false);
+        CloseMenu(game);
+        game.Frames(30);
+
+        // The second picture scrolls out of view long enough to be unloaded, then back, and is tapped before it loads again.
+        second.gameObject.SetActive(false);
+        game.StepUntil(() => Image(second).texture == null, 5, "the picture to unload");
+        second.gameObject.SetActive(true);
+        WaitOpen(game, () => GameSession.Press(second, "_button"), zoom: false);
+        var save = GameSession.Get<UISharingMenu.SharingButton>(Menu, "_saveImageButton");
+        Assert.False(save.Image.enabled);
+        game.StepUntil(() => Image(second).texture != null, 5, "the picture to load");
+        game.Frames(2);
+        // The spinner gives way to the button, and this picture is the one shared.
+        Assert.True(save.Image.enabled);
+        Assert.Same(Image(second).texture, GameSession.Get<Texture2D>(Menu, "_texture"));
     }
 
     [Fact]
@@ -217,6 +249,22 @@ public class SharingTests
         game.StepUntil(() => banner.gameObject.activeSelf && GameSession.Get<string>(banner, "_imageId") == "1011", 5, "the premium banner");
         game.Frames(30);
         Assert.Equal("1009", RuntimeGameConfig.ImageItemKey);
+    }
+
+    [Fact]
+    public void WithEveryPictureStartedTheFinishPageOffersNoNext()
+    {
+        using var game = Open("1003");
+        ShowMenu(game, UISharingMenu.Status.FinishColoring);
+        Assert.True(Shown("_nextButton"));
+        CloseMenu(game);
+        var config = GameSession.Resolve<RuntimeGameConfig>();
+        foreach (var key in config.Images.Images.Keys)
+        {
+            config.ProgressImages.Images[key] = new UserDataModel.ProgressImagesModel.SavedImageModel();
+        }
+        ShowMenu(game, UISharingMenu.Status.FinishColoring);
+        Assert.False(Shown("_nextButton") || Shown("_nextMiniButton"));
     }
 
     [Fact]
