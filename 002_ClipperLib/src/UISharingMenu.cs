@@ -672,7 +672,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable, IDisposable
         _nextCategoryId = RuntimeGameConfig.CategoryItemKey;
         _nextViewMode = RuntimeGameConfig.ViewMode;
         var currentImageId = RuntimeGameConfig.ImageItemKey;
-        var currentTimestamp = (long)System.DateTime.Now.Subtract(new System.DateTime(1970, 1, 1)).TotalSeconds;
+        var currentTimestamp = (long)System.DateTime.UtcNow.Subtract(new System.DateTime(1970, 1, 1)).TotalSeconds;
 
         if (RuntimeGameConfig.ViewMode == GameEnums.ImageListMode.Tutorial) 
         { 
@@ -767,7 +767,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable, IDisposable
 
                                         currentCategoryIndex = 0;
                                         nextCategory = true;
-                                        currentImageIndex = 0;
+                                        currentImageIndex = -1;
                                         checkedFirstCategory = true;
                                         var nextCategory2 = categories.ElementAt(currentCategoryIndex);
                                         if (nextCategory2.Value != null)
@@ -785,7 +785,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable, IDisposable
                                         continue;
                                     }
 
-                                    currentImageIndex = 0;
+                                    currentImageIndex = -1;
                                     checkedFirstCategory = true;
                                     var nextCategory1 = categories.ElementAt(currentCategoryIndex);
                                     if (nextCategory1.Value != null)
