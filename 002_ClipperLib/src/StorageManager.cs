@@ -295,7 +295,7 @@ public class StorageManager
             var bundle = AssetBundle.LoadFromMemoryAsync(bytes);
             yield return bundle;
 
-            if(bundle != null)
+            if(bundle.assetBundle != null)
             {
                 // Only the first asset name is used; the bundle is expected to hold one prefab.
                 var assetLoadRequest = bundle.assetBundle.LoadAssetAsync<GameObject>(bundle.assetBundle.GetAllAssetNames()[0]);

@@ -156,4 +156,17 @@ public class ColouringTests
         game.StepUntil(() => File.Exists(screenshot), 6, "the screenshot");
         Assert.False(GameSession.Get<bool>(Viewer.Asset, "_updateImage"));
     }
+
+    [Fact]
+    public void ADamagedCachedPictureShowsTheDownloadError()
+    {
+        var persistent = StartTests.ReturningPlayer();
+        var cache = Path.Combine(persistent, "bundles", "images", "android");
+        Directory.CreateDirectory(cache);
+        File.WriteAllText(Path.Combine(cache, "picture_c.bundle"), "cut short");
+        using var game = new GameSession(persistent);
+        game.WaitForScene(GameEnums.Scenes.Menu);
+        GameSession.Find<SceneLoader>().LoadViewer("1002", false);
+        game.StepUntil(() => game.Logged("[MNPopup] \"Download failed\""), 10, "the error popup");
+    }
 }
