@@ -136,7 +136,7 @@ public class StorageManager
 
         if (clip != null)
         {
-            callback.Invoke(clip);
+            callback?.Invoke(clip);
         }
         else
         {
@@ -168,12 +168,12 @@ public class StorageManager
             if (!string.IsNullOrEmpty(www.error) || www.bytes == null || www.bytes.Length == 0)
             {
                 Debug.LogError($"{path} {fileName} {www.error}");
-                callback(null);
+                callback?.Invoke(null);
                 yield break;
             }
 
             var clip = www.GetAudioClip();
-            callback(clip);
+            callback?.Invoke(clip);
         }
     }
 
@@ -234,6 +234,7 @@ public class StorageManager
                         catch (Exception ex)
                         {
                             Debug.LogError(ex);
+                            bytes = null;
                         }
                     });
 
