@@ -154,9 +154,11 @@ public class FileManager
         }
         catch(Exception e)
         {
-            // On a size or format mismatch the error is only logged; the texture still gets
-            // applied and handed to the callback with undefined contents.
+            // On a size or format mismatch the error is logged and, as for empty input, the
+            // callback is never called.
             DebugManager.LogError(e);
+            UnityEngine.Object.Destroy(texture);
+            return;
         }
 
         texture.wrapMode = TextureWrapMode.Clamp;
@@ -209,11 +211,11 @@ public class FileManager
                 File.WriteAllBytes(userScreenshotsPath, bytes);
             });
 
-            // IsCompleted is also true for faulted tasks, so a failed write still reaches the
-            // callback with the path.
+            // IsCompleted is also true for faulted tasks; a failed write reaches the callback with
+            // null, as nothing was written.
             yield return new WaitUntil(delegate { return task.IsCompleted || task.IsFaulted; });
 
-            if(callback != null) callback.Invoke(userScreenshotsPath);
+            if(callback != null) callback.Invoke(task.IsFaulted ? null : userScreenshotsPath);
         }
         else
         {
