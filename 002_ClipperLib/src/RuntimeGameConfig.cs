@@ -526,12 +526,17 @@ public class RuntimeGameConfig : IInitializable, ILateDisposable
 
     private void WriteFile(string path, object obj)
     {
-        if (_savedItems.Contains(path))
+        // Saves also run on worker tasks: a save of a file being written waits for that write,
+        // then writes its newer state.
+        lock (_savedItems)
         {
-            return;
+            while (_savedItems.Contains(path))
+            {
+                System.Threading.Monitor.Wait(_savedItems);
+            }
+
+            _savedItems.Add(path);
         }
-            
-        _savedItems.Add(path);
 
         try
         {
@@ -557,7 +562,11 @@ public class RuntimeGameConfig : IInitializable, ILateDisposable
         }
         finally
         {
-            _savedItems.Remove(path);
+            lock (_savedItems)
+            {
+                _savedItems.Remove(path);
+                System.Threading.Monitor.PulseAll(_savedItems);
+            }
         }
     }
     
