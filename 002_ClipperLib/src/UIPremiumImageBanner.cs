@@ -45,6 +45,8 @@ public class UIPremiumImageBanner : UIScrollSnapBanner
     protected FileManager _fileManager;
     [Inject]
     protected NativePopupManager _nativePopupManager;
+    [InjectOptional]
+    protected TutorialManager _tutorialManager;
 
 
     protected Coroutine _timerCoroutine;
@@ -243,10 +245,16 @@ public class UIPremiumImageBanner : UIScrollSnapBanner
             _coroutineManager.StopCoroutine(_timerCoroutine);
             _timerCoroutine = null;
         }
-        // _hasBanner is set only by the ImageModel overload.
+        // _hasBanner is set only by the ImageModel overload, which hid the ad banner; closing shows
+        // it again where the viewer shows it: in the picture, outside the tutorial, without a
+        // subscription.
         if(_hasBanner)
         {
-            _adsManager.HideBanner();
+            _hasBanner = false;
+            if (_tutorialManager != null && !TutorialManager.Activate && !_iapManager.HasSubscription())
+            {
+                _adsManager.ShowBanner();
+            }
         }
     }
 

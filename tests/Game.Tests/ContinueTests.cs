@@ -77,6 +77,12 @@ public class ContinueTests
         game.Frames(2);
         Assert.True(banner.gameObject.activeSelf);
         Assert.Equal("1000", Viewer.Used);
+
+        // The offer hid the ad banner; once it may be closed, closing it shows the ad banner again.
+        game.StepUntil(() => GameSession.Get<UnityEngine.UI.Button>(banner, "_closeButton").gameObject.activeSelf, 8, "the close button");
+        GameSession.Press(banner, "_closeButton");
+        game.Frames(2);
+        Assert.StartsWith("[Appodeal] show(4", game.Log.Last(l => l.StartsWith("[Appodeal] show(4") || l.StartsWith("[Appodeal] hide(4")));
     }
 
     [Fact]
