@@ -109,17 +109,21 @@ public class UIBottomBanner : UIScrollSnapBanner
 
     protected virtual void OnIAPInitialize(bool active)
     {
+        // The item buttons get their click handlers on the first call only; a later call (the
+        // store ready after the fill in Awake) refreshes titles and prices.
+        bool addListeners = !_initialized;
         _initialized = true;
 
         foreach (var item in _items)
         {
-            // Listeners are added on every OnIAPInitialize call, so a second call leaves each item
-            // button with two click handlers.
-            item._button.onClick.AddListener(() =>
+            if (addListeners)
             {
-                AudioManager.Instance.PlayOneShot(GameEnums.Sounds.ClickSound);
-                OnSelectItem(item);
-            });
+                item._button.onClick.AddListener(() =>
+                {
+                    AudioManager.Instance.PlayOneShot(GameEnums.Sounds.ClickSound);
+                    OnSelectItem(item);
+                });
+            }
 
             ProductMetadata product = _iapManager.GetProductInfo(item._key);
             if (active && product != null)
