@@ -159,7 +159,7 @@ public class AdsManager : MonoBehaviour, IInitializable, System.IDisposable, IBa
     {
         if (CanRewardAd())
         {
-            _screenManager.SupportAllOrientation(() =>
+            System.Action show = () =>
             {
                 _canvas.enabled = true;
                 Appodeal.show(Appodeal.REWARDED_VIDEO, GetPlacement(Appodeal.REWARDED_VIDEO));
@@ -167,7 +167,16 @@ public class AdsManager : MonoBehaviour, IInitializable, System.IDisposable, IBa
                 // the ad and restores orientation, canvas and audio without calling either
                 // callback.
                 _waitingRewardVideo = _coroutineManager.StartCoroutine(WaitingRewardVideoCoroutine());
-            });
+            };
+            // The ScreenManager is optional: without one the orientation is left as it is.
+            if (_screenManager != null)
+            {
+                _screenManager.SupportAllOrientation(show);
+            }
+            else
+            {
+                show();
+            }
         }
     }
 
@@ -310,11 +319,11 @@ public class AdsManager : MonoBehaviour, IInitializable, System.IDisposable, IBa
 
     /// <summary>
     /// Restoring autorotation comes first; the canvas, audio and callback steps run inside the
-    /// ScreenManager continuation.
+    /// ScreenManager continuation, or at once when no ScreenManager is bound.
     /// </summary>
     private void OnRewardedVideoHide(System.Action callback = null)
     {
-        _screenManager.ResetAutorotate(() =>
+        System.Action hide = () =>
         {
             if (_canvas != null && _canvas.enabled)
             {
@@ -326,7 +335,15 @@ public class AdsManager : MonoBehaviour, IInitializable, System.IDisposable, IBa
             {
                 callback();
             }
-        });
+        };
+        if (_screenManager != null)
+        {
+            _screenManager.ResetAutorotate(hide);
+        }
+        else
+        {
+            hide();
+        }
     }
 
     public void onRewardedVideoFinished(double amount, string name)
