@@ -74,9 +74,12 @@ public class UILocalizationPlatformText : UILocalizationText
 		{
 			if(str.Contains(item.Text))
 			{
-				// Every platform placeholder is replaced with the Android link on every device;
-				// the Ios field is not read here.
+				// Each platform placeholder is replaced with the link of the device's store.
+#if UNITY_IPHONE
+				str = str.Replace(item.Text, item.Ios);
+#else
 				str = str.Replace(item.Text, item.Android);
+#endif
 			}
 		}
 
