@@ -214,7 +214,11 @@ public class GameConfig : ScriptableObject
     #region ImagesPaths
     public string GetImagesBundlePath()
     {
+#if UNITY_IPHONE
+        return ImagesBundlePath + "/" + "ios";
+#else
         return ImagesBundlePath + "/" + "android";
+#endif
     }
     #endregion
 
@@ -234,7 +238,7 @@ public class GameConfig : ScriptableObject
     {
         get
         {
-            return float.Parse(GetRemoteConfigValue(GameEnums.RemoteConfig.camera_translate_speed));
+            return float.Parse(GetRemoteConfigValue(GameEnums.RemoteConfig.camera_translate_speed), System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 
