@@ -40,5 +40,9 @@ public class ImageModel
     [JsonProperty("timestamp")]
     public long Timestamp;
 
+#if UNITY_IPHONE
+    public string Asset => Ios;
+#else
     public string Asset => Android;
+#endif
 }
