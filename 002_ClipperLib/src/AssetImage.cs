@@ -230,9 +230,9 @@ public class AssetImage : MonoBehaviour, IInitializable
             if (result)
             {
                 ActivateNextSymbol();
-                // Previously saved fill time is added to the session start, so the next delta
-                // covers old and new play time together.
-                _timeSession += _runtimeGameConfig.ProgressImages.Images[RuntimeGameConfig.ImageItemKey].Time;
+                // The saved model already holds the earlier fill time and each fill adds to it, so
+                // the session restarts here and the next delta covers only the new play time.
+                _timeSession = Time.timeSinceLevelLoad;
 
                 List<int> usedSymbolsMask =
                     _runtimeGameConfig.ProgressImages.Images[RuntimeGameConfig.ImageItemKey].Mask.Keys.ToList();

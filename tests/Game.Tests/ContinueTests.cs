@@ -29,6 +29,8 @@ public class ContinueTests
     public void ContinueFromTheListRestoresTheMaskAndTheSymbolsProgress()
     {
         using var game = Started();
+        // Earlier sessions on this picture took 100 s.
+        GameSession.Resolve<RuntimeGameConfig>().ProgressImages.Images["1003"].Time = 100f;
         var history = GameSession.Get<UIWorkHistoryList>(GameSession.Find<UIMainMenu>(), "_imageList");
         IDictionary items = null;
         // The player taps the picture once its thumbnail shows.
@@ -45,6 +47,11 @@ public class ContinueTests
         Assert.True(Viewer.Asset.GetSymbols().Single(s => s.Key == "1").IsComplete);
         Assert.Equal("2", Viewer.Current);
         Assert.Equal(GameEnums.ImageColoringMode.Coloring, RuntimeGameConfig.ImageColoringMode);
+        // The next fill adds this scene's play time to the saved time.
+        var saved = GameSession.Resolve<RuntimeGameConfig>().ProgressImages.Images["1003"];
+        Viewer.TapRegion(game, 1);
+        game.StepUntil(() => saved.Mask.ContainsKey(1), 5, "the fill");
+        Assert.InRange(saved.Time, 100f, 100f + Time.timeSinceLevelLoad);
     }
 
     [Fact]
