@@ -70,6 +70,12 @@ public class ContinueTests
         InPicture.Tap(game, 3);
         Assert.Equal("000100", Viewer.Used);
         Assert.Equal(new[] { 3 }, GameSession.Resolve<RuntimeGameConfig>().ProgressImages.Images["1003"].Mask.Keys);
+        // The preview started and ended at full zoom; its end still gives the wheel back to the camera.
+        game.StepUntil(() => Camera.main.transform.position.y == 0f, 3, "the working view");
+        game.Frames(2);
+        Input.SetScroll(10);
+        game.Frames(1);
+        Assert.True(GameSession.Resolve<ViewerCameraManager>().ZoomCoef < 1f);
     }
 
     [Fact]
