@@ -92,13 +92,16 @@ public class UIZoomingPanel : MonoBehaviour, IInitializable
 
     /// <summary>
     /// Uses the smallest key time at or above the given time as a speed factor, clamped to 0.1..1,
-    /// so smaller zoom steps move slower. Min throws if every key time is below the given time.
+    /// so smaller zoom steps move slower. A time above every key keeps the full speed of 1.
     /// </summary>
     public float GetZoomSpeed(float time)
     {
         float result = 1f;
         var values = _gameConfig.CameraOrthoZoomStepCurve.keys.Where((k) => k.time >= time);
-        result = values.Min((k) => k.time);
+        if (values.Any())
+        {
+            result = values.Min((k) => k.time);
+        }
         return Mathf.Clamp(result, 0.1f, 1f);
     }
 

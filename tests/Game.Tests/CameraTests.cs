@@ -70,6 +70,12 @@ public class CameraTests
         GameSession.Press(GameSession.Find<UIZoomingPanel>(), "_zoomOutButton");
         game.Frames(5);
         Assert.Equal(limits.y, Camera.orthographicSize);
+        // One notch in leaves the coefficient within 0.01 below 1: zoom-out still returns to the widest view.
+        Input.SetScroll(1);
+        game.Frames(1);
+        Assert.InRange(Zoom, 0.99f, 0.999f);
+        GameSession.Press(GameSession.Find<UIZoomingPanel>(), "_zoomOutButton");
+        game.StepUntil(() => Camera.orthographicSize == limits.y, 3, "the widest view");
 
         Drag(game, new Vector2(1070, 10), new Vector2(10, 1900));
         Assert.Equal(new Vector3(25f, -5f, -10f).ToString(), Camera.transform.position.ToString());
