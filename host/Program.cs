@@ -106,6 +106,9 @@ public static class Program
                     {
                         bound.Add(new GameObject(type.Name).AddComponent(type));
                     }
+                    // A scene file points the symbol item's pressed-background scale tween at that background.
+                    var symbolItem = GetField(GetField(bound.OfType<UISymbolsPanel>().Single(), "_symbolPage"), "_baseSymbolItem");
+                    SetField(GetField(symbolItem, "_pressedBackgroundScaleTweener"), "_obj", ((Component)GetField(symbolItem, "_pressedBackground")).transform);
                     // A scene file nests the music menu's badge text and unlock-all button in panels of their
                     // own (the menu hides those parents), the track rows under the list's content, and the
                     // row template's play and pause buttons in its controller group.

@@ -276,6 +276,7 @@ public class UISymbolItem : UIActionItem, IPointerDownHandler, IPointerUpHandler
             zoomValue = Mathf.Clamp(zoomValue, _pinchZoom.CameraMinMaxOrthoZoom.x, _pinchZoom.CameraMinMaxOrthoZoom.y) / _pinchZoom.CameraMinMaxOrthoZoom.y;
             // The first argument says whether this zooms in, which is when the current coefficient
             // exceeds the target.
+            _zooming = true;
             _cameraManager.OnZooming(_pinchZoom.ZoomCoef > zoomValue, zoomValue, -1, Mathf.Abs(zoomValue - _pinchZoom.ZoomCoef));
             _cameraManager.OnTranslate( _pinchZoom.ZoomCoef > zoomValue, center, -1);
         }
@@ -289,6 +290,8 @@ public class UISymbolItem : UIActionItem, IPointerDownHandler, IPointerUpHandler
         {
             _coroutineManager.StopCoroutine(_backgroundPressedEffectCoroutine);
             _backgroundPressedEffectCoroutine = null;
+            _pressedBackgroundColorTweener.Stop(true);
+            _pressedBackgroundScaleTweener.Stop(true);
         }
     }
 

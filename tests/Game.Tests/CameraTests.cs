@@ -1,4 +1,6 @@
+using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 public class CameraTests
@@ -79,6 +81,22 @@ public class CameraTests
 
         Drag(game, new Vector2(1070, 10), new Vector2(10, 1900));
         Assert.Equal(new Vector3(25f, -5f, -10f).ToString(), Camera.transform.position.ToString());
+    }
+
+    [Fact]
+    public void HoldingASymbolMovesTheCameraToItsRegionAndReleasingStopsTheCameraAndThePulse()
+    {
+        using var game = InPicture.Open("1003");
+        var item = Object.FindObjectsOfType<UISymbolItem>().First(i => i.gameObject.activeInHierarchy && GameSession.Get<int>(i, "_index") == 0);
+        var pulse = GameSession.Get<UIImageColorTween>(item, "_pressedBackgroundColorTweener");
+        item.OnPointerDown(new PointerEventData(EventSystem.current));
+        game.StepUntil(() => Camera.transform.position.y > 2f, 3, "the move to the symbol's region");
+        // Released within the pulse's first second.
+        item.OnPointerUp(new PointerEventData(EventSystem.current));
+        var position = Camera.transform.position;
+        game.Frames(30);
+        Assert.Equal(position, Camera.transform.position);
+        Assert.Equal(0f, pulse.Value);
     }
 
     [Fact]
