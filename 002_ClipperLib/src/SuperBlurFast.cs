@@ -30,6 +30,18 @@ public class SuperBlurFast : SuperBlurBase
         enabled = false;
     }
     
+    /// <summary>
+    /// The last blurred frame is kept for reuse while the component lives, so it goes back to the
+    /// pool only here.
+    /// </summary>
+    void OnDestroy()
+    {
+        if (rt != null)
+        {
+            RenderTexture.ReleaseTemporary(rt);
+        }
+    }
+
     void OnPreCull()
     {
         if (blurMaterial == null || UIMaterial == null)
@@ -149,7 +161,7 @@ public class SuperBlurFast : SuperBlurBase
         // Starts from the current value, so a reversed fade continues from where it stopped.
         _currentValue = interpolation;
         _currentTime = 0;
-        while (_currentTime <= 1)
+        while (_currentTime <= _time)
         {
             _currentTime += Time.deltaTime;
             interpolation = Mathf.Lerp(_currentValue, value, _currentTime / _time);
