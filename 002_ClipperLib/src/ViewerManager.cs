@@ -286,7 +286,11 @@ public class ViewerManager : IInitializable, System.IDisposable, ITickable
             _vibroManager.PlayVibroHeavy();
         }
 
-        _clickCheckedCoroutine = null;
+        // A later tap's check may have taken the handle; only the latest tap's check clears it.
+        if (_lastClickPostition == clickPosition)
+        {
+            _clickCheckedCoroutine = null;
+        }
     }
 
     /// <summary>
