@@ -29,6 +29,8 @@ public class ContinueTests
     public void ContinueFromTheListRestoresTheMaskAndTheSymbolsProgress()
     {
         using var game = Started();
+        // Earlier sessions on this picture took 100 s.
+        GameSession.Resolve<RuntimeGameConfig>().ProgressImages.Images["1003"].Time = 100f;
         var history = GameSession.Get<UIWorkHistoryList>(GameSession.Find<UIMainMenu>(), "_imageList");
         IDictionary items = null;
         // The player taps the picture once its thumbnail shows.
@@ -45,6 +47,11 @@ public class ContinueTests
         Assert.True(Viewer.Asset.GetSymbols().Single(s => s.Key == "1").IsComplete);
         Assert.Equal("2", Viewer.Current);
         Assert.Equal(GameEnums.ImageColoringMode.Coloring, RuntimeGameConfig.ImageColoringMode);
+        // The next fill adds this scene's play time to the saved time.
+        var saved = GameSession.Resolve<RuntimeGameConfig>().ProgressImages.Images["1003"];
+        Viewer.TapRegion(game, 1);
+        game.StepUntil(() => saved.Mask.ContainsKey(1), 5, "the fill");
+        Assert.InRange(saved.Time, 100f, 100f + Time.timeSinceLevelLoad);
     }
 
     [Fact]
@@ -63,6 +70,12 @@ public class ContinueTests
         InPicture.Tap(game, 3);
         Assert.Equal("000100", Viewer.Used);
         Assert.Equal(new[] { 3 }, GameSession.Resolve<RuntimeGameConfig>().ProgressImages.Images["1003"].Mask.Keys);
+        // The preview started and ended at full zoom; its end still gives the wheel back to the camera.
+        game.StepUntil(() => Camera.main.transform.position.y == 0f, 3, "the working view");
+        game.Frames(2);
+        Input.SetScroll(10);
+        game.Frames(1);
+        Assert.True(GameSession.Resolve<ViewerCameraManager>().ZoomCoef < 1f);
     }
 
     [Fact]
