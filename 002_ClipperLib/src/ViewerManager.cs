@@ -286,6 +286,13 @@ public class ViewerManager : IInitializable, System.IDisposable, ITickable
             _vibroManager.PlayVibroHeavy();
         }
 
+        // The tutorial's check ends inside StartCoroutine, before CheckClick stores its handle;
+        // waiting a frame lets the handle clear.
+        if (TutorialManager.Activate)
+        {
+            yield return null;
+        }
+
         // A later tap's check may have taken the handle; only the latest tap's check clears it.
         if (_lastClickPostition == clickPosition)
         {

@@ -54,6 +54,11 @@ public class TutorialTests
         var saved = GameSession.Resolve<RuntimeGameConfig>().MagicItems.ToDictionary(p => p.Key, p => p.Value);
         Assert.Equal("0", Viewer.Count(Viewer.Wand));
         UpToSymbolAction(game);
+        // Two wrong taps at one place, half a second apart, are two taps, not a double tap.
+        Viewer.TapRegion(game, 1);
+        game.Frames(30);
+        Viewer.TapRegion(game, 1);
+        Assert.Equal(2, Viewer.Sounds(game, "ColoringWrong"));
         Viewer.TapRegion(game, 0);
         Assert.Equal(Action.MagicWardSelect, Step);
         Assert.Equal(("1", "0"), (Viewer.Count(Viewer.Wand), Viewer.Count(Viewer.AllIn)));
