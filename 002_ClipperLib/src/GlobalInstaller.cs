@@ -8,8 +8,7 @@ public class GlobalInstaller : MonoInstaller<GlobalInstaller>
 {
     public override void InstallBindings()
     {
-        // MonoBehaviourManager.Instance has no null check here, so it must already exist when this
-        // runs.
+        // MonoBehaviourManager.Instance creates and initializes the one instance on its first read.
         Container.BindInterfacesAndSelfTo<MonoBehaviourManager>().FromInstance(MonoBehaviourManager.Instance).AsSingle().NonLazy();
         Container.BindInterfacesAndSelfTo<CoroutineManager>().FromNewComponentOnNewGameObject().AsSingle().NonLazy();
 
