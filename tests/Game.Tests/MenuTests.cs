@@ -30,7 +30,7 @@ public class MenuTests
         return Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i).GetComponent<MonoBehaviour>()).ToList();
     }
 
-    private static string Key(MonoBehaviour item) => (string)((dynamic)Field<object>(item, "_imageItem")).Key;
+    internal static string Key(MonoBehaviour item) => (string)((dynamic)Field<object>(item, "_imageItem")).Key;
 
     private static string[] Keys(Component list) => Items(list).Select(Key).ToArray();
 

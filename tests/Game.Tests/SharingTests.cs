@@ -146,8 +146,7 @@ public class SharingTests
         Assert.Equal("Compose", SceneManager.GetActiveScene().name);
     }
 
-    private static UIImageItem ListItem(UIImageList list, string key) => list.GetComponentsInChildren<UIImageItem>().FirstOrDefault(i => GameSession.Get<
-        System.Collections.Generic.KeyValuePair<string, ImageModel>>(i, "_imageItem").Key == key);
+    private static UIImageItem ListItem(UIImageList list, string key) => list.GetComponentsInChildren<UIImageItem>().FirstOrDefault(i => MenuTests.Key(i) == key);
 
     [Fact]
     public void AStartedPictureInTheListOpensTheMenuWhichSavesItsPreview()
