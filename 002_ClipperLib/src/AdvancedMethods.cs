@@ -10,7 +10,6 @@ public static class AdvancedMethods {
 	public static KeyValuePair<TKey, TValue> ElementAt<TKey, TValue>(this IDictionary<TKey, TValue> dict, int id)
 	{
 		var keys = dict.Keys.ToList();
-		var len = dict.Count;
 		return dict.FirstOrDefault(i => i.Key.Equals(keys[id]));
 	}
 	
@@ -20,7 +19,6 @@ public static class AdvancedMethods {
 	public static int IndexOf<TKey, TValue>(this IDictionary<TKey, TValue> dict, TKey key)
 	{
 		var keys = dict.Keys.ToList();
-		var len = dict.Count;
 		return keys.IndexOf(key);
 	}
 
