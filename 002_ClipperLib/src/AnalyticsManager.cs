@@ -130,7 +130,7 @@ public class AnalyticsManager : MonoBehaviour, IInitializable, IDisposable
                 count += value;
                 if (_runtimeGameConfig.Events.Events != null && _runtimeGameConfig.Events.Events.ContainsKey(eventKey))
                 {
-                    var typedef = _runtimeGameConfig.Events.Events[eventKey];
+                    var eventModel = _runtimeGameConfig.Events.Events[eventKey];
                     // The first recorded start is set lazily here, so days are counted from the
                     // first milestone check when nothing set it earlier.
                     if (_runtimeGameConfig.UserData.FirstStart <= DateTime.MinValue) {
@@ -139,9 +139,9 @@ public class AnalyticsManager : MonoBehaviour, IInitializable, IDisposable
                     // Whole days, rounded down: 47 hours since first start gives 1, which still
                     // passes a Days limit of 1.
                     var spanDays = (int)(DateTime.UtcNow - _runtimeGameConfig.UserData.FirstStart).TotalDays;
-                    if (spanDays <= typedef.Days && count >= typedef.Count) {
+                    if (spanDays <= eventModel.Days && count >= eventModel.Count) {
                         count = -1;
-                        LogEvent(typedef.EventId);
+                        LogEvent(eventModel.EventId);
                     }
                 }
                 // The count is saved even when it is below the threshold or outside the day
