@@ -39,9 +39,8 @@ public class AnalyticsManager : MonoBehaviour, IInitializable, IDisposable
             if (!string.IsNullOrEmpty(_lastSubscriptionWindowId)) {
                 return _lastSubscriptionWindowId;
             } else {
-                var result = string.Empty;
-                _lastSubscriptionWindowId = result;
-                return result;
+                _lastSubscriptionWindowId = string.Empty;
+                return _lastSubscriptionWindowId;
             }
         }
         set {
