@@ -647,11 +647,11 @@ public class AssetImage : MonoBehaviour, IInitializable
     /// Walks the regions in list order, not mask order, running the callback for each index in the
     /// list.
     /// </summary>
-    private void UseImageResultMask(List<int> boolArray, Action<LayerImageItem> callback)
+    private void UseImageResultMask(List<int> mask, Action<LayerImageItem> callback)
     {
         for (int i = 0; i < _images.Count; i++)
         {
-            if (boolArray.Contains(i))
+            if (mask.Contains(i))
             {
                 callback(_images[i]);
             }
