@@ -184,29 +184,29 @@ public class CameraManager : MonoBehaviour
         }
         speed *= coef;
         // Starts from the live zoom so an interrupted animation continues from where it is.
-        float timer = _pinchZoom.ZoomCoef;
+        float zoomCoef = _pinchZoom.ZoomCoef;
         // Note the inversion: zoomin decreases the coefficient, zoom-out increases it.
-        while (!zoomin ? timer < finishValue : timer > finishValue)
+        while (!zoomin ? zoomCoef < finishValue : zoomCoef > finishValue)
         {
             if (!zoomin)
             {
-                timer += Time.deltaTime * speed;
+                zoomCoef += Time.deltaTime * speed;
                 // Clamped so the loop ends exactly on the target.
-                if (timer > finishValue)
+                if (zoomCoef > finishValue)
                 {
-                    timer = finishValue;
+                    zoomCoef = finishValue;
                 }
             }
             else
             {
-                timer -= Time.deltaTime * speed;
-                if (timer < finishValue)
+                zoomCoef -= Time.deltaTime * speed;
+                if (zoomCoef < finishValue)
                 {
-                    timer = finishValue;
+                    zoomCoef = finishValue;
                 }
             }
 
-            _pinchZoom.ZoomCoef = timer;
+            _pinchZoom.ZoomCoef = zoomCoef;
             yield return null;
         }
         // A zoom already at its target (e.g. the preview from the full view) would end inside
