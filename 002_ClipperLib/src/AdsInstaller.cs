@@ -17,7 +17,7 @@ public class AdsInstaller : MonoInstaller<AdsInstaller>
         }
         else
         {
-            Container.BindInterfacesAndSelfTo<AdsManager>().FromComponentInNewPrefabResource("UIAdsManager").AsSingle();
+            Container.BindInterfacesAndSelfTo<AdsManager>().FromComponentInNewPrefabResource(AdsManager.PrefabName).AsSingle();
         }
 
         // Signals must be declared in this container before anything can inject or fire them.

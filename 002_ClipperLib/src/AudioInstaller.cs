@@ -16,7 +16,7 @@ public class AudioInstaller : MonoInstaller<AudioInstaller>
         }
         else
         {
-            Container.BindInterfacesAndSelfTo<AudioManager>().FromComponentInNewPrefabResource("AudioManager").AsSingle().NonLazy();
+            Container.BindInterfacesAndSelfTo<AudioManager>().FromComponentInNewPrefabResource(AudioManager.PrefabName).AsSingle().NonLazy();
         }
 
         Container.DeclareSignal<OnPlayAudioClipSignal>();

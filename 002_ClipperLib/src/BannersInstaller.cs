@@ -15,7 +15,7 @@ public class BannersInstaller : MonoInstaller<GlobalInstaller>
         }
         else
         {
-            Container.BindInterfacesAndSelfTo<UIPaidBanner>().FromComponentInNewPrefabResource("UIPaidBanner").AsSingle().NonLazy();
+            Container.BindInterfacesAndSelfTo<UIPaidBanner>().FromComponentInNewPrefabResource(UIPaidBanner.PrefabName).AsSingle().NonLazy();
         }
 
         // The signal carries a bool.
