@@ -21,14 +21,14 @@ public class LocalizationModel
         return item;
     }
     
-    public string GetValue(string key, string value)
+    public string GetValue(string locale, string key)
     {
-        string item = value;
+        string item = key;
         
-        Dictionary<string, string> items = GetLocalization(key);
+        Dictionary<string, string> items = GetLocalization(locale);
         if (items != null)
         {
-            items.TryGetValue(value, out item);
+            items.TryGetValue(key, out item);
         }
 
         return item;
