@@ -58,8 +58,8 @@ public class StorageManager
             // Only a missing cache file triggers a download; a cached file is reused as it is.
             if (!IsFileExists(Path.Combine(directory, fileName)))
             {
-                // The download is capped at 1 MB (1024 * 1024 bytes) and not awaited on save, so
-                // the callback can fire before the cache file is written.
+                // The 1 MB size (1024 * 1024 bytes) is passed but not applied, and the save is not
+                // awaited, so the callback can fire before the cache file is written.
                 yield return _coroutineManager.StartCoroutine(LoadFileFromStorage(directory, path, fileName, localFile, 1024 * 1024, compressed, false, result =>
                 {
                     bytes = result;
