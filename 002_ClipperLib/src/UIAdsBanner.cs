@@ -106,8 +106,6 @@ public class UIAdsBanner : MonoBehaviour
 
 		var density = DisplayInfo.Density;
 		var parentScaler = GetComponentInParent<CanvasScaler>();
-		var canvasHeight = parentScaler.GetComponent<RectTransform>().rect.height;
-		var screenHeight = Screen.height;
 		// Converts to canvas units by width for Expand, otherwise by height. For example, 53 ×
 		// density 2 × (1920 / 3840) gives 53.
 		var multiply = parentScaler.screenMatchMode == CanvasScaler.ScreenMatchMode.Expand ?
