@@ -171,11 +171,11 @@ public class UIImageList : UIImageLoadingList<UIImageItem, ImageModel>, IInitial
     protected virtual void CreateItems(IEnumerable<string> keys, bool first = false) {
         // Seconds since the Unix epoch; pictures whose timestamp is in the future are hidden
         // unless the user has progress on them.
-        var millisecondsUTC = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
+        var now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
         foreach (var imageKey in keys) {
             var imageItem = _runtimeGameConfig.Images.Images.FirstOrDefault(i => i.Key == imageKey);
             if (imageItem.Value != null) {
-                if (_runtimeGameConfig.ProgressImages.Images != null && _runtimeGameConfig.ProgressImages.Images.ContainsKey(imageKey) || imageItem.Value.Timestamp <= millisecondsUTC) {
+                if (_runtimeGameConfig.ProgressImages.Images != null && _runtimeGameConfig.ProgressImages.Images.ContainsKey(imageKey) || imageItem.Value.Timestamp <= now) {
                     var item = CreateItem(imageItem);
                     // A duplicate key still instantiates an item, but only the first is kept in
                     // _items.
