@@ -204,7 +204,7 @@ public class UIImageList : UIImageLoadingList<UIImageItem, ImageModel>, IInitial
     }
 
     protected override UIImageItem CreateItem(KeyValuePair<string, ImageModel> item) {
-        UIImageItem instance = Instantiate(_baseItem, _scrollView.content) as UIImageItem;
+        UIImageItem instance = Instantiate(_baseItem, _scrollView.content);
         // From the second item on, the new item is placed at the position supplied by the
         // occlusion helper.
         if (_scrollViewOcclusion != null && _items.Count>0) {
