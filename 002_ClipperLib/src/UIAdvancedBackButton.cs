@@ -32,11 +32,12 @@ public class UIAdvancedBackButton : MonoBehaviour {
     }
 
     /// <summary>
-    /// rect0 sets the y threshold; while rect2 is at or below it, the button stays hidden.
+    /// startRect sets the y threshold; while trackedRect is at or below it, the button stays
+    /// hidden.
     /// </summary>
-    public void Initialize(RectTransform rect0, RectTransform rect2) {
-        _rect = rect2;
-        _startPosition = rect0.position.y;
+    public void Initialize(RectTransform startRect, RectTransform trackedRect) {
+        _rect = trackedRect;
+        _startPosition = startRect.position.y;
         _scrollRect.onValueChanged.AddListener(OnScrollRectValueChange);
     }
 
