@@ -166,20 +166,20 @@ public class UIImagesMenu : MonoBehaviour, IInitializable
         // so it stays unlinked with fewer than 3 items.
         if(_imageList.Count > 0)
         {
-            var item1 = _imageList.GetItem(0);
+            var firstItem = _imageList.GetItem(0);
 
-            if(item1 != null)
+            if(firstItem != null)
             {
-                _topTweener.Initialize(item1);
-                _iconTweenLinker.Initialize(item1);
+                _topTweener.Initialize(firstItem);
+                _iconTweenLinker.Initialize(firstItem);
 
                 if(_imageList.Count > 2)
                 {
-                    var item2 = _imageList.GetItem(2);
+                    var thirdItem = _imageList.GetItem(2);
 
-                    if(item2 != null)
+                    if(thirdItem != null)
                     {
-                        _advancedBackButton.Initialize(item1, item2);
+                        _advancedBackButton.Initialize(firstItem, thirdItem);
                     }
                 }
             }
