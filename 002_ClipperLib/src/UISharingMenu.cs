@@ -736,14 +736,13 @@ public class UISharingMenu : MonoBehaviour, IInitializable, IDisposable
             items.Sort();
             items.Reverse();
 
-            var nextCategory = false;
             var currentCategoryIndex = categories.IndexOf(_nextCategoryId);
-            nextCategory = currentCategoryIndex == 0;
+            var fromFirstCategory = currentCategoryIndex == 0;
 
             if (items != null)
             {
                 var currentImageIndex = items.IndexOf(currentImageId);
-                var checkedFirstCategory = currentImageIndex == 0;
+                var fromFirstImage = currentImageIndex == 0;
 
                 while (true)
                 {
@@ -755,25 +754,25 @@ public class UISharingMenu : MonoBehaviour, IInitializable, IDisposable
                             currentImageIndex++;
                             if (currentImageIndex >= items.Count)
                             {
-                                if (checkedFirstCategory)
+                                if (fromFirstImage)
                                 {
                                     currentCategoryIndex++;
                                     if (currentCategoryIndex >= categories.Count)
                                     {
-                                        if (nextCategory)
+                                        if (fromFirstCategory)
                                         {
                                             return false;
                                         }
 
                                         currentCategoryIndex = 0;
-                                        nextCategory = true;
+                                        fromFirstCategory = true;
                                         currentImageIndex = -1;
-                                        checkedFirstCategory = true;
-                                        var nextCategory2 = categories.ElementAt(currentCategoryIndex);
-                                        if (nextCategory2.Value != null)
+                                        fromFirstImage = true;
+                                        var firstCategory = categories.ElementAt(currentCategoryIndex);
+                                        if (firstCategory.Value != null)
                                         {
-                                            _nextCategoryId = nextCategory2.Key;
-                                            items = nextCategory2.Value.Items;
+                                            _nextCategoryId = firstCategory.Key;
+                                            items = firstCategory.Value.Items;
                                             items.Sort();
                                             items.Reverse();
                                         }
@@ -786,12 +785,12 @@ public class UISharingMenu : MonoBehaviour, IInitializable, IDisposable
                                     }
 
                                     currentImageIndex = -1;
-                                    checkedFirstCategory = true;
-                                    var nextCategory1 = categories.ElementAt(currentCategoryIndex);
-                                    if (nextCategory1.Value != null)
+                                    fromFirstImage = true;
+                                    var followingCategory = categories.ElementAt(currentCategoryIndex);
+                                    if (followingCategory.Value != null)
                                     {
-                                        _nextCategoryId = nextCategory1.Key;
-                                        items = nextCategory1.Value.Items;
+                                        _nextCategoryId = followingCategory.Key;
+                                        items = followingCategory.Value.Items;
                                         items.Sort();
                                         items.Reverse();
                                     }
@@ -804,7 +803,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable, IDisposable
                                 }
 
                                 currentImageIndex = 0;
-                                checkedFirstCategory = true;
+                                fromFirstImage = true;
                             }
 
                             currentItem = items[currentImageIndex];
