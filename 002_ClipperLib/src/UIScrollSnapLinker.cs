@@ -18,7 +18,7 @@ public class UIScrollSnapLinker : MonoBehaviour, IBeginDragHandler, IEndDragHand
 	[SerializeField] private ScrollSnapBase _antiScrollSnap;
 
 	[Inject] private CoroutineManager _coroutineManager;
-	[Inject] private OnSharingZoomoutFinishedSignal _onSharingZoomoutSignal;
+	[Inject] private OnSharingZoomoutFinishedSignal _onSharingZoomoutFinishedSignal;
 
 
 	private int _currentPage;
@@ -50,7 +50,7 @@ public class UIScrollSnapLinker : MonoBehaviour, IBeginDragHandler, IEndDragHand
 	private void OnEnable()
 	{
 		// The zoom-out signal re-evaluates from the controller's current position.
-		_onSharingZoomoutSignal.Listen(UpdateScrollRect);
+		_onSharingZoomoutFinishedSignal.Listen(UpdateScrollRect);
 		if (_scrollSnap != null)
 		{
 			_controllerScrollRect.onValueChanged.AddListener(UpdateScrollRect);
@@ -67,7 +67,7 @@ public class UIScrollSnapLinker : MonoBehaviour, IBeginDragHandler, IEndDragHand
 
 	private void OnDisable()
 	{
-		_onSharingZoomoutSignal.Unlisten(UpdateScrollRect);
+		_onSharingZoomoutFinishedSignal.Unlisten(UpdateScrollRect);
 		_controllerScrollRect.onValueChanged.RemoveListener(UpdateScrollRect);
 		if (_scrollSnap != null)
 		{
