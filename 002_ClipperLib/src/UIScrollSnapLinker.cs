@@ -61,7 +61,7 @@ public class UIScrollSnapLinker : MonoBehaviour, IBeginDragHandler, IEndDragHand
 
 		if (_antiScrollSnap != null && _antiScrollSnap.gameObject.activeSelf)
 		{
-			_antiScrollSnap.OnSelectionPageChangedEvent.AddListener(OnAntiScrollSnapSelectionChangeStartEvent);
+			_antiScrollSnap.OnSelectionPageChangedEvent.AddListener(OnAntiScrollSnapSelectionPageChangedEvent);
 		}
 	}
 
@@ -78,7 +78,7 @@ public class UIScrollSnapLinker : MonoBehaviour, IBeginDragHandler, IEndDragHand
 
 		if (_antiScrollSnap != null && _antiScrollSnap.gameObject.activeSelf)
 		{
-			_antiScrollSnap.OnSelectionPageChangedEvent.RemoveListener(OnAntiScrollSnapSelectionChangeStartEvent);
+			_antiScrollSnap.OnSelectionPageChangedEvent.RemoveListener(OnAntiScrollSnapSelectionPageChangedEvent);
 		}
 	}
 
@@ -86,7 +86,7 @@ public class UIScrollSnapLinker : MonoBehaviour, IBeginDragHandler, IEndDragHand
 	/// If the other snap selects the blocked page, this snap is forced to it. If it leaves while
 	/// this one is blocked, the state is resynced from the controller.
 	/// </summary>
-	protected void OnAntiScrollSnapSelectionChangeStartEvent(int page)
+	protected void OnAntiScrollSnapSelectionPageChangedEvent(int page)
 	{
 		if (page == _blockManualPageSelect)
 		{
