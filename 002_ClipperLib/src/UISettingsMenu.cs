@@ -455,7 +455,7 @@ public class UISettingsMenu : MonoBehaviour, IInitializable, System.IDisposable
             _button.onClick.AddListener(() =>
             {
                 AudioManager.Instance.PlayOneShot(GameEnums.Sounds.Button);
-                OnButtonRightClick();
+                OnButtonClick();
             });
             _scrollSnap.OnSelectionPageChangedEvent.AddListener(OnSelectionPageChangedEvent);
         }
@@ -465,7 +465,7 @@ public class UISettingsMenu : MonoBehaviour, IInitializable, System.IDisposable
             _button.transform.parent.gameObject.SetActive(false);
         }
 
-        private void OnButtonRightClick()
+        private void OnButtonClick()
         {
             // Flips to the other page. The resulting page event, not this click, reports the new
             // state.
