@@ -89,13 +89,13 @@ public class UIMusicMenu : MonoBehaviour, IInitializable, IDisposable {
             CheckNewUnlockedMusics();
         }
         CheckSubscription();
-        _unlockMusicSignal.Listen(UnlockMusicSignal);
+        _unlockMusicSignal.Listen(OnUnlockMusic);
         _playViewerTweenSignal.Listen(OnPlayViewerTween);
         _onBuySubscriptionSignal.Listen(OnBuySubscription);
     }
 
     public void Dispose() {
-        _unlockMusicSignal.Unlisten(UnlockMusicSignal);
+        _unlockMusicSignal.Unlisten(OnUnlockMusic);
         _playViewerTweenSignal.Unlisten(OnPlayViewerTween);
         _onBuySubscriptionSignal.Unlisten(OnBuySubscription);
     }
@@ -119,7 +119,7 @@ public class UIMusicMenu : MonoBehaviour, IInitializable, IDisposable {
     /// Unlocks one random locked track and shows the reveal page; the callback runs when the reveal
     /// is dismissed, or at once if nothing could be unlocked.
     /// </summary>
-    private void UnlockMusicSignal(Action callback) {
+    private void OnUnlockMusic(Action callback) {
         if(_runtimeGameConfig.Musics.Items != null) {
             // Lazy query: Count and ElementAt re-evaluate it, so UnlockedMusics must not change
             // between them.
@@ -190,7 +190,7 @@ public class UIMusicMenu : MonoBehaviour, IInitializable, IDisposable {
         // Dismissing the reveal leaves the menu closed, so the next Open opens the list.
         _hasClose = false;
         _scrollSnapUnlocked.ChangePage(1);
-        // Throws if no callback is pending, so this must only run after UnlockMusicSignal set one.
+        // Throws if no callback is pending, so this must only run after OnUnlockMusic set one.
         _unlockCallback();
         _unlockCallback = null;
         _blur.Deactivate();
