@@ -18,7 +18,7 @@ public class UIScrollSnapLinker : MonoBehaviour, IBeginDragHandler, IEndDragHand
 	[SerializeField] private ScrollSnapBase _antiScrollSnap;
 
 	[Inject] private CoroutineManager _coroutineManager;
-	[Inject] private OnSharingZoomoutFinishedSignal _onSharingZoomoutSignal;
+	[Inject] private OnSharingZoomoutFinishedSignal _onSharingZoomoutFinishedSignal;
 
 
 	private int _currentPage;
@@ -50,7 +50,7 @@ public class UIScrollSnapLinker : MonoBehaviour, IBeginDragHandler, IEndDragHand
 	private void OnEnable()
 	{
 		// The zoom-out signal re-evaluates from the controller's current position.
-		_onSharingZoomoutSignal.Listen(UpdateScrollRect);
+		_onSharingZoomoutFinishedSignal.Listen(UpdateScrollRect);
 		if (_scrollSnap != null)
 		{
 			_controllerScrollRect.onValueChanged.AddListener(UpdateScrollRect);
@@ -61,13 +61,13 @@ public class UIScrollSnapLinker : MonoBehaviour, IBeginDragHandler, IEndDragHand
 
 		if (_antiScrollSnap != null && _antiScrollSnap.gameObject.activeSelf)
 		{
-			_antiScrollSnap.OnSelectionPageChangedEvent.AddListener(OnAntiScrollSnapSelectionChangeStartEvent);
+			_antiScrollSnap.OnSelectionPageChangedEvent.AddListener(OnAntiScrollSnapSelectionPageChangedEvent);
 		}
 	}
 
 	private void OnDisable()
 	{
-		_onSharingZoomoutSignal.Unlisten(UpdateScrollRect);
+		_onSharingZoomoutFinishedSignal.Unlisten(UpdateScrollRect);
 		_controllerScrollRect.onValueChanged.RemoveListener(UpdateScrollRect);
 		if (_scrollSnap != null)
 		{
@@ -78,7 +78,7 @@ public class UIScrollSnapLinker : MonoBehaviour, IBeginDragHandler, IEndDragHand
 
 		if (_antiScrollSnap != null && _antiScrollSnap.gameObject.activeSelf)
 		{
-			_antiScrollSnap.OnSelectionPageChangedEvent.RemoveListener(OnAntiScrollSnapSelectionChangeStartEvent);
+			_antiScrollSnap.OnSelectionPageChangedEvent.RemoveListener(OnAntiScrollSnapSelectionPageChangedEvent);
 		}
 	}
 
@@ -86,7 +86,7 @@ public class UIScrollSnapLinker : MonoBehaviour, IBeginDragHandler, IEndDragHand
 	/// If the other snap selects the blocked page, this snap is forced to it. If it leaves while
 	/// this one is blocked, the state is resynced from the controller.
 	/// </summary>
-	protected void OnAntiScrollSnapSelectionChangeStartEvent(int page)
+	protected void OnAntiScrollSnapSelectionPageChangedEvent(int page)
 	{
 		if (page == _blockManualPageSelect)
 		{
