@@ -160,10 +160,10 @@ public class ViewerCameraManager : IInitializable, ITickable, System.IDisposable
 	 		break;
 	 	case 1:
 	 	{
-	 		Vector3 mousePosition2 = Input.mousePosition;
+	 		Vector3 mousePosition = Input.mousePosition;
 	 		// Touches whose position is off screen are skipped for this frame without resetting
 	 		// state.
-	 		if (mousePosition2.x < 0f || mousePosition2.x >= (float)Screen.width || mousePosition2.y < 0f || mousePosition2.y >= (float)Screen.height)
+	 		if (mousePosition.x < 0f || mousePosition.x >= (float)Screen.width || mousePosition.y < 0f || mousePosition.y >= (float)Screen.height)
 	 		{
 	 			break;
 	 		}
@@ -174,7 +174,7 @@ public class ViewerCameraManager : IInitializable, ITickable, System.IDisposable
 	 			_firstPanPosition = touch.position;
 	 			_touchPhase = TouchPhase.Began;
 	 			_wasMoveLastFrame = true;
-	 			_lastPanPosition = mousePosition2;
+	 			_lastPanPosition = mousePosition;
 	 		}
 	 		else if (_wasMoveLastFrame && touch.phase == TouchPhase.Moved)
 	 		{
@@ -183,8 +183,8 @@ public class ViewerCameraManager : IInitializable, ITickable, System.IDisposable
 	 			if (_touchPhase == TouchPhase.Moved || Vector2.Distance(_firstPanPosition, touch.position) > 10f)
 	 			{
 	 				_blur.ActivateOnlyRaw();
-	 				PanCamera(_lastPanPosition - mousePosition2, _gameConfig.CameraTranslateSpeed);
-	 				_lastPanPosition = mousePosition2;
+	 				PanCamera(_lastPanPosition - mousePosition, _gameConfig.CameraTranslateSpeed);
+	 				_lastPanPosition = mousePosition;
 	 				_touchPhase = TouchPhase.Moved;
 	 			}
 	 		}
@@ -192,29 +192,29 @@ public class ViewerCameraManager : IInitializable, ITickable, System.IDisposable
 	 		{
 	 			if (!TutorialManager.Activate)
 	 			{
-	 				Vector3 vector = Camera.main.ScreenToWorldPoint(touch.position);
+	 				Vector3 tapPosition = Camera.main.ScreenToWorldPoint(touch.position);
 	 				// A double tap needs two ends within DoubleTapDelay and within 2 * ZoomCoef
 	 				// world units. Above coefficient 0.5 it zooms to 0.3, between 0.15 and 0.5 to
 	 				// 0.1, and below that nothing happens.
-	 				if (Time.timeSinceLevelLoad - _lastTapTime < _gameConfig.DoubleTapDelay && Vector2.Distance(_lastTapPosition, vector) < 2f * ZoomCoef)
+	 				if (Time.timeSinceLevelLoad - _lastTapTime < _gameConfig.DoubleTapDelay && Vector2.Distance(_lastTapPosition, tapPosition) < 2f * ZoomCoef)
 	 				{
-	 					if (vector.x >= _gameConfig.CameraTranslateMinMaxValue.x && vector.x <= _gameConfig.CameraTranslateMinMaxValue.z && vector.y >= _gameConfig.CameraTranslateMinMaxValue.y && vector.y <= _gameConfig.CameraTranslateMinMaxValue.w)
+	 					if (tapPosition.x >= _gameConfig.CameraTranslateMinMaxValue.x && tapPosition.x <= _gameConfig.CameraTranslateMinMaxValue.z && tapPosition.y >= _gameConfig.CameraTranslateMinMaxValue.y && tapPosition.y <= _gameConfig.CameraTranslateMinMaxValue.w)
 	 					{
-	 						float num = -1f;
+	 						float targetZoom = -1f;
 	 						float zoomCoef = ZoomCoef;
 	 						if (zoomCoef > 0.5f)
 	 						{
-	 							num = 0.3f;
+	 							targetZoom = 0.3f;
 	 						}
 	 						else if (zoomCoef > 0.15f)
 	 						{
-	 							num = 0.1f;
+	 							targetZoom = 0.1f;
 	 						}
-	 						if (num > 0f)
+	 						if (targetZoom > 0f)
 	 						{
-	 							bool arg = zoomCoef > num;
-	 							_cameraManager.OnZooming(arg, num, -1f, Mathf.Abs(num - zoomCoef));
-	 							_cameraManager.OnTranslate(arg, vector, -1f);
+	 							bool zoomIn = zoomCoef > targetZoom;
+	 							_cameraManager.OnZooming(zoomIn, targetZoom, -1f, Mathf.Abs(targetZoom - zoomCoef));
+	 							_cameraManager.OnTranslate(zoomIn, tapPosition, -1f);
 	 						}
 	 					}
 	 					// Resetting the tap time stops a third tap from counting as another double
@@ -229,7 +229,7 @@ public class ViewerCameraManager : IInitializable, ITickable, System.IDisposable
 	 				{
 	 					_lastTapTime = Time.timeSinceLevelLoad;
 	 				}
-	 				_lastTapPosition = vector;
+	 				_lastTapPosition = tapPosition;
 	 			}
 	 			_blur.DeactivateOnlyRaw();
 	 			if (_touchPhase == TouchPhase.Moved)
@@ -250,9 +250,9 @@ public class ViewerCameraManager : IInitializable, ITickable, System.IDisposable
 	 		}
 	 		// A second finger cancels any pending double tap.
 	 		_lastTapTime = 0f;
-	 		Touch touch4 = Input.GetTouch(0);
-	 		Touch touch5 = Input.GetTouch(1);
-	 		if (!_wasMoveLastFrame && touch4.phase == TouchPhase.Began && touch5.phase == TouchPhase.Began)
+	 		Touch firstTouch = Input.GetTouch(0);
+	 		Touch secondTouch = Input.GetTouch(1);
+	 		if (!_wasMoveLastFrame && firstTouch.phase == TouchPhase.Began && secondTouch.phase == TouchPhase.Began)
 	 		{
 	 			_blur.ActivateOnlyRaw();
 	 			_wasMoveLastFrame = true;
@@ -262,8 +262,8 @@ public class ViewerCameraManager : IInitializable, ITickable, System.IDisposable
 	 			_touchPhase = TouchPhase.Moved;
 				Vector2[] positions = new Vector2[2]
 				{
-				    touch4.position,
-				    touch5.position
+				    firstTouch.position,
+				    secondTouch.position
 				};
 	 			// The first pinch frame only records the starting finger distance and midpoint, so
 	 			// zooming and panning begin from the next frame without a jump.
@@ -277,32 +277,32 @@ public class ViewerCameraManager : IInitializable, ITickable, System.IDisposable
 	 			}
 	 			else
 	 			{
-	 				float num2 = Vector2.Distance(positions[0], positions[1]);
-	 				float offset = num2 - _oldDistance;
+	 				float fingerDistance = Vector2.Distance(positions[0], positions[1]);
+	 				float offset = fingerDistance - _oldDistance;
 	 				// Pinch speed is scaled by ZoomCoef so zoom feels even at any level.
 	 				ZoomCamera(offset, _gameConfig.CameraOrthoZoomSpeedTouch * ZoomCoef);
 	 				lastZoomPositions = positions;
-	 				_oldDistance = num2;
-	 				float num3 = Vector3.Distance(_lastPanPosition, mousePosition);
-	 				if (num3 > 0f)
+	 				_oldDistance = fingerDistance;
+	 				float panDistance = Vector3.Distance(_lastPanPosition, mousePosition);
+	 				if (panDistance > 0f)
 	 				{
 	 					PanCamera(_lastPanPosition - mousePosition, _gameConfig.CameraTranslateSpeed);
 	 					_lastPanPosition = mousePosition;
 	 				}
 	 			}
-	 			if (touch4.phase == TouchPhase.Ended && touch5.phase == TouchPhase.Ended)
+	 			if (firstTouch.phase == TouchPhase.Ended && secondTouch.phase == TouchPhase.Ended)
 	 			{
 	 				_blur.DeactivateOnlyRaw();
 	 			}
-	 			else if (touch4.phase == TouchPhase.Ended)
+	 			else if (firstTouch.phase == TouchPhase.Ended)
 	 			{
 	 				// When one finger lifts, the pan anchor moves to the remaining finger to avoid
 	 				// a jump on the next one-finger frame.
-	 				_lastPanPosition = touch5.position;
+	 				_lastPanPosition = secondTouch.position;
 	 			}
-	 			else if (touch5.phase == TouchPhase.Ended)
+	 			else if (secondTouch.phase == TouchPhase.Ended)
 	 			{
-	 				_lastPanPosition = touch4.position;
+	 				_lastPanPosition = firstTouch.position;
 	 			}
 	 		}
 	 		break;
@@ -324,15 +324,15 @@ public class ViewerCameraManager : IInitializable, ITickable, System.IDisposable
 	 	}
 	 	else if (Input.GetMouseButton(0))
 	 	{
-	 		float num = Vector3.Distance(_lastPanPosition, mousePosition);
-	 		if (num > 0f)
+	 		float panDistance = Vector3.Distance(_lastPanPosition, mousePosition);
+	 		if (panDistance > 0f)
 	 		{
 	 			PanCamera(_lastPanPosition - mousePosition, _gameConfig.CameraTranslateSpeed);
 	 			_lastPanPosition = mousePosition;
 	 		}
 	 		// A mouse drag counts as moved only after more than 0.1 pixels, so a click stays a
 	 		// click.
-	 		if (_touchPhase == TouchPhase.Began && num > 0.1f)
+	 		if (_touchPhase == TouchPhase.Began && panDistance > 0.1f)
 	 		{
 	 			_touchPhase = TouchPhase.Moved;
 	 		}
