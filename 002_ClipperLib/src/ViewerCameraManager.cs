@@ -163,7 +163,7 @@ public class ViewerCameraManager : IInitializable, ITickable, System.IDisposable
 	 		Vector3 mousePosition = Input.mousePosition;
 	 		// Touches whose position is off screen are skipped for this frame without resetting
 	 		// state.
-	 		if (mousePosition.x < 0f || mousePosition.x >= (float)Screen.width || mousePosition.y < 0f || mousePosition.y >= (float)Screen.height)
+	 		if (mousePosition.x < 0f || mousePosition.x >= Screen.width || mousePosition.y < 0f || mousePosition.y >= Screen.height)
 	 		{
 	 			break;
 	 		}
@@ -244,7 +244,7 @@ public class ViewerCameraManager : IInitializable, ITickable, System.IDisposable
 	 	case 2:
 	 	{
 	 		Vector3 mousePosition = Input.mousePosition;
-	 		if (mousePosition.x < 0f || mousePosition.x >= (float)Screen.width || mousePosition.y < 0f || mousePosition.y >= (float)Screen.height)
+	 		if (mousePosition.x < 0f || mousePosition.x >= Screen.width || mousePosition.y < 0f || mousePosition.y >= Screen.height)
 	 		{
 	 			break;
 	 		}
@@ -313,7 +313,7 @@ public class ViewerCameraManager : IInitializable, ITickable, System.IDisposable
 	 private void HandleMouse()
 	 {
 	 	Vector3 mousePosition = Input.mousePosition;
-	 	if (mousePosition.x < 0f || mousePosition.x >= (float)Screen.width || mousePosition.y < 0f || mousePosition.y >= (float)Screen.height)
+	 	if (mousePosition.x < 0f || mousePosition.x >= Screen.width || mousePosition.y < 0f || mousePosition.y >= Screen.height)
 	 	{
 	 		return;
 	 	}
@@ -361,7 +361,7 @@ public class ViewerCameraManager : IInitializable, ITickable, System.IDisposable
 	 	if (!TutorialManager.Activate)
 	 	{
 	 		speed *= ZoomCoef;
-	 		speed = _camera.orthographicSize / _camera.rect.height / (float)Screen.height * 2f;
+	 		speed = _camera.orthographicSize / _camera.rect.height / Screen.height * 2f;
 	 		Vector3 move = new Vector2(offset.x * speed, offset.y * speed);
 	 		PanCamera(move);
 	 	}
