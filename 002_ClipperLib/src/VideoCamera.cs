@@ -20,7 +20,7 @@ public class VideoCamera : MonoBehaviour
 	public void SetVideoOrthographicSize(int width, int height, bool watermark)
 	{
 		_watermarkCanvas.gameObject.SetActive(watermark);
-		Camera.pixelRect = new Rect(0f, 0f, (float)width, (float)height);
+		Camera.pixelRect = new Rect(0f, 0f, width, height);
 	}
 
 	public void SetDefaultOrthographicSize()
