@@ -68,7 +68,7 @@ public class VideoRecorder : IInitializable
 		_screenshotCamera.SetVideoOrthographicSize(width, height, watermark);
 		_screenshotCamera.Camera.enabled = true;
 		Application.targetFrameRate = _targetFrameRate;
-		Configuration configuration = new Configuration(width, height, 30);
+		Configuration configuration = new Configuration(width, height, _targetFrameRate);
 		Replay.StartRecording(_screenshotCamera.Camera, configuration, VideoCallback);
 		// Waits one frame after starting, then pauses the recorder while callback runs so work
 		// done inside it is not captured.
