@@ -20,14 +20,14 @@ public class UISymbolPage : MonoBehaviour
         }
 
         _symbolItems.Clear();
-        UISymbolItem t;
+        UISymbolItem symbolItem;
         for (int i = 0; i < symbols.Count; i++)
         {
-            t = Instantiate(_baseSymbolItem, transform);
-            t.SetSymbol(symbols[i], i);
+            symbolItem = Instantiate(_baseSymbolItem, transform);
+            symbolItem.SetSymbol(symbols[i], i);
             // The template is kept inactive by its Awake, so clones must be activated explicitly.
-            t.gameObject.SetActive(true);
-            _symbolItems.Add(t);
+            symbolItem.gameObject.SetActive(true);
+            _symbolItems.Add(symbolItem);
         }
     }
     #endregion
