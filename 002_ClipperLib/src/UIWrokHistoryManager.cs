@@ -41,11 +41,11 @@ public class UIWrokHistoryManager : MonoBehaviour, IInitializable
 
     private UIImageItem CreateImage(KeyValuePair<string, ImageModel> image, Context context)
     {
-        var i = Instantiate<UIImageItem>(_baseItem, _scrollView.content);
-        i.SetItem(image);
+        var item = Instantiate<UIImageItem>(_baseItem, _scrollView.content);
+        item.SetItem(image);
         // Clones are injected explicitly through the given context before activation.
-        context.Container.Inject(i);
-        i.gameObject.SetActive(true);
-        return i;
+        context.Container.Inject(item);
+        item.gameObject.SetActive(true);
+        return item;
     }
 }
