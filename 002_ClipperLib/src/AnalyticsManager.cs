@@ -372,7 +372,7 @@ public class AnalyticsManager : MonoBehaviour, IInitializable, IDisposable
         LogEvent("music_unlock", parameters: dict);
     }
 
-    public static void LogUnlocAllkMusicTapped()
+    public static void LogUnlockAllMusicTapped()
     {
         var dict = new Dictionary<string, object>();
         

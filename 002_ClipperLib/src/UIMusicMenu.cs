@@ -291,7 +291,7 @@ public class UIMusicMenu : MonoBehaviour, IInitializable, IDisposable {
     /// </summary>
     private void OpenAll() {
         AudioManager.Instance.PlayOneShot(GameEnums.Sounds.Button);
-        AnalyticsManager.LogUnlocAllkMusicTapped();
+        AnalyticsManager.LogUnlockAllMusicTapped();
         _scrollSnap.ChangePage(2);
         _banner.OpenBanner((result)=> {
             if(result) {
