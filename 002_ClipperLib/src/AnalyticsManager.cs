@@ -538,7 +538,7 @@ public class AnalyticsManager : MonoBehaviour, IInitializable, IDisposable
         LogEvent("tutorial_tapped");
     }
 
-    public static void LogSettingsToggleer(string itemId, bool on)
+    public static void LogSettingsToggle(string itemId, bool on)
     {
         var dict = new Dictionary<string, object>();
         dict["item_id"] = itemId;

@@ -480,7 +480,7 @@ public class UISettingsMenu : MonoBehaviour, IInitializable, System.IDisposable
         {
             bool state = page == 0;
             _callback(state);
-            AnalyticsManager.LogSettingsToggleer(_itemId, state);
+            AnalyticsManager.LogSettingsToggle(_itemId, state);
             _tweener.Play(state, _coroutineManager);
 
         }
